@@ -85,7 +85,7 @@ public class Armory
 					from Gun o in StuffManager.Instance.Guns
 					where !(o.Prefab == null) && o.MeshType == @enum && (o.CanBuy || WebClient.Instance.CharacterData.PurchasedGuns.Contains(o.Key))
 					orderby o.Level
-					select o, (Gun o) => o));
+					select o));
 			}
 		}
 		this.armors = new Dictionary<EquipItem.SlotEnum, VerticalSlider>();
@@ -95,7 +95,7 @@ public class Armory
 				from ArmorItem o in StuffManager.Instance.Armors
 				where !(o.Prefab == null) && o.Slot == variable && (o.CanBuy || WebClient.Instance.CharacterData.PurchasedArmors.Contains(o.Key))
 				orderby o.Level
-				select o, (ArmorItem o) => o));
+				select o));
 		}
 		this.gears = new Dictionary<GearItem.SlotEnum, VerticalSlider>();
 		foreach (GearItem.SlotEnum slotEnum in GUIPlus.GetEnumValues<GearItem.SlotEnum>())
@@ -106,7 +106,7 @@ public class Armory
 				from GearItem o in StuffManager.Instance.Gears
 				where o.Slot == slotEnum && (o.CanBuy || WebClient.Instance.CharacterData.PurchasedGears.ContainsKey(o.Key))
 				orderby o.ActionType
-				select o, (GearItem o) => o));
+				select o));
 		}
 		// Handlers are added here and never removed in this class, so calling Awake twice would
 		// register them twice.

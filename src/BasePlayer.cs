@@ -138,7 +138,7 @@ public abstract class BasePlayer : Player
 			AttachedAvatar.SetLocalPosition(modelPosition, false);
 	}
 
-	public abstract void SetPositionParameters(Vector2 pos, Vector2 inputVector, Vector2 fireVector, bool isGrenadeInHand, bool spawn);
+	public abstract void SetPositionParameters(Vector2 pos, Vector2 inputVector, Vector2 fireVector, bool isGrenadeInHand, bool spawn = false);
 
 	public bool CanHitBy(BasePlayer enemy)
 	{

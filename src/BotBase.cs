@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using Random = System.Random;
 using UniLinq;
+using EventKeys = Constants.UltraKillEventCodes;
 
 /// <summary>
 /// BFS node that links back to its parent so a found path can be walked from goal to start.
@@ -421,14 +422,14 @@ internal abstract class BotBase : Npc
 
 		switch (photonEvent.Code)
 		{
-			case (byte)EventKeys.Start:
+			case ExitGames.Client.Photon.LoadBalancing.EventCode.Join:
 				{
 					if (player.ID == this.LocalPlayer.ID)
 					{
 						Status = StatusEnum.Joined;
 					}
 				} break;
-			case (byte)EventKeys.Damaged:
+			case (byte)EventKeys.DamageInflicted:
 				{
 					var data = (photonEvent.Parameters[245] as Hashtable);
 					// Field order in the payload: 1 victim, 2 damager, 3 damage, 4 mode, 6
@@ -453,10 +454,10 @@ internal abstract class BotBase : Npc
 	{
 		Hashtable evnt = new Hashtable();
 		evnt[(byte)1] = new Vector3(position.x, position.y, 0);
-		PhotonProxy.Instance.OpRaiseEvent(this, (byte)EventKeys.Spawn, evnt, EventCaching.DoNotCache, ReceiverGroup.Others);
+		PhotonProxy.Instance.OpRaiseEvent(this, (byte)EventKeys.Respawn, evnt, EventCaching.DoNotCache, ReceiverGroup.Others);
 	}
 
-	public void SendMove(Vector2 position, Vector2 moveVector, Vector2 fireVector, bool isGrenade)
+	public void SendMove(Vector2 position, Vector2 moveVector, Vector2 fireVector, bool isGrenade = false)
 	{
 		Hashtable evnt = new Hashtable();
 		evnt[(byte)1] = position;
@@ -495,7 +496,7 @@ internal abstract class BotBase : Npc
 		evnt[(byte)4] = new Vector3(direction.x, direction.y, 0);
         evnt[(byte)5] = isHeadshot;
         Assists.Clear();
-        PhotonProxy.Instance.OpRaiseEvent(this, (byte)EventKeys.Die, evnt, EventCaching.DoNotCache, ReceiverGroup.Others);
+        PhotonProxy.Instance.OpRaiseEvent(this, (byte)EventKeys.DieStat, evnt, EventCaching.DoNotCache, ReceiverGroup.Others);
 	}
 
 	public void NetworkSpawn(int idWayoint, Hashtable props)

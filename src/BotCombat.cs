@@ -122,7 +122,7 @@ class BotCombat : BotBase
                     {
                         // Sends the current node every frame so another client can respawn the bot
                         // there if it takes over.
-                        Sync((byte)Npc.SyncEnum.ChangeRespawn, CurrentNode.Id);
+                        Sync(Constants.UltraKillEventCodes.Move, CurrentNode.Id);
                     }
 
                     // Spawn protection lasts 3 seconds; after that effect 0 is removed.
@@ -231,11 +231,11 @@ class BotCombat : BotBase
                 {
                     if (Client.Instance.CurrentGameType == GameTypeEnum.Team)
                     {
-                        if (TeamInviteManager.Instance.State != TeamInviteManager.StateEnum.None)
+                        if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None)
                         {
                             if (TeamInviteManager.Instance.NeedCreateBots)
                             {
-                                team = (int)TeamInviteManager.Instance.Team == 0 ? BasePlayer.TeamEnum.Rsk : BasePlayer.TeamEnum.Sol;
+                                team = (int)TeamInviteManager.Instance.Team == 0 ? BasePlayer.TeamEnum.Blue : BasePlayer.TeamEnum.Red;
                                 LocalPlayer.SetCustomProperty("Team", (int)team);
                                 LocalPlayer.PlayerTeam = team;
                             }
@@ -457,7 +457,7 @@ class BotCombat : BotBase
                         var fireVector = FireVector + new Vector2(0, (float)Math.Sin(Mathf.Deg2Rad * (Rand.NextDouble() - 0.5d) * 2.0d * maxAngle));
 
                         SendShoot(pos, fireVector);
-                        Sync((byte)Npc.SyncEnum.Shoot, new object[] { fireVector });
+                        Sync(Constants.UltraKillEventCodes.Shoot, new object[] { fireVector });
 
                         lastShoot = Time.time;
                         // After firing, a bot moving longer than its timeout pauses for 2 seconds.
@@ -489,7 +489,7 @@ class BotCombat : BotBase
             CurrentNode = NpcManager.Instance.GetRespawnNode(CurrentMap);
         }
 
-        Sync((byte)Npc.SyncEnum.SyncPropsAndSpawn, new object[] { CurrentNode.Id, GetProperties(), spawn });
+        Sync(Constants.UltraKillEventCodes.Respawn, new object[] { CurrentNode.Id, GetProperties(), spawn });
     }
 
     /// <summary>

@@ -141,7 +141,7 @@ public class Bullet : Charge
                     
                     // Training dolls sit on the Player layer but take damage only while a tutorial
                     // state is active.
-                    if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.Undefined)
+                    if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.None)
                     {
                         TrainingDoll doll = hitInfo.transform.GetComponent<TrainingDoll>();
                         

@@ -49,7 +49,7 @@ public class BulletPool : MonoBehaviour
         }        
         
         // The cast assumes each id is always requested with the same T.
-        return (T)UniLinq.First(notVisible);
+        return (T)Enumerable.First(notVisible);
     
     }
 }

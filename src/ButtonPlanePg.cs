@@ -39,8 +39,8 @@ public class ButtonPlanePg : ButtonPlane
         base.LateUpdate();
         // A progress of 0 or a hidden button shows the button full; other values are clamped to
         // 0..1.
-        if (needShow() && Soul.Instance != null && Soul.Instance.ReloadProgress != 0)
-            background.sharedMaterial.SetFloat("_progress",Mathf.Clamp01(Soul.Instance.ReloadProgress));
+        if (NeedShow() && InputControls.Instance != null && InputControls.Instance.reloadProgress != 0)
+            background.sharedMaterial.SetFloat("_progress",Mathf.Clamp01(InputControls.Instance.reloadProgress));
         else
             background.sharedMaterial.SetFloat("_progress", 1);
     }

@@ -236,7 +236,7 @@ public class CharGui : MonoBehaviour
                     settings.MaxPlayers = 6;
                     // When a team invite is active, the lobby name and type are reset to the
                     // defaults.
-                    if (TeamInviteManager.Instance.State != TeamInviteManager.StateEnum.None)
+                    if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None)
                     {
                         settings.LobbyName = null;
                         settings.LobbyType = LobbyType.Default;

@@ -75,6 +75,11 @@ class CharacterData
     public TimeSpan PremiumElapsed { get { return endPremDate - DateTime.UtcNow; } }
     public int TutorialProgress {get; set;}
 
+    /// <summary>
+    /// Days in the daily-login streak (Marathon); the server sends none in this version, so it stays 0.
+    /// </summary>
+    public int Marathon { get; set; }
+
     public bool CanUseGear(string key)
     {
         return PurchasedGears.ContainsKey(key) && PurchasedGears[key] > 0;

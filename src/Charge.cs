@@ -113,7 +113,7 @@ public abstract class Charge : MonoBehaviour
             
             hitInfo.rigidbody.AddForce(Velocity*0.5f, ForceMode.Impulse);
             
-            if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.Undefined)
+            if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.None)
                 return;
             
             if (Helper.IsOnLayer(hitInfo, LayerEnum.Ragdoll))
@@ -204,7 +204,7 @@ public abstract class Charge : MonoBehaviour
                 Damage *= 1.5f;
             }
             else
-            if (gun.MeshType == Gun.MechEnum.Pistol || gun.MeshType == Gun.MechEnum.Launcher)
+            if (gun.MeshType == Gun.MechEnum.HandGrenade || gun.MeshType == Gun.MechEnum.Launcher)
             {
                 transform.localScale = Vector3.one*1.5f;
                 radius *= 1.5f;

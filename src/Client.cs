@@ -6,6 +6,7 @@ using ExitGames.Client.Photon.LoadBalancing;
 using ExitGames.Client.Photon.Lite;
 using System.Threading;
 using System.Linq;
+using PhotonEventCode = Constants.UltraKillEventCodes;
 
 /// <summary>
 /// Класс-оболочка клиента фотона
@@ -49,6 +50,11 @@ public class Client : LoadBalancingClient
     #region Instance Properties
 
     public PhotonRegionEnum Region { get; set; }
+
+    public static PhotonRegionEnum[] PhotonRegions
+    {
+        get { return (PhotonRegionEnum[])Enum.GetValues(typeof(PhotonRegionEnum)); }
+    }
 
     public LocalPlayer Player
     {
@@ -393,7 +399,7 @@ public class Client : LoadBalancingClient
                             break;
                         case GameTypeEnum.Team:
                             LocalPlayer.PlayerTeam = TeamInviteManager.Instance.Team;
-                            if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.No)
+                            if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.None)
                                 NpcManager.Instance.CreateBots(5);
                             else if (TeamInviteManager.Instance.NeedCreateBots)
                                 NpcManager.Instance.CreateBots(3);
@@ -415,12 +421,12 @@ public class Client : LoadBalancingClient
                         PhotonProxy.Instance.AddClientRoom(this);
                     CurrentGameType = (GameTypeEnum)(int.Parse(CurrentRoom.CustomProperties["C3"].ToString()));
                     NpcManager.Instance.GetModeRoom(CurrentGameType);
-                    if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.No || TeamInviteManager.Instance.NeedCreateBots)
+                    if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.None || TeamInviteManager.Instance.NeedCreateBots)
                         NpcManager.Instance.GetRemoteBots(CurrentRoom.GetCustomProperty<string>("Bots", null));
 
                     if (Instance.CurrentGameType == GameTypeEnum.Team)
                     {
-                        if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.No)
+                        if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.None)
                         {
                             int blue = Players.Count(p => p.PlayerTeam == BasePlayer.TeamEnum.Blue && !p.IsBot && p != LocalPlayer);
                             int red = Players.Count(p => p.PlayerTeam == BasePlayer.TeamEnum.Red && !p.IsBot && p != LocalPlayer);
@@ -458,7 +464,7 @@ public class Client : LoadBalancingClient
             return;
         }
 
-        if (photonEvent.Code == (int)PhotonEventCode.Position)
+        if (photonEvent.Code == (int)PhotonEventCode.Move)
         {
             Vector2 position = (Vector2)((Hashtable)photonEvent.Parameters[ParameterCode.Data])[(byte)1];
             Vector2 input = (Vector2)((Hashtable)photonEvent.Parameters[ParameterCode.Data])[(byte)2];
@@ -520,7 +526,7 @@ public class Client : LoadBalancingClient
             return;
         }
 
-        if (photonEvent.Code == (int)PhotonEventCode.Damage)
+        if (photonEvent.Code == (int)PhotonEventCode.DamageInflicted)
         {
             return;
         }

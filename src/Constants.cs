@@ -55,6 +55,23 @@ public class Constants
 
 	public const string WebServerTest = "http://ultrakilltest.game-server.example/";
 
+	/// <summary>
+	/// Host pinged for each Client.PhotonRegionEnum, by index: the host of the web server setting.
+	/// </summary>
+	public static string[] serverHostsName
+	{
+		get
+		{
+			string host = new System.Uri(Options.WebServer).Host;
+			string[] hosts = new string[Client.PhotonRegions.Length];
+			for (int i = 0; i < hosts.Length; i++)
+			{
+				hosts[i] = host;
+			}
+			return hosts;
+		}
+	}
+
 	public const string photonAppId = "YOUR_PHOTON_APP_ID";
 
 	public const string photonChatAppId = "YOUR_PHOTON_CHAT_APP_ID";

@@ -113,7 +113,7 @@ public class EffectManager {
             {
                 // Clips are cached per path, and an empty folder gets cached too, so later calls
                 // fail the same way.
-                resources[path] = UniLinq.ToArray(Resources.LoadAll(path, typeof(AudioClip)));
+                resources[path] = Enumerable.ToArray(Resources.LoadAll(path, typeof(AudioClip)));
             }
             
             var sound = Helper.GetRandomValue(resources[path]) as AudioClip;
@@ -257,7 +257,7 @@ public class EffectPool : MonoBehaviour
         
         if( effectInstancesList.ContainsKey(instId) )
         {
-            if (UniLinq.Any(effectInstancesList[instId], (o) => 
+            if (Enumerable.Any(effectInstancesList[instId], (o) => 
                 {
                     // time is set only when an instance is made and never on reuse, so for reused
                     // instances the age check counts from creation.
@@ -280,7 +280,7 @@ public class EffectPool : MonoBehaviour
             effectInstancesList[instId] = new List<EffectInstance>();
         }
         
-        EffectInstance freeInst = UniLinq.FirstOrDefault(effectInstancesList[instId], (o) => { return o.instance.activeSelf == false;});
+        EffectInstance freeInst = Enumerable.FirstOrDefault(effectInstancesList[instId], (o) => { return o.instance.activeSelf == false;});
         
         if (freeInst == null)
         {

@@ -44,7 +44,7 @@ public class GUIManager : MonoBehaviour
 				WebClient.Instance.RequestInProgress ||
 				FunzayManager.Instance.isFunzayShown ||
 				(Tutorial.State != TutorialMain.StateEnum.None && Tutorial.State != TutorialMain.StateEnum.Practice2) ||
-				WheelWindow.Instance.status != WheelWindow.Status.Closed ||
+				WheelWindow.Instance.status != WheelWindow.StateEnum.Init ||
 				TeamInviteManager.Instance.FindTeamInProgress);
 		}
 	}
@@ -907,7 +907,8 @@ public class GUIManager : MonoBehaviour
 		Invites,
 		Wheel,
 		Chat,
-		TeamProfile
+		TeamProfile,
+		Control
 	}
 
 	public void OpenRewardWindow(IEnumerable<ISliderItem> items, string title, string desc, Action onClose = null)

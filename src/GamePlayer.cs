@@ -293,7 +293,7 @@ public class GamePlayer : BasePlayer
 		// statistics.
 		if (this.ReportSpeedHack >= 10)
 		{
-			result.reports.Add((int)ReportType.SpeedHack);
+			result.reports.Add((int)Constants.DoubleKillReportCodes.SpeedHack);
 		}
 		
 		// Reading the stats also resets the kill streak, speed reports and headshots, so the
@@ -316,7 +316,7 @@ public class GamePlayer : BasePlayer
 		this.DieTime = Time.time;
 	}
 	
-	public override void SetPositionParameters(Vector2 pos, Vector2 inputVector, Vector2 fireVector, bool isGrenadeInHand, bool spawn)
+	public override void SetPositionParameters(Vector2 pos, Vector2 inputVector, Vector2 fireVector, bool isGrenadeInHand, bool spawn = false)
 	{
 		if (!spawn)
 		{
@@ -625,7 +625,7 @@ public class GamePlayer : BasePlayer
 		}
 		else
 		{
-			GrenadeChage bullet = BulletPool.Instance.GetFreeBullet<GrenadeChage>();
+			GrenadeChage bullet = BulletPool.Instance.GetFreeBullet<GrenadeChage>(100);
 			bullet.Set(position, direction, StuffManager.Instance.Grenade, this);
 			this.AttachedAvatar.Shoot(position, direction, true);
 		}

@@ -240,9 +240,9 @@ public class GameRoom : ExitGames.Client.Photon.LoadBalancing.Room
         Client.Instance.Player.reward.IsMatchWinner = isMissionCompleted;
         Client.Instance.Player.reward.isMissionComplete = isCompleted;
 
-        // Allies are players on team None, enemies are players on team Red. The local player is
+        // Allies are players on team Blue, enemies are players on team Red. The local player is
         // left out of both lists.
-        var allyPlayers = players.Where(o => o.team == BasePlayer.TeamEnum.None && o.player != Client.Instance.Player.Name);
+        var allyPlayers = players.Where(o => o.team == BasePlayer.TeamEnum.Blue && o.player != Client.Instance.Player.Name);
         var enemyPlayers = players.Where(o => o.team == BasePlayer.TeamEnum.Red && o.player != Client.Instance.Player.Name);
         // Throws if the local player is not among the collected GamePlayers.
         var me2 = players.First(o => o.player == Client.Instance.Player.Name);

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class GunButtonPlane : ButtonPlane
 {
-    private Gun.GunGroupEnum SlotType { get; set; }
+    private Inventory.SlotEnum SlotType { get; set; }
     public EquipedWeapon Weapon { get; set; }
 
     private Color colorPushed = new Color(0.7f, 1f, 0.7f, 1f);
@@ -17,7 +17,7 @@ public class GunButtonPlane : ButtonPlane
     /// Builds the button from the shared prefab. The prefab must contain "bg", "text", "currency"
     /// and "value" children, and "value" must have at least one child.
     /// </summary>
-    public static GunButtonPlane InitButton( Gun.GunGroupEnum slot)
+    public static GunButtonPlane InitButton( Inventory.SlotEnum slot)
     {
 
         var obj = UnityEngine.Object.Instantiate(Resources.Load("PlaneButtons/button_prefab")) as GameObject;
@@ -79,7 +79,7 @@ public class GunButtonPlane : ButtonPlane
         else
         {
             GUISound.PlayClick();
-            Shop.Instance.SelectWeaponTab(SlotType);
+            Shop.Instance.SelectWeaponSlot(SlotType);
         }
     }
 
@@ -89,7 +89,7 @@ public class GunButtonPlane : ButtonPlane
     /// </summary>
     protected override void LateUpdate()
     {
-        if (needShow())
+        if (NeedShow())
         {
             ScreenToWorld(Position(), transform);
 
@@ -119,7 +119,7 @@ public class GunButtonPlane : ButtonPlane
                     background.sharedMaterial.SetTexture("_bg_tex", normalTexture);
                 }
 
-                if (Weapon.Gun.MeshType == Gun.GunMechTypeEnum.Melee)
+                if (Weapon.Gun.MeshType == Gun.MechEnum.Melee)
                 {
                     Text = "∞";
                 }
@@ -134,7 +134,7 @@ public class GunButtonPlane : ButtonPlane
                 {
                     background.sharedMaterial.SetColor("_bg_col", colorPushed);
                 }
-                else if (Weapon.TotalBullets == 0 && Weapon.Clip == 0 && Weapon.Gun.MeshType != Gun.GunMechTypeEnum.Melee)
+                else if (Weapon.TotalBullets == 0 && Weapon.Clip == 0 && Weapon.Gun.MeshType != Gun.MechEnum.Melee)
 	            {
                     background.sharedMaterial.SetColor("_bg_col", Color.red);
 	            }

@@ -16,7 +16,7 @@ public class HandGrenade : Charge
         base.Awake();
     }
 
-    public override void Set(Vector3 position, Vector3 direction, Gun gun, GamePlayer owner, GunPrefabInfo info)
+    public override void Set(Vector3 position, Vector3 direction, Gun gun, BasePlayer owner, GunPrefabInfo info)
     {
         base.Set(position, direction, gun, owner, info);
 

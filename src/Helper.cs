@@ -27,7 +27,7 @@ public static class Helper
         return mask;
     }
 
-    public static bool IsOnLayer(GameObject obj, LayerEnum layer)
+    public static bool IsOnLayer(this GameObject obj, LayerEnum layer)
     {
         return obj.layer == (int)layer;
     }

@@ -142,7 +142,7 @@ public class InputControls : MonoBehaviour
 
         if (GearButtonManager.ArrowPosition.Contains(pos))
         {
-            if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.Default
+            if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.None
                 && GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.Practice2
                 && GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.OpenGears ) return;
 
@@ -158,10 +158,10 @@ public class InputControls : MonoBehaviour
             var b = list.FirstOrDefault(g => g.ScreenPosition.Contains(pos));
             if (b is GearButton)
             {
-                // During tutorial steps other than Default and Practice2 a gear tap goes through
+                // During tutorial steps other than None and Practice2 a gear tap goes through
                 // only when it matches that step: grenade in BuyGrenade, health in NeedHeal, ammo
                 // in BuyAmmo.
-                if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.Default
+                if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.None
                     && GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.Practice2)
                 {
                     if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.BuyGrenade || b.Gear.Key != "base_grenade")
@@ -177,7 +177,7 @@ public class InputControls : MonoBehaviour
                 }
 
                 if (WebClient.Instance.RequestInProgress) return;
-                if (MapGui.Instance.currentWindow != MapGui.WindowInGame.Game) return;
+                if (MapGui.Instance.currentWindow != MapGui.WindowInGame.None) return;
 
                 if (GearButtonManager.State == GearButtonsManager.StateEnum.Full)
                     b.ActionInFullState();

@@ -39,7 +39,7 @@ public class Inventory
 
         foreach (var type in GUIPlus.GetEnumValues<EquipItem.SlotEnum>())
         {
-            if (type == EquipItem.SlotEnum.None)
+            if (type == EquipItem.SlotEnum.Weapon)
                 continue;
 
 			var defaultArmorPiece = string.Empty;

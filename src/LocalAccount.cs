@@ -81,7 +81,7 @@ class LocalAccount : AccountInfo
         CurrentGame.StopUseWeapon();
         CurrentGame.StopUseArmors();
 
-        if (GUIManager.Instance.Tutorial.State != TutorialState.No)
+        if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.None)
         {
             return;
         }

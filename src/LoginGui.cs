@@ -134,7 +134,7 @@ public class LoginGui : MonoBehaviour
 
 		if (GUIManager.Instance != null && GUIManager.Instance.message != null)
 		{
-			GUIManager.Instance.message.Hide(makeInactive: true);
+			GUIManager.Instance.message.Hide(instant: true);
 		}
 
 		Application.LoadLevel("char");

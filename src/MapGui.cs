@@ -85,7 +85,7 @@ public class MapGui : MonoBehaviour
             teamData.player = L._("team_blue");
             // In invite-team play, team kills are the sum of the listed players. Otherwise they
             // come from the TDM mode's own frag counters, which can differ from the player sum.
-            if (TeamInviteManager.Instance.State != TeamInviteManager.TeamState.None)
+            if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None)
                 teamData.kills = allyTeam.Sum(o => o.kills);
             else
                 teamData.kills = ((TdmMode)NpcManager.Instance.NpcMode).AllyTeamFrags;
@@ -99,7 +99,7 @@ public class MapGui : MonoBehaviour
 
             teamData = new SendInfoData();
             teamData.player = L._("team_red");
-            if (TeamInviteManager.Instance.State != TeamInviteManager.TeamState.None)
+            if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None)
                 teamData.kills = foesTeam.Sum(o => o.kills);
             else
                 teamData.kills = ((TdmMode)NpcManager.Instance.NpcMode).EnemyTeamFrags;
@@ -166,7 +166,7 @@ public class MapGui : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.End || GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Practice2)
+            if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.None || GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Practice2)
             {
                 // If another window or in-game panel is open, Escape closes it. Otherwise Escape
                 // asks for confirmation before leaving. Escape does nothing while the end-game
@@ -188,7 +188,7 @@ public class MapGui : MonoBehaviour
         // The timeout only applies outside invite-team play. After 10 seconds without reaching
         // Joined, PingError fires and the timer resets, so the error repeats every 10 seconds
         // while disconnected.
-        if (TeamInviteManager.Instance.State == TeamInviteManager.TeamState.None)
+        if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.None)
         {
             if (Client.Instance == null || Client.Instance.State != ClientState.Joined)
             {
@@ -521,7 +521,7 @@ public class MapGui : MonoBehaviour
         var btLeaveRect = new Rect(bgRect.xMax - btWidth - btPadding, sharePanelRect.center.y - btHeight / 2, btWidth, btHeight);
 
         // Sharing controls appear only after the tutorial is finished.
-        if(TutorialMain.Instance.State == TutorialMain.StateEnum.End)
+        if(TutorialMain.Instance.State == TutorialMain.StateEnum.None)
         {
             var labelStyle = new GUIStyle("normalized");
             GUI.Label(new Rect(sharePanelRect.x, sharePanelRect.y, descWidth, sharePanelRect.height), L._("viralka_connected"), labelStyle);
@@ -533,7 +533,7 @@ public class MapGui : MonoBehaviour
         {
             ButtonLeave();
             // The choice is persisted only when the player actually leaves with sharing on.
-            if (TutorialMain.Instance.State == TutorialMain.StateEnum.End && LocalAccount.Instance.AutoShareFacebook)
+            if (TutorialMain.Instance.State == TutorialMain.StateEnum.None && LocalAccount.Instance.AutoShareFacebook)
             {
                 PlayerPrefs.SetInt("AutoShareFacebook", 1);
                 PlayerPrefs.Save();

@@ -326,7 +326,7 @@ internal class NpcManager : MonoBehaviour
                     }
                     // Team balancing is skipped while a team invite is in progress. The target is
                     // 6 players split evenly.
-                    if (TeamInviteManager.Instance.State == TeamInviteManager.StateEnum.None && Client.Instance.CurrentGameType == GameTypeEnum.Team)
+                    if (TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.None && Client.Instance.CurrentGameType == GameTypeEnum.Team)
                     {
                         var curCount = Client.Instance.Players.Count;
                         var blueCount = Client.Instance.Players.Count(p => p.PlayerTeam == BasePlayer.TeamEnum.Blue);

@@ -187,7 +187,7 @@ public class Options
     {
         get
         {
-            return isservertest ? "http://test.game-server.example/" : "https://game-server.example";
+            return PlayerPrefs.GetString("WebServer", isservertest ? "http://test.game-server.example/" : "https://game-server.example");
         }
     }
 

@@ -21,6 +21,17 @@ public class PhotonChat : MonoBehaviour, IChatClientListener
 		TeamInfo = 5,
 	}
 
+	/// <summary>
+	/// Keys of a chat message Hashtable: the message type, the squad command, then its arguments.
+	/// </summary>
+	public enum FieldIdEnum
+	{
+		Type = 1,
+		Command = 2,
+		Field1 = 3,
+		Field2 = 4,
+	}
+
 	static PhotonChat instance;
 
 	ExitGames.Client.Photon.Chat.ChatClient chatClient;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Lite;
 using ExitGames.Client.Photon.LoadBalancing;
 using UnityEngine;

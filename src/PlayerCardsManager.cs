@@ -137,7 +137,7 @@ public class PlayerCardsManager : MonoBehaviour
         {
             return;
         }
-        if (player.Alive || Client.Instance.CurrentRoom.GameStatus == GameStatusEnum.Complete)
+        if (player.Alive || Client.Instance.CurrentRoom.GameStatus == GameRoom.GameStatusEnum.Stopped)
         {
             if (card.CurrentTextureName != head)
             {

@@ -1,3 +1,4 @@
+using Facebook;
 using UnityEngine;
 
 public class RewardInfo

@@ -66,7 +66,7 @@ public class RoomSettings
         }
         // Only a team leader may use the mission's fixed map; others always draw randomly from
         // maps matching their level.
-        if ( TeamInviteManager.Instance.State == TeamInviteManager.StateEnum.Leader )
+        if ( TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.Create )
         {
             if ( Mission.CurrentMap != null )
             {

@@ -7,6 +7,12 @@ public class ServerInfo : System.IDisposable
 	public string ip;
 	public Ping ping;
 	
+	public ServerInfo (string ip, Client.PhotonRegionEnum region)
+	{
+		this.ip = ip;
+		this.region = region;
+	}
+	
 	public override string ToString ()
 	{
 		return string.Format ("ServerInfo[region={0}, latency={1}, ip=`{2}`]", 

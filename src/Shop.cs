@@ -69,7 +69,7 @@ public class Shop : MonoBehaviour
         cash.currentTab = Cash.TabEnum.Sales;
         GUIManager.Instance.window = GUIManager.WindowEnum.MainMenu;
 
-        GUIManager.Instance.OpenRewardWindow(new ISliderItem[] { item }, L._("you_got_items"));
+        GUIManager.Instance.OpenRewardWindow(new ISliderItem[] { item }, L._("you_got_items"), null);
     }
 
     /// <summary>
@@ -408,7 +408,7 @@ public class Shop : MonoBehaviour
     /// Returns the cheapest pack of the requested currency that covers value, or the cheapest pack
     /// overall when none is large enough; null for any other currency, or when no pack exists.
     /// </summary>
-    public static ISliderItem GetOptimalCurrencyItem(CurrencyEnum currency, int value)
+    public static ISliderItem GetOptimalCurrencyItem(CurrencyEnum currency, int value = 0)
     {
         IEnumerable<IapCurrency> crs = null;
         if (currency == CurrencyEnum.Hard)

@@ -95,7 +95,7 @@ public class ShopButtonPlane : ButtonPlane
 
     protected override void LateUpdate()
     {
-        if (needShow())
+        if (NeedShow())
         {
             ScreenToWorld(Position(), transform);
             

@@ -363,7 +363,7 @@ public class VerticalSlider : Slider
                 if (item == ActiveItem)
                     GUI.DrawTexture(cardPos, Loader.GetTexture("Slider/active_slot"));
 
-                if (item is InventoryItem && GUIManager.Instance.Tutorial.State == TutorialState.No)
+                if (item is InventoryItem && GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.None)
                 {
                     var o = item as InventoryItem;
                     if (o.CurrencyType == CurrencyEnum.Hard)

@@ -158,7 +158,7 @@ public class SliderPanel
             return;
         }
 
-        if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Idle || GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Practice2)
+        if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.None || GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Practice2)
         {
             pressed = true;
             timePressed = Time.time;
@@ -180,7 +180,7 @@ public class SliderPanel
         if (!disabled && TouchHelper.Instance.IsSliding &&
             Vector2.Distance(TouchHelper.Instance.StartPos, TouchHelper.Instance.CurrentPos) > Screen.height * 0.1f && scrollPos.Contains(TouchHelper.Instance.StartPos))
         {
-            if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Idle || GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Practice2)
+            if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.None || GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Practice2)
             {
                 // Moving the finger one itemWidth moves one item. A rightward drag (positive x)
                 // goes to earlier items.

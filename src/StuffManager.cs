@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Xml;
-using L;
 using UnityEngine;
 using UniLinq;
 using System.Collections.Generic;
@@ -65,9 +64,9 @@ public class StuffManager
     {
         get
         {
-            if (privacyPolicy.ContainsKey(Localization.CurrentLanguage))
+            if (privacyPolicy.ContainsKey(L.Localization.CurrentLanguage))
             {
-                return privacyPolicy[Localization.CurrentLanguage];
+                return privacyPolicy[L.Localization.CurrentLanguage];
             }
             return privacyPolicy["english"];
         }
@@ -77,9 +76,9 @@ public class StuffManager
     {
         get
         {
-            if (termsOfUse.ContainsKey(Localization.CurrentLanguage))
+            if (termsOfUse.ContainsKey(L.Localization.CurrentLanguage))
             {
-                return termsOfUse[Localization.CurrentLanguage];
+                return termsOfUse[L.Localization.CurrentLanguage];
             }
             return termsOfUse["english"];
         }

@@ -99,7 +99,7 @@ public class TabPanel
                                 }
                                 // The highlight is drawn only on Repaint with the tutorial idle.
                                 // GetLastRect refers to the button just laid out.
-                                if (page.blink != null && page.blink.IsBlink && GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Idle && Event.current.type == EventType.Repaint)
+                                if (page.blink != null && page.blink.IsBlink && GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.None && Event.current.type == EventType.Repaint)
                                 {
                                         Rect r = GUILayoutUtility.GetLastRect();
                                         Graphics.DrawTexture(r, Loader.GetTexture("highlightbox"), GUIManager.Instance.BlinkMaterial);

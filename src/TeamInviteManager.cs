@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
 using UnityEngine;
+using FieldIdEnum = PhotonChat.FieldIdEnum;
 
 public class TeamInviteManager : MonoBehaviour
 {

@@ -333,7 +333,7 @@ public class TeamProfile : Window
             var ratingPassed = teamInfo.MinimumRating.Index <= WebClient.Instance.CharacterData.ProfileInfo.Rating.Index;
             // An invite to this team lifts the join-type restriction. The owner may always join,
             // and a player who already has a team never sees the button.
-            var allowedToJoin = (teamInfo.JoinType == TeamInfo.JoinTypeEnum.Open || TeamChatListener.Instance.TeamInvites.Any(o => o.Id == teamInfo.Id));
+            var allowedToJoin = (teamInfo.JoinType == TeamInfo.JoinTypeEnum.any || TeamChatListener.Instance.TeamInvites.Any(o => o.Id == teamInfo.Id));
             var ownedByMe = teamInfo.OwnerId == WebClient.Instance.CharacterData.ProfileInfo.Id;
             if (!this.selfTeam.Exist && ((ratingPassed && allowedToJoin) || ownedByMe))
             {

@@ -90,7 +90,7 @@ public class TrainingDoll : MonoBehaviour
                 r.StartRagdoll(true,false);
                 // Area and melee hits push outward from just below the hit point; other hits push
                 // along vector, scaled by 5.
-                if (type == Gun.MechEnum.Explode || type == Gun.MechEnum.Launcher || type == Gun.MechEnum.Melee)
+                if (type == Gun.MechEnum.HandGrenade || type == Gun.MechEnum.Launcher || type == Gun.MechEnum.Melee)
                 {
                     r.rigidbody.AddExplosionForce(500, vector - Vector3.up * 0.5f, 1);
                 }

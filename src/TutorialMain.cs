@@ -102,6 +102,20 @@ public class TutorialMain
         get { return State == StateEnum.Practice1; }
     }
 
+    public enum FullGoStateEnum
+    {
+        None,
+        Instruction2
+    }
+
+    /// <summary>
+    /// Hides the battle sticks during a scripted tutorial scene (except at Instruction2); no step
+    /// of this tutorial sets it.
+    /// </summary>
+    public bool GlobalHide { get; set; }
+
+    public FullGoStateEnum MovieFullGoStage { get; set; }
+
 
     public static TutorialMain Instance { get; set; }
 

@@ -1,5 +1,4 @@
 using System;
-using L;
 using UnityEngine;
 
 public class UsableItem : InventoryItem

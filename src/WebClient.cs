@@ -8,7 +8,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using UnityEngine;
-using L;
 
 internal class WebClient : MonoBehaviour
 {
@@ -18,6 +17,11 @@ internal class WebClient : MonoBehaviour
 	private static DateTime? prevGameDataSend;
 
 	public bool RequestInProgress;
+
+	/// <summary>
+	/// Ping target for each Client.PhotonRegionEnum, by index.
+	/// </summary>
+	public string[] Hosts { get { return Constants.serverHostsName; } }
 
 	public static WebClient Instance { get { return instance; } }
 	public CharacterData CharacterData { get; set; }
@@ -928,7 +932,7 @@ internal class WebClient : MonoBehaviour
 					// In a team match the Elo change is worked out locally from the team rating,
 					// and the server's elo_change is overwritten. An unknown enemy team is taken
 					// as 100 Elo below our own.
-					if(TeamInviteManager.Instance.State != TeamInviteManager.StateEnum.None)
+					if(TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None)
 					{
 						float enemyElo = TeamInviteManager.Instance.EnemyTeamElo;
 						if(TeamInviteManager.Instance.EnemyTeamId == 0)
@@ -964,7 +968,7 @@ internal class WebClient : MonoBehaviour
 						FunzayManager.Instance.SetPlayerLevel(lvl);
 					}
 					StuffManager.Instance.UpdateOnReciveAllData();
-					LocalAccount.Instance.SharingImageUrl = string.Format("{0}/api/get_combat_banner?combat_id={1}&language={2}", Options.WebServer, combatId, Localization.CurrentLanguage);
+					LocalAccount.Instance.SharingImageUrl = string.Format("{0}/api/get_combat_banner?combat_id={1}&language={2}", Options.WebServer, combatId, L.Localization.CurrentLanguage);
 
 					if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.Practice1End)
 					{
@@ -999,7 +1003,7 @@ internal class WebClient : MonoBehaviour
 				}));
 	}
 
-	public static IEnumerator SendReport(string nickname, string room, Action<bool> callback)
+	public static IEnumerator SendReport(string nickname, string room, Action<bool> callback = null)
 	{
 		WWWForm form = new WWWForm();
 		form.AddField("nickname", nickname);

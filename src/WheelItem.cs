@@ -1,4 +1,3 @@
-using L;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,0 +1,72 @@
+// The start: the engine player's part. Starts the game server stand-in, registers the scenes, loads
+// "login" and runs frames on a fixed step, reading commands one a line from stdin or a file:
+// screen | click <text or texture name> | type <text> | key <KeyCode> | wait <seconds> | quit
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+	static void Main(string[] args)
+	{
+		var server = new GameServer.Server();
+		server.Start();
+		PlayerPrefs.SetString("WebServer", server.Url);
+		RegisterScenes();
+		Application.LoadLevel("login");
+		Frames(1);
+
+		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		var lines = new BlockingCollection<string>();
+		new Thread(() => { string l; while ((l = input.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+
+		while (!PlayerLoop.QuitRequested)
+		{
+			string line;
+			if (lines.TryTake(out line)) Command(line.Trim());
+			else if (lines.IsCompleted) Application.Quit();
+			else Frames(1);
+		}
+		PlayerLoop.RunFrame();
+		server.Stop();
+	}
+
+	// Runs n frames, each at most as fast as the fixed step in real time.
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n && !PlayerLoop.QuitRequested; i++)
+		{
+			var watch = Stopwatch.StartNew();
+			PlayerLoop.RunFrame();
+			int left = (int)(PlayerLoop.FixedStep * 1000 - watch.ElapsedMilliseconds);
+			if (left > 0) Thread.Sleep(left);
+		}
+	}
+
+	static void Command(string line)
+	{
+		int sp = line.IndexOf(' ');
+		string cmd = sp < 0 ? line : line.Substring(0, sp), arg = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+		switch (cmd)
+		{
+			case "": break;
+			case "screen": Console.WriteLine(GUIScreen.Dump()); break;
+			case "click": if (!GUIScreen.Click(arg)) Console.WriteLine("no control: " + arg); Frames(2); break;
+			case "type": GUIScreen.Type(arg); Frames(2); break;
+			case "key": GUIScreen.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); Frames(2); break;
+			case "wait": Frames((int)Math.Ceiling(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) / PlayerLoop.FixedStep)); break;
+			case "quit": Application.Quit(); break;
+			default: Console.WriteLine("commands: screen, click <text>, type <text>, key <KeyCode>, wait <seconds>, quit"); break;
+		}
+	}
+
+	// ===== Scene registration (filled in by the lead) =====
+	// Each scene's build creates the objects that scene holds (camera, LoginGui and its Plane, ...).
+	static void RegisterScenes()
+	{
+		PlayerLoop.RegisterScene("login", () => { });
+	}
+}

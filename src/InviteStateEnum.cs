@@ -1,0 +1,7 @@
+/// <summary>
+/// State of a sent squad or team invite.
+/// </summary>
+public enum InviteStateEnum
+{
+    Wait
+}
