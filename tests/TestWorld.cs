@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in, the Photon loopback and the game's singletons are process-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts over for each test: empty PlayerPrefs, no objects, no Photon rooms, and the web server
+// stand-in (one per run) set as the game's web server.
+static class TestWorld
+{
+	static GameServer.Server server;
+
+	public static GameServer.Server Server { get { return server; } }
+
+	public static void Reset()
+	{
+		if (server == null)
+		{
+			server = new GameServer.Server();
+			server.Start();
+		}
+		PlayerLoop.Reset();
+		ExitGames.Client.Photon.LoopbackServer.Reset();
+		PlayerLoop.PrefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
+		PlayerPrefs.SetString("WebServer", server.Url);
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++) PlayerLoop.RunFrame();
+	}
+
+	// Runs frames until the condition holds; WWW answers arrive on other threads, so it waits a little.
+	public static bool RunUntil(Func<bool> done, float seconds = 10f)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done())
+		{
+			if (DateTime.UtcNow > end) return false;
+			PlayerLoop.RunFrame();
+			System.Threading.Thread.Sleep(2);
+		}
+		return true;
+	}
+}
