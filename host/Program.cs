@@ -12,10 +12,13 @@ static class Program
 {
 	static void Main(string[] args)
 	{
+		// The server stand-in keeps its accounts beside the preferences file between starts.
+		string serverData = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(PlayerLoop.PrefsPath)), "gameserver.json");
 		var server = new GameServer.Server();
+		server.Load(serverData);
 		server.Start();
 		PlayerPrefs.SetString("WebServer", server.Url);
-		RegisterScenes();
+		Scenes.Register();
 		Application.LoadLevel("login");
 		Frames(1);
 
@@ -32,6 +35,7 @@ static class Program
 		}
 		PlayerLoop.RunFrame();
 		server.Stop();
+		server.Save(serverData);
 	}
 
 	// Runs n frames, each at most as fast as the fixed step in real time.
@@ -61,12 +65,5 @@ static class Program
 			case "quit": Application.Quit(); break;
 			default: Console.WriteLine("commands: screen, click <text>, type <text>, key <KeyCode>, wait <seconds>, quit"); break;
 		}
-	}
-
-	// ===== Scene registration (filled in by the lead) =====
-	// Each scene's build creates the objects that scene holds (camera, LoginGui and its Plane, ...).
-	static void RegisterScenes()
-	{
-		PlayerLoop.RegisterScene("login", () => { });
 	}
 }

@@ -21,10 +21,24 @@ static class TestWorld
 			server = new GameServer.Server();
 			server.Start();
 		}
+		// Outputs built outside the tree (--artifacts-path) cannot find src/Resources upward: take it beside tests/.
+		if (PlayerLoop.ResourcesRoot == "") PlayerLoop.ResourcesRoot = Path.GetFullPath(Path.Combine(Here(), "..", "src", "Resources"));
 		PlayerLoop.Reset();
 		ExitGames.Client.Photon.LoopbackServer.Reset();
 		PlayerLoop.PrefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
 		PlayerPrefs.SetString("WebServer", server.Url);
+	}
+
+	static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") { return Path.GetDirectoryName(file); }
+
+	// A second start of the program on the same preferences file (saved as a quit saves them).
+	public static void Restart()
+	{
+		PlayerPrefs.Save();
+		string prefs = PlayerLoop.PrefsPath;
+		PlayerLoop.Reset();
+		ExitGames.Client.Photon.LoopbackServer.Reset();
+		PlayerLoop.PrefsPath = prefs;
 	}
 
 	public static void Frames(int n)

@@ -9,6 +9,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
@@ -68,6 +70,37 @@ namespace GameServer
 		public List<Team> Teams { get; } = new List<Team>();
 		/// <summary>While set, login answers 4.</summary>
 		public bool Maintenance { get; set; }
+
+		class Saved
+		{
+			public Dictionary<string, Account> Accounts { get; set; }
+			public List<Team> Teams { get; set; }
+		}
+
+		static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { IncludeFields = true, ReferenceHandler = ReferenceHandler.Preserve };
+
+		/// <summary>Writes the accounts and teams to a file, so that a later run (Load) goes on with them.</summary>
+		public void Save(string path)
+		{
+			lock (Accounts)
+				File.WriteAllText(path, JsonSerializer.Serialize(new Saved { Accounts = Accounts, Teams = Teams }, JsonOptions));
+		}
+
+		/// <summary>Reads what Save wrote, if the file exists.</summary>
+		public void Load(string path)
+		{
+			if (!File.Exists(path))
+				return;
+			Saved saved = JsonSerializer.Deserialize<Saved>(File.ReadAllText(path), JsonOptions);
+			lock (Accounts)
+			{
+				foreach (var pair in saved.Accounts)
+					Accounts[pair.Key] = pair.Value;
+				Teams.AddRange(saved.Teams);
+				lastAccountId = Accounts.Values.Select(a => a.Id).DefaultIfEmpty().Max();
+				lastTeamId = Teams.Select(t => t.Id).DefaultIfEmpty().Max();
+			}
+		}
 
 		public void Start()
 		{

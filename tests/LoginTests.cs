@@ -1,0 +1,75 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The start as a user meets it: the login scene's registration screen, then char's main menu.
+public class LoginTests
+{
+	static GUIScreen.Control Find(string kind, string text)
+	{
+		return GUIScreen.Controls.FirstOrDefault(c => c.Kind == kind && c.Text == text);
+	}
+
+	static void Start()
+	{
+		Scenes.Register();
+		Application.LoadLevel("login");
+		TestWorld.Frames(1);
+	}
+
+	static void TypeName(string name)
+	{
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
+		GUIScreen.Type(name);
+		TestWorld.Frames(2);
+	}
+
+	static bool RegisterEnabled()
+	{
+		GUIScreen.Control button = Find("Button", "Register");
+		return button != null && button.Enabled;
+	}
+
+	[Fact]
+	public void RegisterIsEnabledOnlyForACheckedFreeName()
+	{
+		TestWorld.Reset();
+		lock (TestWorld.Server.Accounts)
+			TestWorld.Server.Accounts["other-device"] = new GameServer.Account { Id = 1000, Uid = "other-device", Nickname = "Taken" };
+		Start();
+
+		TypeName("ab");
+		TestWorld.Frames(10);
+		Assert.NotNull(Find("Button", "Register"));
+		Assert.False(RegisterEnabled());
+
+		TypeName("Taken");
+		Assert.True(TestWorld.RunUntil(() => Find("Label", "This name is already used") != null));
+		Assert.False(RegisterEnabled());
+
+		TypeName("Fresh One");
+		Assert.True(TestWorld.RunUntil(RegisterEnabled));
+		Assert.Null(Find("Label", "This name is already used"));
+	}
+
+	[Fact]
+	public void NewPlayerRegistersAndReachesTheMainMenuThenLogsStraightIn()
+	{
+		TestWorld.Reset();
+		Start();
+		TypeName("Newcomer");
+		Assert.True(TestWorld.RunUntil(RegisterEnabled));
+		Assert.True(GUIScreen.Click("Register"));
+		Assert.True(TestWorld.RunUntil(() => Find("Button", "Play") != null, 20f));
+		Assert.NotNull(Find("Button", "Armory"));
+		Assert.NotNull(Find("Label", "Newcomer"));
+		Assert.Equal("char", Application.loadedLevelName);
+
+		// A second start on the same preferences: no registration screen, straight to the menu.
+		TestWorld.Restart();
+		Start();
+		Assert.True(TestWorld.RunUntil(() => Find("Button", "Play") != null || Find("Button", "Register") != null, 20f));
+		Assert.Null(Find("Button", "Register"));
+		Assert.NotNull(Find("Label", "Newcomer"));
+	}
+}
