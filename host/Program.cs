@@ -1,6 +1,7 @@
 // The start: the engine player's part. Starts the game server stand-in, registers the scenes, loads
 // "login" and runs frames on a fixed step, reading commands one a line from stdin or a file:
-// screen | click <text or texture name> | type <text> | key <KeyCode> | wait <seconds> | quit
+// screen | click <text or texture name> | touch <x> <y> [seconds] | drag <x1> <y1> <x2> <y2> [seconds] | type <text> |
+// key <KeyCode> [seconds] | wait <seconds> | quit. A held touch or key lasts while the next commands run frames.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -60,10 +61,21 @@ static class Program
 			case "screen": Console.WriteLine(GUIScreen.Dump()); break;
 			case "click": if (!GUIScreen.Click(arg)) Console.WriteLine("no control: " + arg); Frames(2); break;
 			case "type": GUIScreen.Type(arg); Frames(2); break;
-			case "key": GUIScreen.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); Frames(2); break;
+			case "touch": float[] t = Numbers(arg, 3); GUIScreen.Touch(new Vector2(t[0], t[1]), null, t[2]); Frames(2); break;
+			case "drag": float[] d = Numbers(arg, 5); GUIScreen.Touch(new Vector2(d[0], d[1]), new Vector2(d[2], d[3]), d[4]); Frames(2); break;
+			case "key": string[] k = arg.Split(' '); GUIScreen.Key((KeyCode)Enum.Parse(typeof(KeyCode), k[0], true), k.Length > 1 ? Numbers(k[1], 1)[0] : 0); Frames(2); break;
 			case "wait": Frames((int)Math.Ceiling(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) / PlayerLoop.FixedStep)); break;
 			case "quit": Application.Quit(); break;
-			default: Console.WriteLine("commands: screen, click <text>, type <text>, key <KeyCode>, wait <seconds>, quit"); break;
+			default: Console.WriteLine("commands: screen, click <text>, touch <x> <y> [seconds], drag <x1> <y1> <x2> <y2> [seconds], type <text>, key <KeyCode> [seconds], wait <seconds>, quit"); break;
 		}
+	}
+
+	// The numbers of an argument, missing ones 0.
+	static float[] Numbers(string arg, int count)
+	{
+		string[] parts = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		var n = new float[count];
+		for (int i = 0; i < count && i < parts.Length; i++) n[i] = float.Parse(parts[i], System.Globalization.CultureInfo.InvariantCulture);
+		return n;
 	}
 }

@@ -66,11 +66,11 @@ public static class Scenes
 		hud.healthValue = Text("healthValue", ui);
 		hud.armorValue = Text("armorValue", ui);
 		hud.messageNoBullets = Text("messageNoBullets", ui);
-		hud.stickBaseMove = Make("stickBaseMove", ui);
-		hud.stickBaseShoot = Make("stickBaseShoot", ui);
-		hud.stickMove = Make("stickMove", ui);
-		hud.stickShoot = Make("stickShoot", ui);
-		hud.FonLeftTop = Make("FonLeftTop", ui);
+		hud.stickBaseMove = Bar("stickBaseMove", ui);
+		hud.stickBaseShoot = Bar("stickBaseShoot", ui);
+		hud.stickMove = Bar("stickMove", ui);
+		hud.stickShoot = Bar("stickShoot", ui);
+		hud.FonLeftTop = Bar("FonLeftTop", ui);
 		GameObject banner = Make("bannerSpree", ui);
 		hud.bannerSpree = banner.AddComponent<BattleBannerBehaviour>();
 		hud.bannerSpree.text = Text("text", banner.transform);
@@ -79,18 +79,18 @@ public static class Scenes
 
 		GameObject list = Make("ListPlayers", ui);
 		list.AddComponent<PlayerCardsManager>();
-		Make("ingame_arrow", list.transform);
+		Bar("ingame_arrow", list.transform);
 
 		GameObject gear = Make("GearButtons", ui);
 		gear.AddComponent<GearButtonsManager>();
-		Make("ingame_arrow", gear.transform);
+		Bar("ingame_arrow", gear.transform);
 		Transform bot = Make("botPanel", gear.transform).transform;
 		Text("text", Make("hard", bot).transform);
 		Text("text", Make("soft", bot).transform);
 
 		GameObject select = Make("WeaponSelect", ui);
 		select.AddComponent<WeaponSelectManager>();
-		foreach (string n in new[] { "l_arrow", "r_arrow", "schroll", "Quad" }) Make(n, select.transform);
+		foreach (string n in new[] { "l_arrow", "r_arrow", "schroll", "Quad" }) Bar(n, select.transform);
 		Text("text", select.transform);
 	}
 
@@ -104,6 +104,7 @@ public static class Scenes
 
 	static TextMesh Text(string name, Transform parent)
 	{
-		return Make(name, parent).AddComponent<TextMesh>();
+		GameObject go = Bar(name, parent);
+		return go.AddComponent<TextMesh>();
 	}
 }

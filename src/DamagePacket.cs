@@ -26,5 +26,5 @@ public class DamagePacket
 
     public bool IsHeadshot { get; set; }
 
-    public Vector3 Direction { get; set; }
+    public Vector2 Direction { get; set; }
 }

@@ -438,7 +438,7 @@ public class InputControls : MonoBehaviour
         if (Options.ControlType == Options.ControlTypeEnum.Advanced && isShoot)
             controller.ShootAction();
 
-        if (Options.ControlType == Options.ControlTypeEnum.Advanced || Options.ControlType == Options.ControlTypeEnum.Floating)
+        if (Options.ControlType == Options.ControlTypeEnum.Advanced || Options.ControlType == Options.ControlTypeEnum.Floating || Options.ControlType == Options.ControlTypeEnum.Standart)
         {
 
             // Aiming past the 0.05 dead zone with single-shot targeting turns on targeting only

@@ -64,9 +64,9 @@ public class RoomSettings
             props.Add( "C1", level.Value );
             props.Add( "EndTime", end.Ticks );
         }
-        // Only a team leader may use the mission's fixed map; others always draw randomly from
-        // maps matching their level.
-        if ( TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.Create )
+        // A mission's fixed map is always used (the join filter asks for it); a team leader without
+        // one draws from the mission's maps, others from all maps matching their level.
+        if ( TeamInviteManager.Instance.State == TeamInviteManager.ManagerStateEnum.Create || Mission.CurrentMap != null )
         {
             if ( Mission.CurrentMap != null )
             {

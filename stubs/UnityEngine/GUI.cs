@@ -116,6 +116,8 @@ namespace UnityEngine
 
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar)
 		{
+			// As the engine: the position stays within the content (a caller may set it far past the end to show the last line).
+			scrollPosition = new Vector2(Mathf.Clamp(scrollPosition.x, 0, Mathf.Max(0, viewRect.width - position.width)), Mathf.Clamp(scrollPosition.y, 0, Mathf.Max(0, viewRect.height - position.height)));
 			PushOffset(position.x - scrollPosition.x, position.y - scrollPosition.y);
 			return scrollPosition;
 		}

@@ -197,7 +197,7 @@ namespace UnityEngine
 			bool hasW, hasH;
 			var r = Place(g.horizontal ? g.flex : g.rect.width - g.pad.horizontal, g.horizontal ? g.rect.height - g.pad.vertical : g.flex, options, true, null, out hasW, out hasH);
 			Advance(r, !(g.horizontal ? hasW : hasH), g.horizontal ? r.height : r.width);
-			GUI.BeginScrollView(r, scrollPosition, new Rect(0, 0, r.width, r.height), horizontalScrollbar, verticalScrollbar);
+			scrollPosition = GUI.BeginScrollView(r, scrollPosition, new Rect(0, 0, r.width, r.height), horizontalScrollbar, verticalScrollbar);
 			Open(new Rect(0, 0, r.width, r.height), false, null, true);
 			return scrollPosition;
 		}

@@ -94,6 +94,12 @@ namespace UnityEngine
 			}
 			if (best == null)
 				return false;
+			// A tap on an image or label reaches the control drawn under it, as on the device.
+			if (!best.Clickable)
+			{
+				Touch(best.Rect.center);
+				return true;
+			}
 			Queue(best, best.Rect.center);
 			return true;
 		}
@@ -107,12 +113,12 @@ namespace UnityEngine
 			return want.Length > 0 && have.IndexOf(want, StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 
-		static void Queue(Control target, Vector2 point)
+		static void Queue(Control target, Vector2 point, Vector2? to = null, float seconds = 0)
 		{
 			queuedClick = target;
 			if (target != null && target.IsField && target.Enabled)
 				focus = target;
-			Input.Press(point);
+			Input.Press(point, to ?? point, (int)Math.Round(seconds / PlayerLoop.FixedStep));
 		}
 
 		// Into the focused (last clicked) text field, else the only / first one the last frame drew.
@@ -126,17 +132,19 @@ namespace UnityEngine
 			queuedText = text ?? string.Empty;
 		}
 
-		public static void Key(KeyCode key) { Input.Key(key); }
+		// Held for that many seconds of frames (one frame if 0); GetKeyDown on the first.
+		public static void Key(KeyCode key, float seconds = 0) { Input.Key(key, (int)Math.Round(seconds / PlayerLoop.FixedStep)); }
 
-		// A press at a screen point (top-left origin): the topmost enabled clickable control there reacts.
-		public static void Touch(Vector2 screenPoint)
+		// A press at a screen point (top-left origin): the topmost enabled clickable control there reacts. It is held
+		// for that many seconds of frames (lifted the next frame if 0) while it moves in a straight line to 'to'.
+		public static void Touch(Vector2 screenPoint, Vector2? to = null, float seconds = 0)
 		{
 			Control target = null;
 			foreach (var c in last)
 				if (c.Clickable && c.Enabled && screenPoint.x >= c.Rect.x && screenPoint.x < c.Rect.x + c.Rect.width
 					&& screenPoint.y >= c.Rect.y && screenPoint.y < c.Rect.y + c.Rect.height)
 					target = c;
-			Queue(target, screenPoint);
+			Queue(target, screenPoint, to, seconds);
 		}
 
 		internal static Control Add(string kind, Rect position, string text, Texture image, GUIStyle style)

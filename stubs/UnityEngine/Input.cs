@@ -1,5 +1,7 @@
 // Stands in for the engine's Input, Touch, TouchPhase, KeyCode and Screen: no device; the state of a frame comes
-// from what GUIScreen queued (Click/Touch press at a point for one frame and lift it the next; Key for one frame).
+// from what GUIScreen queued: a touch presses at a point (Began), is held for some frames while it moves in a
+// straight line to its end (Moved, over 10 frames at most; then Stationary) and lifts there (Ended); a key is held for some frames (GetKeyDown
+// on the first). The axes "Horizontal"/"Vertical" read the held arrow keys and A/D/W/S as the default input manager.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,43 +35,67 @@ namespace UnityEngine
 
 	public sealed class Input
 	{
-		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-		static int press;  // 2: pressed this frame, 1: lifted this frame, 0: up
+		// a held touch moves to its end over its first 10 frames (at most), then stays there
+		sealed class Held { public int Finger, Frame, Frames; public Vector2 From, To; public Vector2 At { get { return Vector2.Lerp(From, To, (float)Frame / (Frames < 10 ? Frames : 10)); } } }
+		static readonly List<Held> held = new List<Held>();
+		static readonly Dictionary<KeyCode, int> keys = new Dictionary<KeyCode, int>();  // frames left
+		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+		static Vector2 lastPoint;
 
-		// mouse and touch position, bottom-left origin as in the engine
-		public static Vector3 mousePosition { get; private set; }
+		// mouse and touch positions, bottom-left origin as in the engine
+		public static Vector3 mousePosition { get { Vector2 p = held.Count > 0 ? held[0].At : lastPoint; return new Vector3(p.x, Screen.height - p.y, 0); } }
 		public static Touch[] touches
 		{
 			get
 			{
-				if (press == 0)
-					return new Touch[0];
-				return new[] { new Touch(0, new Vector2(mousePosition.x, mousePosition.y), press == 2 ? TouchPhase.Began : TouchPhase.Ended) };
+				var list = new List<Touch>();
+				foreach (var h in held)
+					list.Add(new Touch(h.Finger, new Vector2(h.At.x, Screen.height - h.At.y), h.Frame == 0 ? TouchPhase.Began : h.Frame >= h.Frames ? TouchPhase.Ended
+						: h.From != h.To && h.Frame <= 10 ? TouchPhase.Moved : TouchPhase.Stationary));
+				return list.ToArray();
 			}
 		}
-		public static int touchCount { get { return press == 0 ? 0 : 1; } }
+		public static int touchCount { get { return held.Count; } }
 		public static Touch GetTouch(int index) { return touches[index]; }
-		public static bool GetMouseButton(int button) { return button == 0 && press == 2; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && press == 2; }
-		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
-		public static float GetAxis(string axisName) { return 0; }
+		public static bool GetMouseButton(int button) { return button == 0 && held.Count > 0 && held[0].Frame < held[0].Frames; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && held.Count > 0 && held[0].Frame == 0; }
+		public static bool GetKey(KeyCode key) { return keys.ContainsKey(key); }
+		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+		public static float GetAxis(string axisName)
+		{
+			if (axisName == "Horizontal")
+				return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1 : 0) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1 : 0);
+			if (axisName == "Vertical")
+				return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1 : 0) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1 : 0);
+			return 0;
+		}
 		public static string[] GetJoystickNames() { return new string[0]; }
 
-		// point in screen coordinates with the top-left origin, as GUI rects are
-		internal static void Press(Vector2 point)
+		// points in screen coordinates with the top-left origin, as GUI rects are; a new finger while others are held
+		internal static void Press(Vector2 point, Vector2 to, int frames)
 		{
-			mousePosition = new Vector3(point.x, Screen.height - point.y, 0);
-			press = 2;
+			int finger = 0;
+			while (held.Exists(h => h.Finger == finger))
+				finger++;
+			held.Add(new Held { Finger = finger, From = point, To = to, Frames = frames < 1 ? 1 : frames });
+			lastPoint = to;
 		}
 
-		internal static void Key(KeyCode key) { keys.Add(key); }
+		internal static void Key(KeyCode key, int frames)
+		{
+			keys[key] = frames < 1 ? 1 : frames;
+			down.Add(key);
+		}
 
 		internal static void NextFrame()
 		{
-			if (press > 0)
-				press--;
-			keys.Clear();
+			down.Clear();
+			foreach (var h in held)
+				h.Frame++;
+			held.RemoveAll(h => h.Frame > h.Frames);
+			foreach (var k in new List<KeyCode>(keys.Keys))
+				if (--keys[k] <= 0)
+					keys.Remove(k);
 		}
 	}
 }

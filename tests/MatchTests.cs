@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// A solo match as a user plays it: main menu, Play, a mission, Start; the map scene, the room, the
+// level, the avatars and bots; the end, the results sent to the server, Leave back to char.
+public class MatchTests
+{
+	static bool Shown(string kind, string text)
+	{
+		return GUIScreen.Controls.Any(c => c.Kind == kind && c.Text == text && c.Enabled);
+	}
+
+	static void Click(string what)
+	{
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Texture == what || c.Style == what))), what);
+		Assert.True(GUIScreen.Click(what), what);
+		TestWorld.Frames(2);
+	}
+
+	static void Start()
+	{
+		Scenes.Register();
+		Application.LoadLevel("login");
+		TestWorld.Frames(1);
+	}
+
+	[Fact]
+	public void SoloMatchRunsToItsEndPostsTheResultAndLeavesToChar()
+	{
+		TestWorld.Reset();
+		Start();
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
+		GUIScreen.Type("Veteran");
+		Assert.True(TestWorld.RunUntil(() => Shown("Button", "Register")));
+		Click("Register");
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == "Play"), 20f));
+
+		// Past the tutorial: the server's account says so, and the next start reads it.
+		GameServer.Account account;
+		lock (TestWorld.Server.Accounts)
+		{
+			account = TestWorld.Server.Accounts[WebClient.GetUID()];
+			account.TutorStage = (int)TutorialMain.StateEnum.CompleteTutorial;
+			account.Quests[0] = 1; // today's first daily quest: the solo one (else team deathmatch)
+		}
+		TestWorld.Restart();
+		Start();
+		// The free wheel spin opens by itself once per start; the home button closes it.
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Style == "burger_home"), 20f));
+		Click("burger_home");
+		Click("Play");
+		Click("icon_1"); // the daily solo mission's pin
+		Click("Start");
+		Click("No");
+
+		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "map" && Client.Instance.CurrentRoom != null
+			&& Client.Instance.CurrentRoom.GameStatus == GameRoom.GameStatusEnum.Started, 20f));
+		Assert.NotNull(GameObject.Find("Level"));
+		Assert.True(TestWorld.RunUntil(() => Client.Instance.Player.AttachedAvatar != null && Client.Instance.GamePlayers.Count > 1));
+		TestWorld.Frames(60);
+
+		// A round lasts three minutes (no server setting shortens it): the test moves this room's end to
+		// now, as the game's own code moves it in the tutorial's trial match.
+		typeof(GameRoom).GetProperty("EndTime").SetValue(Client.Instance.CurrentRoom, DateTime.UtcNow);
+		Assert.True(TestWorld.RunUntil(() => Shown("Button", "Leave") && account.Games == 1, 15f));
+		Assert.Contains(GUIScreen.Controls, c => c.Text == "Veteran");
+
+		// Back in char, which opens on the missions map after a match.
+		Click("Leave");
+		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && GUIScreen.Controls.Any(c => c.Texture == "world_map"), 20f));
+
+		// The client refuses a second result within 30 s of this one; a new process starts without it.
+		typeof(WebClient).GetField("prevGameDataSend", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+	}
+}
