@@ -70,8 +70,5 @@ public class MatchTests
 		// Back in char, which opens on the missions map after a match.
 		Click("Leave");
 		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && GUIScreen.Controls.Any(c => c.Texture == "world_map"), 20f));
-
-		// The client refuses a second result within 30 s of this one; a new process starts without it.
-		typeof(WebClient).GetField("prevGameDataSend", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 }

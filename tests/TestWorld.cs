@@ -27,6 +27,8 @@ static class TestWorld
 		ExitGames.Client.Photon.LoopbackServer.Reset();
 		PlayerLoop.PrefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
 		PlayerPrefs.SetString("WebServer", server.Url);
+		// The client refuses a match result within 30 s of the last one; a new process starts without it.
+		typeof(WebClient).GetField("prevGameDataSend", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 
 	static string Here([System.Runtime.CompilerServices.CallerFilePath] string file = "") { return Path.GetDirectoryName(file); }

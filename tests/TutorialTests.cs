@@ -1,35 +1,32 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+// The tutorial's first fight as a new player plays it, with held and dragged touches on the sticks and
+// gear buttons (the points of the tutorial's command sequence): walk, shoot, gears, grenade, heal, the
+// dummies; then back in char the shop step is offered.
 public class TutorialTests
 {
-	readonly ITestOutputHelper o;
-	public TutorialTests(ITestOutputHelper o) { this.o = o; }
-
 	static TutorialMain.StateEnum Stage { get { return GUIManager.Instance.Tutorial.State; } }
 
 	static void Click(string what)
 	{
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Texture == what || c.Style == what))), what);
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Style == what))), what);
 		Assert.True(GUIScreen.Click(what), what);
 		TestWorld.Frames(2);
 	}
 
-	void Show(int frames)
+	// A touch at (x, y) dragged to (toX, toY) and held for seconds (screen pixels, top-left origin); then
+	// frames until the touch is lifted and the tutorial is at the next stage.
+	static void Touch(float x, float y, float toX, float toY, float seconds, TutorialMain.StateEnum next)
 	{
-		for (int i = 0; i < frames; i++)
-		{
-			TestWorld.Frames(1);
-			if (i % 10 == 0) o.WriteLine(Stage + " " + (Soul.Instance == null ? "" : Soul.Instance.transform.position.ToString() + " a" + Client.Instance.Player.CurrentArmor.Value + " h" + Client.Instance.Player.CurrentHealth.Value + " max" + Client.Instance.Player.MaxArmor.Value + "/" + Client.Instance.Player.MaxHealth.Value
-				+ " shoot" + Soul.Instance.Shooting + " ammo" + Client.Instance.Player.CurrentGunInfo.ElapsedBullets + " dolls " + string.Join(",", UnityEngine.Object.FindObjectsOfType<TrainingDoll>().Select(d => d.name + d.transform.position + typeof(TrainingDoll).GetField("currentHp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(d))) + " av" + Client.Instance.Player.AttachedAvatar.transform.position + " gun" + (Client.Instance.Player.AttachedAvatar.gunPrefabInfo == null ? "-" : Client.Instance.Player.AttachedAvatar.gunPrefabInfo.transform.position.ToString()) + " sv" + Soul.Instance.ShootingVector + " bullets " + string.Join(",", UnityEngine.Object.FindObjectsOfType<Bullet>().Where(b => b.Visible).Select(b => b.transform.position.ToString()))));
-		}
+		GUIScreen.Touch(new Vector2(x, y), new Vector2(toX, toY), seconds);
+		Assert.True(TestWorld.RunUntil(() => Input.touchCount == 0 && Stage == next), next.ToString());
+		TestWorld.Frames(30);
 	}
 
 	[Fact]
-	public void FirstFightIsPlayedThroughWithTheSticks()
+	public void NewPlayerPassesTheFirstFightWithTheSticksAndGetsBackToChar()
 	{
 		TestWorld.Reset();
 		Scenes.Register();
@@ -39,47 +36,25 @@ public class TutorialTests
 		GUIScreen.Type("Learner");
 		Click("Register");
 		Click("Play");
-		GUIScreen.Touch(new Vector2(640, 360)); TestWorld.Frames(2);
-		GUIScreen.Touch(new Vector2(640, 360)); TestWorld.Frames(2);
+		Touch(640, 360, 640, 360, 0, TutorialMain.StateEnum.Lesson2);
+		Touch(640, 360, 640, 360, 0, TutorialMain.StateEnum.FirstPlay);
 		Click("Start");
 		Click("No");
-		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "map" && GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.MoveToWaypoint1, 20f));
-		foreach (var to in new[] { new Vector2(392, 504), new Vector2(392, 504), new Vector2(392, 504) })
-		{
-			var st = Stage;
-			GUIScreen.Touch(new Vector2(320, 504), to, 10);
-			Assert.True(TestWorld.RunUntil(() => Stage != st));
-			Show(30);
-		}
-		GUIScreen.Touch(new Vector2(960, 504), new Vector2(1032, 504), 10);
-		Show(100);
-		var g = PlayerInterface.inst.GearButtonManager;
-		o.WriteLine("gear arrow " + g.ArrowPosition);
-		foreach (var kv in g.Slots) foreach (var b in kv.Value) o.WriteLine(kv.Key + " " + b.Gear.Key + " " + b.ScreenPosition);
-		o.WriteLine("card arrow " + PlayerInterface.inst.PlayerCardManager.ArrowPosition);
-		o.WriteLine("weapon " + PlayerInterface.inst.WeaponManager.ScreenPosition);
-		foreach (var b in InputControls.buttons) o.WriteLine("button " + b.name + " " + b.Position() + " " + b.NeedShow());
-		Assert.True(TestWorld.RunUntil(() => Stage == TutorialMain.StateEnum.OpenGears));
-		TestWorld.Frames(20);
-		GUIScreen.Touch(new Vector2(1177, 288)); 
-		Show(20);
-		GUIScreen.Touch(new Vector2(1161, 202));
-		Show(40);
-		o.WriteLine(GUIScreen.Dump());
-		GUIScreen.Touch(new Vector2(960, 504), new Vector2(1032, 504), 1);
-		Show(150);
-		o.WriteLine(GUIScreen.Dump());
-		Assert.True(TestWorld.RunUntil(() => Stage == TutorialMain.StateEnum.NeedHeal));
-		TestWorld.Frames(30);
-		foreach (var kv in g.Slots) foreach (var b in kv.Value) o.WriteLine(kv.Key + " " + b.Gear.Key + " " + b.ScreenPosition + " " + g.State);
-		o.WriteLine(GUIScreen.Dump());
-		GUIScreen.Touch(new Vector2(1240, 360));
-		Assert.True(TestWorld.RunUntil(() => Stage == TutorialMain.StateEnum.Practice1));
-		for (Transform t = Client.Instance.Player.AttachedAvatar.gunPrefabInfo.transform; t != null; t = t.parent) o.WriteLine("chain " + t.name + " " + t.localPosition + " " + t.localScale + " " + t.localRotation + " " + t.position);
-		TestWorld.Frames(100);
-		GUIScreen.Touch(new Vector2(960, 504), new Vector2(1032, 504), 15);
-		Show(600);
-		o.WriteLine(GUIScreen.Dump());
-		o.WriteLine(GUIScreen.Dump());
+		Assert.True(TestWorld.RunUntil(() => Stage == TutorialMain.StateEnum.MoveToWaypoint1, 20f));
+
+		Touch(320, 504, 392, 504, 3, TutorialMain.StateEnum.MoveToWaypoint2);     // left stick to the right
+		Touch(320, 504, 392, 504, 3, TutorialMain.StateEnum.MoveToWaypoint3);
+		Touch(320, 504, 392, 504, 3, TutorialMain.StateEnum.Shoot1);
+		Touch(960, 504, 1032, 504, 3, TutorialMain.StateEnum.OpenGears);           // right stick to the right
+		Touch(1177, 288, 1177, 288, 0, TutorialMain.StateEnum.BuyGrenade);         // gear panel arrow
+		Touch(1161, 202, 1161, 202, 0, TutorialMain.StateEnum.GrenadeThrow);       // grenade
+		Touch(960, 504, 1032, 504, 0.5f, TutorialMain.StateEnum.NeedHeal);         // grenade stick, let go
+		Assert.True(Client.Instance.Player.CurrentHealth.Value < 100);
+		Touch(1240, 360, 1240, 360, 0, TutorialMain.StateEnum.Practice1);          // health pack
+		Assert.Equal(100, Client.Instance.Player.CurrentHealth.Value);
+		Touch(960, 504, 1032, 504, 10, TutorialMain.StateEnum.EndTutorial1);       // shoot the two dummies
+
+		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char"
+			&& GUIScreen.Controls.Any(c => c.Text == "Go to the shop" && c.Enabled), 20f));
 	}
 }
