@@ -10,13 +10,6 @@ public class LoginTests
 		return GUIScreen.Controls.FirstOrDefault(c => c.Kind == kind && c.Text == text);
 	}
 
-	static void Start()
-	{
-		Scenes.Register();
-		Application.LoadLevel("login");
-		TestWorld.Frames(1);
-	}
-
 	static void TypeName(string name)
 	{
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
@@ -36,7 +29,7 @@ public class LoginTests
 		TestWorld.Reset();
 		lock (TestWorld.Server.Accounts)
 			TestWorld.Server.Accounts["other-device"] = new GameServer.Account { Id = 1000, Uid = "other-device", Nickname = "Taken" };
-		Start();
+		TestWorld.StartGame();
 
 		TypeName("ab");
 		TestWorld.Frames(10);
@@ -56,7 +49,7 @@ public class LoginTests
 	public void NewPlayerRegistersAndReachesTheMainMenuThenLogsStraightIn()
 	{
 		TestWorld.Reset();
-		Start();
+		TestWorld.StartGame();
 		TypeName("Newcomer");
 		Assert.True(TestWorld.RunUntil(RegisterEnabled));
 		Assert.True(GUIScreen.Click("Register"));
@@ -67,7 +60,7 @@ public class LoginTests
 
 		// A second start on the same preferences: no registration screen, straight to the menu.
 		TestWorld.Restart();
-		Start();
+		TestWorld.StartGame();
 		Assert.True(TestWorld.RunUntil(() => Find("Button", "Play") != null || Find("Button", "Register") != null, 20f));
 		Assert.Null(Find("Button", "Register"));
 		Assert.NotNull(Find("Label", "Newcomer"));

@@ -12,29 +12,15 @@ public class MatchTests
 		return GUIScreen.Controls.Any(c => c.Kind == kind && c.Text == text && c.Enabled);
 	}
 
-	static void Click(string what)
-	{
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Texture == what || c.Style == what))), what);
-		Assert.True(GUIScreen.Click(what), what);
-		TestWorld.Frames(2);
-	}
-
-	static void Start()
-	{
-		Scenes.Register();
-		Application.LoadLevel("login");
-		TestWorld.Frames(1);
-	}
-
 	[Fact]
 	public void SoloMatchRunsToItsEndPostsTheResultAndLeavesToChar()
 	{
 		TestWorld.Reset();
-		Start();
+		TestWorld.StartGame();
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
 		GUIScreen.Type("Veteran");
 		Assert.True(TestWorld.RunUntil(() => Shown("Button", "Register")));
-		Click("Register");
+		TestWorld.Click("Register");
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == "Play"), 20f));
 
 		// Past the tutorial: the server's account says so, and the next start reads it.
@@ -46,14 +32,14 @@ public class MatchTests
 			account.Quests[0] = 1; // today's first daily quest: the solo one (else team deathmatch)
 		}
 		TestWorld.Restart();
-		Start();
+		TestWorld.StartGame();
 		// The free wheel spin opens by itself once per start; the home button closes it.
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Style == "burger_home"), 20f));
-		Click("burger_home");
-		Click("Play");
-		Click("icon_1"); // the daily solo mission's pin
-		Click("Start");
-		Click("No");
+		TestWorld.Click("burger_home");
+		TestWorld.Click("Play");
+		TestWorld.Click("icon_1"); // the daily solo mission's pin
+		TestWorld.Click("Start");
+		TestWorld.Click("No");
 
 		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "map" && Client.Instance.CurrentRoom != null
 			&& Client.Instance.CurrentRoom.GameStatus == GameRoom.GameStatusEnum.Started, 20f));
@@ -68,7 +54,7 @@ public class MatchTests
 		Assert.Contains(GUIScreen.Controls, c => c.Text == "Veteran");
 
 		// Back in char, which opens on the missions map after a match.
-		Click("Leave");
-		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && GUIScreen.Controls.Any(c => c.Texture == "world_map"), 20f));
+		TestWorld.Click("Leave");
+		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && GUIManager.Instance.window == GUIManager.WindowEnum.Missions, 20f));
 	}
 }

@@ -11,13 +11,6 @@ public class MenuTests
 		return GUIScreen.Controls.FirstOrDefault(c => c.Text == text && (kind == null || c.Kind == kind));
 	}
 
-	static void Click(string what)
-	{
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Texture == what || c.Style == what))), what);
-		Assert.True(GUIScreen.Click(what), what);
-		TestWorld.Frames(3);
-	}
-
 	// The control's own button under a text another control shares (tabs and buttons of the same name).
 	static void Press(string text)
 	{
@@ -61,14 +54,14 @@ public class MenuTests
 	public void AWeaponEquippedInTheArmoryStaysEquippedAfterARestart()
 	{
 		Start(a => a.Weapons.Add("rifle_premium_1"));
-		Click("Armory");
-		Click("rifle_premium_1");
-		Click("Equip");
+		TestWorld.Click("Armory");
+		TestWorld.Click("rifle_premium_1");
+		TestWorld.Click("Equip");
 		Assert.True(TestWorld.RunUntil(() => Find("Equipped") != null));
 
 		TestWorld.Restart();
 		Login();
-		Click("Armory");
+		TestWorld.Click("Armory");
 		Assert.NotNull(Find("Elite Rifle"));
 		Assert.NotNull(Find("Equipped"));
 	}
@@ -77,18 +70,18 @@ public class MenuTests
 	public void BuyingInTheArmoryChargesTheShownBalanceOrLeadsToTheCashShop()
 	{
 		GameServer.Account account = Start(a => a.Hard = 40);
-		Click("Armory");
-		Click("rifle_premium_1");
-		Click("Buy");
+		TestWorld.Click("Armory");
+		TestWorld.Click("rifle_premium_1");
+		TestWorld.Click("Buy");
 		Assert.True(TestWorld.RunUntil(() => Find("Equipped") != null && Shown("Gold") == "10"));
 		Assert.Equal(10, account.Hard);
 
-		Click("Armour");
-		Click("body1");
-		Click("body_premium_1");
-		Click("Buy");
+		TestWorld.Click("Armour");
+		TestWorld.Click("body1");
+		TestWorld.Click("body_premium_1");
+		TestWorld.Click("Buy");
 		Assert.NotNull(Find("Not enough gold"));
-		Click("Shop");
+		TestWorld.Click("Shop");
 		Assert.True(Find("Gold", "Toggle").On);
 		Assert.NotNull(Find("Handful of gold"));
 		Assert.Equal("10", Shown("Gold"));
@@ -99,8 +92,8 @@ public class MenuTests
 	public void APaidMissionRerollTakesItsPrice()
 	{
 		GameServer.Account account = Start();
-		Click("Play");
-		Click("New missions for 5");
+		TestWorld.Click("Play");
+		TestWorld.Click("New missions for 5");
 		Assert.True(TestWorld.RunUntil(() => account.Quests.Count == 3 && Shown("Gold") == "45"));
 		Assert.Equal(45, account.Hard);
 	}
@@ -112,28 +105,28 @@ public class MenuTests
 		string taken = Session.NewName(), free = Session.NewName();
 		lock (TestWorld.Server.Accounts)
 			TestWorld.Server.Teams.Add(new GameServer.Team { Id = 1000 + TestWorld.Server.Teams.Count, Name = taken });
-		Click("burger");
-		Click("Team");
-		Click("Create team");
-		Click("Team name");
+		TestWorld.Click("burger");
+		TestWorld.Click("Team");
+		TestWorld.Click("Create team");
+		TestWorld.Click("Team name");
 		GUIScreen.Type(taken);
 		TestWorld.Frames(2);
 		Press("Create team");
-		Click("burger");
-		Click("Team");
-		Click("Create team");
+		TestWorld.Click("burger");
+		TestWorld.Click("Team");
+		TestWorld.Click("Create team");
 		Assert.True(TestWorld.RunUntil(() => Find("This team name is already used") != null));
 		Assert.Null(account.Team);
 
-		Click(taken);
+		TestWorld.Click(taken);
 		GUIScreen.Type(free);
 		TestWorld.Frames(2);
 		Press("Create team");
 		Assert.True(TestWorld.RunUntil(() => account.Team != null));
 		Assert.Equal(free, account.Team.Name);
 
-		Click("burger");
-		Click("Team");
+		TestWorld.Click("burger");
+		TestWorld.Click("Team");
 		Assert.True(TestWorld.RunUntil(() => Find(free) != null && Find("My team") != null));
 	}
 
@@ -142,10 +135,10 @@ public class MenuTests
 	{
 		GameServer.Account account = Start(a => a.WheelNext = DateTime.UtcNow);
 		Assert.True(TestWorld.RunUntil(() => Find("Spin") != null));
-		Click("Spin");
+		TestWorld.Click("Spin");
 		Assert.True(TestWorld.RunUntil(() => Find("Take the reward") != null));
-		Click("Take the reward");
-		Click("Take");
+		TestWorld.Click("Take the reward");
+		TestWorld.Click("Take");
 		Assert.True(account.WheelNext > DateTime.UtcNow.AddHours(23));
 		Assert.True(TestWorld.RunUntil(() => Find("Spin") == null && GUIScreen.Controls.Any(c => c.Text != null && c.Text.StartsWith("Free spin in:"))));
 		CharacterData data = WebClient.Instance.CharacterData;
@@ -157,11 +150,11 @@ public class MenuTests
 	public void AChatMessageAppearsInTheGlobalChat()
 	{
 		Start();
-		Click("burger");
-		Click("Chat");
+		TestWorld.Click("burger");
+		TestWorld.Click("Chat");
 		GUIScreen.Type("Hello there");
 		TestWorld.Frames(2);
-		Click("Send");
+		TestWorld.Click("Send");
 		Assert.True(TestWorld.RunUntil(() => Find("Hello there", "Label") != null));
 	}
 }

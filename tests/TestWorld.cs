@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +42,22 @@ static class TestWorld
 		PlayerLoop.Reset();
 		ExitGames.Client.Photon.LoopbackServer.Reset();
 		PlayerLoop.PrefsPath = prefs;
+	}
+
+	// The program's start: the scenes, then the first one.
+	public static void StartGame()
+	{
+		Scenes.Register();
+		Application.LoadLevel("login");
+		Frames(1);
+	}
+
+	// Waits for an enabled control of that text, texture or style, clicks it, and runs the frames it reacts in.
+	public static void Click(string what)
+	{
+		Assert.True(RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Texture == what || c.Style == what))), what);
+		Assert.True(GUIScreen.Click(what), what);
+		Frames(2);
 	}
 
 	public static void Frames(int n)

@@ -9,13 +9,6 @@ public class TutorialTests
 {
 	static TutorialMain.StateEnum Stage { get { return GUIManager.Instance.Tutorial.State; } }
 
-	static void Click(string what)
-	{
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Style == what))), what);
-		Assert.True(GUIScreen.Click(what), what);
-		TestWorld.Frames(2);
-	}
-
 	// A touch at (x, y) dragged to (toX, toY) and held for seconds (screen pixels, top-left origin); then
 	// frames until the touch is lifted and the tutorial is at the next stage.
 	static void Touch(float x, float y, float toX, float toY, float seconds, TutorialMain.StateEnum next)
@@ -29,17 +22,15 @@ public class TutorialTests
 	public void NewPlayerPassesTheFirstFightWithTheSticksAndGetsBackToChar()
 	{
 		TestWorld.Reset();
-		Scenes.Register();
-		Application.LoadLevel("login");
-		TestWorld.Frames(1);
+		TestWorld.StartGame();
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
 		GUIScreen.Type("Learner");
-		Click("Register");
-		Click("Play");
+		TestWorld.Click("Register");
+		TestWorld.Click("Play");
 		Touch(640, 360, 640, 360, 0, TutorialMain.StateEnum.Lesson2);
 		Touch(640, 360, 640, 360, 0, TutorialMain.StateEnum.FirstPlay);
-		Click("Start");
-		Click("No");
+		TestWorld.Click("Start");
+		TestWorld.Click("No");
 		Assert.True(TestWorld.RunUntil(() => Stage == TutorialMain.StateEnum.MoveToWaypoint1, 20f));
 
 		Touch(320, 504, 392, 504, 3, TutorialMain.StateEnum.MoveToWaypoint2);     // left stick to the right
