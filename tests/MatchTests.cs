@@ -53,8 +53,8 @@ public class MatchTests
 		Assert.True(TestWorld.RunUntil(() => Shown("Button", "Leave") && account.Games == 1, 15f));
 		Assert.Contains(GUIScreen.Controls, c => c.Text == "Veteran");
 
-		// Back in char, which opens on the missions map after a match.
+		// Back in char, connected to the lobby again.
 		TestWorld.Click("Leave");
-		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && GUIManager.Instance.window == GUIManager.WindowEnum.Missions, 20f));
+		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && CharScene.Instance != null && Client.Instance.State == ExitGames.Client.Photon.LoadBalancing.ClientState.JoinedLobby, 20f));
 	}
 }
