@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Facebook.MiniJSON;
 
 /// <summary>
 /// The game's wrapper around the Facebook SDK: login state, friends, invites, sharing and app events.
@@ -64,9 +65,37 @@ public class FacebookPlugin
             Debug.Log("FB login cancelled");
             return;
         }
+        Attach(FB.UserId);
+        FB.API("/me/friends", OnFriendsLoaded);
         if (OnLoginAction != null)
             OnLoginAction();
         OnLoginAction = null;
+    }
+
+    /// <summary>
+    /// The server pays social_attach_reward when it attaches the account's first id; the client
+    /// shows the same reward at once and drops the connect mission.
+    /// </summary>
+    private void Attach(string id)
+    {
+        CharacterData data = WebClient.Instance.CharacterData;
+        if (string.IsNullOrEmpty(data.ProfileInfo.FacebookId))
+        {
+            data.Currency[CurrencyEnum.Hard] += Constants.SocialAttachReward;
+            MissionManager.Instance.rewardHardToShow = Constants.SocialAttachReward;
+            MissionManager.Instance.RemoveFBMission();
+        }
+        data.ProfileInfo.FacebookId = id;
+        WebClient.AttachFacebook(id);
+    }
+
+    private void OnFriendsLoaded(FBResult result)
+    {
+        Friends.Clear();
+        foreach (Dictionary<string, object> friend in (List<object>)((Dictionary<string, object>)Json.Deserialize(result.Text))["data"])
+            Friends.Add(new FBPlayerInfo { Id = (string)friend["id"] });
+        LocalAccount.Instance.Friends.Clear();
+        LocalAccount.Instance.GetFreiendsFromFB();
     }
 
     public void Logout()

@@ -6,7 +6,7 @@ using PelraRel;
 /// The game's wrapper around the Funzay overlay: player level, offers, support, and whether the
 /// overlay is on screen.
 /// </summary>
-public class FunzayManager : MonoBehaviour, IFzObserver
+public class FunzayManager : MonoBehaviour, IFzObserver, IFzProvider
 {
     public static FunzayManager Instance;
 
@@ -70,6 +70,30 @@ public class FunzayManager : MonoBehaviour, IFzObserver
     public void executeCommand(string command, List<object> args)
     {
         Debug.Log("Funzay command " + command);
+    }
+
+    #endregion
+
+    #region IFzProvider
+
+    public int getPlayerLevel()
+    {
+        return WebClient.Instance.CharacterData.Level;
+    }
+
+    public string getVersion()
+    {
+        return Constants.buildVersion.ToString();
+    }
+
+    public string getSupportId()
+    {
+        return WebClient.Instance.CharacterData.SupportId;
+    }
+
+    public string getSupportExtra()
+    {
+        return null;
     }
 
     #endregion

@@ -241,6 +241,9 @@ namespace GameServer
 				case "attach_facebook":
 					if (string.IsNullOrEmpty(f["id"]))
 						return Result(1);
+					// The connect mission's reward (setting social_attach_reward), paid for the account's first id.
+					if (a.FacebookId.Length == 0)
+						a.Hard += Int(Catalogue.Element("settings").Elements().FirstOrDefault(s => (string)s.Attribute("name") == "social_attach_reward"), "value");
 					a.FacebookId = f["id"];
 					return Result(0);
 			}

@@ -1,9 +1,12 @@
 // Stands in for the Funzay overlay SDK's core (PelraRel.Funzay, IFzObserver, IFzProvider, PelraRel.MiniJSON):
-// the overlay never shows and user data comes back empty.
+// the overlay is a text support screen with the provider's support id, closed by Close or Escape; offers never
+// show and user data comes back empty.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
+using UnityEngine;
 
 namespace PelraRel
 {
@@ -41,10 +44,42 @@ namespace PelraRel
         public static void SetNotificationsAllowed(bool allowed) { }
         public static void SetPushesAllowed(bool allowed) { }
         public static void SetPlayerInfo(int level, string name, int score) { }
-        public static void ShowFunzay() { }
+        public static void ShowFunzay()
+        {
+            IFzProvider provider = ObserverList.OfType<IFzProvider>().FirstOrDefault();
+            var go = new GameObject("Funzay");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            go.AddComponent<FunzayScreen>().supportId = provider != null ? provider.getSupportId() : string.Empty;
+            foreach (IFzObserver observer in ObserverList.ToArray()) observer.onShow();
+        }
         public static void RequestUserData() { }
         public static string GetUserData() { return string.Empty; }
         public static void SavePayment(string productId, string currencyCode, double price, string itemType, double amount) { }
+    }
+
+    // The overlay's support screen, drawn over the game: it takes the screen until Close or Escape.
+    public class FunzayScreen : MonoBehaviour
+    {
+        internal string supportId;
+
+        private void OnGUI()
+        {
+            GUI.Box(new Rect(0, 0, Screen.width, Screen.height), "Support");
+            GUI.Label(new Rect(Screen.width * 0.3f, Screen.height * 0.4f, Screen.width * 0.4f, Screen.height * 0.1f), "Your support id: " + supportId, GUI.skin.label);
+            if (GUI.Button(new Rect(Screen.width * 0.4f, Screen.height * 0.6f, Screen.width * 0.2f, Screen.height * 0.1f), "Close")) Close();
+        }
+
+        // After the game's Update, so the same Escape does not also go back in the game's menus.
+        private void LateUpdate()
+        {
+            if (Input.GetKeyDown(KeyCode.Escape)) Close();
+        }
+
+        private void Close()
+        {
+            Destroy(gameObject);
+            foreach (IFzObserver observer in Funzay.ObserverList.ToArray()) observer.onHide();
+        }
     }
 }
 
