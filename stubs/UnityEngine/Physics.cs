@@ -1,6 +1,7 @@
 // Stand-in for the engine's physics (Unity 4 API as the game calls it): colliders with world bounds
 // computed from their transforms, ray and sphere queries against them, and property-keeping
-// rigidbodies and joints. There is no simulation step.
+// rigidbodies and joints. There is no simulation step; trigger messages are sent each frame from
+// overlapping boxes.
 using System;
 using System.Collections.Generic;
 
@@ -45,7 +46,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled = true;
+		public bool enabled = true, isTrigger;
 
 		// The collider's box in its own space (center, size).
 		internal virtual void LocalBox(out Vector3 c, out Vector3 s) { c = Vector3.zero; s = Vector3.one; }
@@ -129,7 +130,7 @@ namespace UnityEngine
 				float best = float.NegativeInfinity;
 				foreach (Collider c in Physics.Active(-1))
 				{
-					if (c == this || c is CharacterController) continue;
+					if (c == this || c is CharacterController || c.isTrigger) continue;
 					Bounds o = c.bounds;
 					float top = o.center.y + o.size.y * 0.5f;
 					if (top <= bottom + 1e-4f && top >= bottom + motion.y - 1e-4f && Math.Abs(me.center.x - o.center.x) * 2f < me.size.x + o.size.x && Math.Abs(me.center.z - o.center.z) * 2f < me.size.z + o.size.z)
@@ -220,6 +221,35 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance) { return Raycast(origin, direction, out hitInfo, distance, DefaultRaycastLayers); }
 		public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask) { return RaycastAll(origin, direction, distance, layerMask).Length > 0; }
 		public static bool Raycast(Ray ray, float distance, int layerMask) { return Raycast(ray.origin, ray.direction, distance, layerMask); }
+
+		static HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+		// OnTriggerEnter/OnTriggerExit to both objects when a trigger's box starts or stops overlapping the
+		// box of another collider, one of the two moving (a rigidbody or a character controller).
+		internal static void Triggers()
+		{
+			var now = new HashSet<KeyValuePair<Collider, Collider>>();
+			var all = new List<Collider>(Active(-1));
+			foreach (Collider t in all)
+				if (t.isTrigger && t.gameObject.activeInHierarchy)
+					foreach (Collider c in all)
+					{
+						if (c.gameObject == t.gameObject || !c.gameObject.activeInHierarchy || (t.attached == null && c.attached == null && !(c is CharacterController))) continue;
+						Bounds a = t.bounds, b = c.bounds;
+						if (Math.Abs(a.center.x - b.center.x) * 2f < a.size.x + b.size.x && Math.Abs(a.center.y - b.center.y) * 2f < a.size.y + b.size.y && Math.Abs(a.center.z - b.center.z) * 2f < a.size.z + b.size.z)
+							now.Add(new KeyValuePair<Collider, Collider>(t, c));
+					}
+			foreach (var p in now) if (!touching.Contains(p)) { Send(p.Key, "OnTriggerEnter", p.Value); Send(p.Value, "OnTriggerEnter", p.Key); }
+			foreach (var p in touching) if (!now.Contains(p)) { Send(p.Key, "OnTriggerExit", p.Value); Send(p.Value, "OnTriggerExit", p.Key); }
+			touching = now;
+		}
+
+		static void Send(Collider to, string message, Collider other)
+		{
+			if (to.destroyed) return;
+			foreach (Component b in to.gameObject.components.ToArray())
+				if (b is MonoBehaviour && ((MonoBehaviour)b).isOn && !b.destroyed) ((MonoBehaviour)b).Send(message, other);
+		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
 		{

@@ -60,6 +60,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in Live)
 				if (b.isOn && !b.started && !b.destroyed) { b.started = true; b.Send("Start"); }
 			Each("FixedUpdate", true);
+			Physics.Triggers();
 			Coroutine.Run(1);
 			Each("Update", true);
 			Coroutine.Run(0);
