@@ -39,6 +39,8 @@ public class GameRoom : ExitGames.Client.Photon.LoadBalancing.Room
         private set { endTimeProp = value; }
     }
 
+    public List<ProjectorController> Projectors = new List<ProjectorController>();
+
     private DateTime endTimeProp;
     private GameObject levelGameObject;
     private GameStatusEnum stat;

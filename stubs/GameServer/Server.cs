@@ -68,6 +68,8 @@ namespace GameServer
 		/// <summary>Accounts by device UID (WebClient.GetUID()). Requests are answered under lock(Accounts).</summary>
 		public Dictionary<string, Account> Accounts { get; } = new Dictionary<string, Account>();
 		public List<Team> Teams { get; } = new List<Team>();
+		/// <summary>The logs post_log got ("session_id: data"), with a session or without.</summary>
+		public List<string> Logs { get; } = new List<string>();
 		/// <summary>While set, login answers 4.</summary>
 		public bool Maintenance { get; set; }
 
@@ -178,6 +180,10 @@ namespace GameServer
 						new XAttribute("last_login", Date(x.LastLogin)), new XAttribute("login", x.Uid), x.Nickname)));
 				case "transfer": return Transfer(f["from"], f["to"]);
 				case "get_combat_banner": return Result(combats.ContainsKey(Int(f["combat_id"])) ? 0 : 1);
+				case "post_log":
+					Logs.Add(f["session_id"] + ": " + f["data"]);
+					Console.Error.WriteLine("post_log from " + f["session_id"] + ": " + (f["data"] ?? string.Empty).Split('\n')[0]);
+					return Result(0);
 				case "iap": return Result(1, new XAttribute("message", "no store here: the purchase cannot be verified"));
 			}
 			if (a == null)
@@ -237,7 +243,6 @@ namespace GameServer
 					return Result(0, Accounts.Values.Where(x => x.FacebookId.Length > 0 && ids.Contains(x.FacebookId)).Select(Player));
 				case "abuse": return Result(0);
 				case "wheel": return Wheel(a, Int(f["mode"]));
-				case "post_log": return Result(0);
 				case "attach_facebook":
 					if (string.IsNullOrEmpty(f["id"]))
 						return Result(1);

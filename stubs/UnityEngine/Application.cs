@@ -1,4 +1,5 @@
-// Stand-in for the engine's PlayerPrefs (one file, PlayerLoop.PrefsPath), Application, SystemInfo and their enums.
+// Stand-in for the engine's PlayerPrefs (one file, PlayerLoop.PrefsPath), Application (with its log callback),
+// SystemInfo and their enums.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -85,6 +86,8 @@ namespace UnityEngine
 
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
+	public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
+
 	public enum SystemLanguage { English = 10, French = 14, German = 15, Italian = 21, Russian = 30, Spanish = 34 }
 
 	public sealed class Application
@@ -93,7 +96,6 @@ namespace UnityEngine
 		public static string loadedLevelName { get; internal set; } = "";
 		public static int loadedLevel { get; internal set; } = -1;
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static int targetFrameRate { get; set; }
@@ -102,6 +104,11 @@ namespace UnityEngine
 		public static void LoadLevel(string name) { pendingLevel = name; }
 		public static void Quit() { PlayerLoop.QuitRequested = true; }
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
+
+		// Debug's messages (and the exceptions the loop catches) go to the one registered handler.
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		internal static LogCallback logCallback;
+		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 	}
 
 	public sealed class SystemInfo

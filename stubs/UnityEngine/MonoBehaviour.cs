@@ -60,8 +60,6 @@ namespace UnityEngine
 			return methods[key] = m;
 		}
 
-		internal bool Has(string name) { return Find(GetType(), name) != null; }
-
 		internal void Send(string name, object arg = null)
 		{
 			MethodInfo m = Find(GetType(), name);
@@ -86,8 +84,6 @@ namespace UnityEngine
 			c.Step();
 			return c;
 		}
-
-		public void StopAllCoroutines() { Coroutine.StopAll(this); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

@@ -130,6 +130,7 @@ namespace UnityEngine
 			Application.pendingLevel = null;
 			Application.loadedLevelName = "";
 			Application.loadedLevel = -1;
+			Application.logCallback = null;
 			Time.time = Time.deltaTime = Time.realtimeSinceStartup = Time.levelLoadTime = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;

@@ -138,7 +138,6 @@ namespace UnityEngine
 		Texture2D() : this(1, 1) { }
 		public Texture2D(int width, int height) { w = width; h = height; pixels = new Color[width * height]; }
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color; }
-		public Color GetPixel(int x, int y) { return pixels[Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)]; }
 		public void Apply() { }
 	}
 
