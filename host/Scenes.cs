@@ -1,5 +1,5 @@
-// The scenes of the start: the objects each one holds that the code finds by name or needs wired
-// (ref/jobs.md 1.3); everything else the code creates itself.
+// The scenes of the start: the objects each one holds that the code finds by name or needs wired;
+// everything else the code creates itself.
 using System;
 using UnityEngine;
 

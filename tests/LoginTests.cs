@@ -65,4 +65,24 @@ public class LoginTests
 		Assert.Null(Find("Button", "Register"));
 		Assert.NotNull(Find("Label", "Newcomer"));
 	}
+
+	// The login's debug tools (test-server mode): the round toggle shortens a match to 30 s, and
+	// "delete account" removes the account from the server and goes back to registration.
+	[Fact]
+	public void TheDebugToolsShortenTheRoundAndDeleteTheAccount()
+	{
+		TestWorld.Reset();
+		PlayerPrefs.SetInt("isServerTest", 1);
+		string uid = WebClient.GetUID();
+		lock (TestWorld.Server.Accounts)
+			TestWorld.Server.Accounts[uid] = new GameServer.Account { Id = 800, Uid = uid, Nickname = "Doomed", TutorStage = 303 };
+		TestWorld.StartGame();
+
+		TestWorld.Click("normal round");
+		Assert.Contains(GUIScreen.Controls, c => c.Text == "short round");
+		Assert.Equal(30, Constants.LevelDuration);
+		TestWorld.Click("delete account");
+		Assert.True(TestWorld.RunUntil(() => Find("Button", "Register") != null, 20f));
+		Assert.False(TestWorld.Server.Accounts.ContainsKey(uid));
+	}
 }

@@ -57,4 +57,23 @@ public class MatchTests
 		TestWorld.Click("Leave");
 		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && CharScene.Instance != null && Client.Instance.State == ExitGames.Client.Photon.LoadBalancing.ClientState.JoinedLobby, 20f));
 	}
+
+	[Fact]
+	public void AWonMatchsResultsAddTheWinRewardOnClientAndServer()
+	{
+		CharacterData data = Session.EnterChar();
+		Client.Init(Client.PhotonRegionEnum.Europe, "app", "18");
+		int soft = data.Currency[CurrencyEnum.Soft], exp = data.Exp;
+		Mission solo = StuffManager.Instance.Missions.First(m => m.Type == MissionEnum.Solo);
+		SendInfoData me = new SendInfoData { player = data.Name, kills = 3, reports = new System.Collections.Generic.List<int>() };
+		SendInfoData bot = new SendInfoData { player = "bot", isBot = true, reports = new System.Collections.Generic.List<int>() };
+
+		WebClient.SendStatistics("room1", true, true, false, solo.Id, me, new[] { bot }, new SendInfoData[0]);
+		Assert.True(TestWorld.RunUntil(() => data.Currency[CurrencyEnum.Soft] != soft));
+
+		Assert.Equal(soft + 100, data.Currency[CurrencyEnum.Soft]); // win_reward_soft of the server's settings
+		Assert.Equal(exp + 100, data.Exp);
+		Assert.True(Session.RequestData());
+		Assert.Equal(soft + 100, WebClient.Instance.CharacterData.Currency[CurrencyEnum.Soft]);
+	}
 }

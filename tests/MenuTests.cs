@@ -157,4 +157,99 @@ public class MenuTests
 		TestWorld.Click("Send");
 		Assert.True(TestWorld.RunUntil(() => Find("Hello there", "Label") != null));
 	}
+
+	[Fact]
+	public void ACashShopSaleChargesItsGoldAndGivesItsContents()
+	{
+		GameServer.Account account = Start();
+		TestWorld.Click("cash_button");
+		Assert.True(Find("Sales", "Toggle").On);
+		TestWorld.Click("Buy"); // the starter pack: 40 gold for a vest, ammo and 500 coins
+		Assert.True(TestWorld.RunUntil(() => Shown("Gold") == "10" && Shown("Coins") == "1000"));
+		Assert.Equal(10, account.Hard);
+		Assert.Contains("body_premium_1", account.Armors);
+		Assert.Equal(3, account.Gears["premium_ammo"]);
+	}
+
+	[Fact]
+	public void PremiumDaysFromTheCashShopMakeAPremiumAccount()
+	{
+		GameServer.Account account = Start();
+		TestWorld.Click("cash_button");
+		TestWorld.Click("Premium");
+		TestWorld.Click("Buy"); // the first: one day for 10 gold
+		Assert.True(TestWorld.RunUntil(() => Find("Premium: 1 days") != null && Shown("Gold") == "40"));
+		Assert.Equal(40, account.Hard);
+		Assert.True(account.PremiumUntil > DateTime.UtcNow.AddHours(23));
+	}
+
+	// The store answers unpaid; even a receipt it called paid grants nothing unless the game server verifies it.
+	[Fact]
+	public void AnInAppPurchaseEndsUnpaidWithNothingGranted()
+	{
+		CharacterData data = Session.NewPlayer();
+		int hard = data.Currency[CurrencyEnum.Hard];
+		IapInfo pack = StuffManager.Instance.Iaps.First(i => i is IapCurrency);
+		bool granted = false;
+
+		IAPManager.Instance.PurchaseItem(pack, true, () => granted = true);
+		TestWorld.Frames(5);
+		Assert.False(IAPManager.Instance.isWaitResult);
+		IAP.PayNextPurchaseForTest("receipt", "signature");
+		IAPManager.Instance.PurchaseItem(pack, true, () => granted = true);
+		TestWorld.RunUntil(() => false, 1f); // the server's refusal (its error box needs the char scene's GUIManager)
+
+		Assert.False(granted);
+		Assert.True(Session.RequestData());
+		Assert.Equal(hard, WebClient.Instance.CharacterData.Currency[CurrencyEnum.Hard]);
+	}
+
+	[Fact]
+	public void TheProfileShowsOwnStatsAndALadderRowOpensAnotherPlayersCard()
+	{
+		Start(a =>
+		{
+			a.Games = 3;
+			a.Kills = 9;
+			lock (TestWorld.Server.Accounts)
+				TestWorld.Server.Accounts["rival"] = new GameServer.Account { Id = 900, Uid = "rival", Nickname = "Rival", Level = 5, Elo = 1010, Games = 7, Wins = 4, Kills = 33 };
+		});
+		TestWorld.Click("burger");
+		TestWorld.Click("Profile");
+		Assert.True(TestWorld.RunUntil(() => Find("Games") != null));
+		Assert.NotNull(Find("9")); // kills
+
+		TestWorld.Click("My league");
+		Assert.True(TestWorld.RunUntil(() => Find("[5] Rival") != null));
+		GUIScreen.Touch(Find("[5] Rival").Rect.center);
+		TestWorld.Frames(3);
+		TestWorld.Click("Profile");
+		Assert.True(TestWorld.RunUntil(() => Find("Level 5") != null && Find("57.1%") != null && Find("33") != null));
+	}
+
+	[Fact]
+	public void ThePrivacyPolicyAndTheTermsOpenFromTheSideMenu()
+	{
+		Start();
+		TestWorld.Click("burger");
+		TestWorld.Click("Privacy policy");
+		Assert.True(TestWorld.RunUntil(() => Find("Privacy policy", "Label") != null && Find("No other personal data is collected.") != null));
+		TestWorld.Frames(60); // the side menu slides shut first (Escape would close it)
+		GUIScreen.Key(KeyCode.Escape);
+		TestWorld.Frames(3);
+		TestWorld.Click("burger");
+		TestWorld.Click("Terms of use");
+		Assert.True(TestWorld.RunUntil(() => Find("Terms of use", "Label") != null && Find("Accounts that break these terms may be banned.") != null));
+	}
+
+	[Fact]
+	public void EscapeOnTheMainMenuAsksAndOkQuits()
+	{
+		Start();
+		GUIScreen.Key(KeyCode.Escape);
+		TestWorld.Frames(3);
+		Assert.NotNull(Find("Quit the game?"));
+		TestWorld.Click("OK");
+		Assert.True(PlayerLoop.QuitRequested);
+	}
 }

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -75,84 +77,77 @@ static class Session
 	}
 }
 
-// Issue 8: the client's own WebClient calls against the in-process game server stand-in.
+// The web client's rules every call rests on: the server's status and transport errors, and the game's
+// errors sent to the server's log.
 public class WebClientTests
 {
-	[Fact]
-	public void RegistrationRefusesATakenNameAndTakesAFreeOne()
+	static void Request(string url, out bool? success, out XmlNode result, out bool resultCalled)
 	{
-		string taken = Session.NewPlayer().Name;
-		Session.Start(); // another device
-
-		Assert.Equal(2, Session.CheckName(taken));
-		Assert.NotEqual(RequestStatusEnum.Ok, Session.Register(taken));
-		string free = Session.NewName();
-		Assert.Equal(0, Session.CheckName(free));
-		Assert.Equal(RequestStatusEnum.Ok, Session.Register(free));
+		bool? s = null;
+		XmlNode r = null;
+		bool called = false;
+		WebClient.Instance.StartCoroutine(WebClient.Request(false, url, null, ok => s = ok, node => { called = true; r = node; }));
+		Assert.True(TestWorld.RunUntil(() => s.HasValue));
+		success = s;
+		result = r;
+		resultCalled = called;
 	}
 
 	[Fact]
-	public void AnUnknownDeviceIsSentToRegistrationAndAKnownOneGetsItsAccount()
+	public void WebRequestsReportTheServersStatusAndTransportErrors()
 	{
-		Session.Start();
-		Assert.Equal(1, Session.Login());
-		string name = Session.NewName();
-		Session.Register(name);
+		TestWorld.Reset();
+		PluginManager.Init();
+		WebClient.session = string.Empty;
+		bool? success;
+		XmlNode result;
+		bool resultCalled;
 
-		Assert.Equal(0, Session.Login());
-		Assert.NotEqual(string.Empty, WebClient.session);
-		Assert.True(Session.RequestData());
-		Assert.Equal(name, WebClient.Instance.CharacterData.Name);
+		Request("/api/get_stuff", out success, out result, out resultCalled);
+		Assert.True(success.Value);
+		Request("/api/get_user_data", out success, out result, out resultCalled); // no session
+		Assert.False(success.Value);
+		Assert.Equal(9, result.GetAttrInt("status"));
+
+		WWW www = new WWW(Options.WebServer + "/api/check_nickname", new WWWForm());
+		Assert.True(TestWorld.RunUntil(() => www.isDone));
+		Assert.Equal((RequestStatusEnum)4, WebClient.ReadResult(www));
+
+		PlayerPrefs.SetString("WebServer", "http://127.0.0.1:1");
+		Request("/api/get_stuff", out success, out result, out resultCalled);
+		Assert.False(success.Value);
+		Assert.False(resultCalled);
+		www = new WWW(Options.WebServer + "/api/login", new WWWForm());
+		Assert.True(TestWorld.RunUntil(() => www.isDone));
+		Assert.Equal(RequestStatusEnum.ErrorInRequest, WebClient.ReadResult(www));
 	}
-}
 
-public class WebClientBuyTests
-{
-	static bool? Buy(InventoryItem item)
-	{
-		bool? result = null;
-		WebClient.BuyItem(item, ok => result = ok);
-		Assert.True(TestWorld.RunUntil(() => result.HasValue));
-		return result;
-	}
-
+	// A missing resource (the hangar, which CharScene instantiates) reaches the server's post_log.
 	[Fact]
-	public void BuyingChargesTheBalanceOnlyWhenItCovers()
+	public void AGameErrorReachesTheServersLog()
 	{
-		CharacterData data = Session.EnterChar();
-		int hard = data.Currency[CurrencyEnum.Hard];
-		Gun gun = StuffManager.Instance.GetGun("rifle_premium_1");
-		PremiumItem premium = StuffManager.Instance.Premiums.First(p => p.Key == "premium_3");
-
-		Assert.True(Buy(gun));
-		Assert.Equal(hard - gun.ActualPrice, data.Currency[CurrencyEnum.Hard]);
-		Assert.True(data.IsItemPurhcased(gun));
-		Assert.False(Buy(premium));
-		Assert.Equal(hard - gun.ActualPrice, data.Currency[CurrencyEnum.Hard]);
-
-		Assert.True(Session.RequestData());
-		Assert.Equal(hard - gun.ActualPrice, WebClient.Instance.CharacterData.Currency[CurrencyEnum.Hard]);
-	}
-}
-
-public class WebClientMatchTests
-{
-	[Fact]
-	public void AWonMatchsResultsAddTheWinRewardOnClientAndServer()
-	{
-		CharacterData data = Session.EnterChar();
-		Client.Init(Client.PhotonRegionEnum.Europe, "app", "18");
-		int soft = data.Currency[CurrencyEnum.Soft], exp = data.Exp;
-		Mission solo = StuffManager.Instance.Missions.First(m => m.Type == MissionEnum.Solo);
-		SendInfoData me = new SendInfoData { player = data.Name, kills = 3, reports = new System.Collections.Generic.List<int>() };
-		SendInfoData bot = new SendInfoData { player = "bot", isBot = true, reports = new System.Collections.Generic.List<int>() };
-
-		WebClient.SendStatistics("room1", true, true, false, solo.Id, me, new[] { bot }, new SendInfoData[0]);
-		Assert.True(TestWorld.RunUntil(() => data.Currency[CurrencyEnum.Soft] != soft));
-
-		Assert.Equal(soft + 100, data.Currency[CurrencyEnum.Soft]); // win_reward_soft of the server's settings
-		Assert.Equal(exp + 100, data.Exp);
-		Assert.True(Session.RequestData());
-		Assert.Equal(soft + 100, WebClient.Instance.CharacterData.Currency[CurrencyEnum.Soft]);
+		TestWorld.Reset();
+		string original = PlayerLoop.ResourcesRoot, copy = Path.Combine(Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
+		foreach (string f in Directory.GetFiles(original, "*", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(copy, Path.GetRelativePath(original, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		File.Delete(Path.Combine(copy, "char_fon", "standart_hangar.prefab"));
+		PlayerLoop.ResourcesRoot = copy;
+		try
+		{
+			string uid = WebClient.GetUID();
+			lock (TestWorld.Server.Accounts)
+				TestWorld.Server.Accounts[uid] = new GameServer.Account { Id = 700, Uid = uid, Nickname = Session.NewName(), TutorStage = 303 };
+			TestWorld.StartGame();
+			Assert.True(TestWorld.RunUntil(() => { lock (TestWorld.Server.Accounts) return TestWorld.Server.Logs.Any(l => l.StartsWith("700: ") && l.Contains("CharScene")); }, 20f));
+		}
+		finally
+		{
+			PlayerLoop.ResourcesRoot = original;
+			Directory.Delete(copy, true);
+		}
 	}
 }
