@@ -240,20 +240,22 @@ public class GameRoom : ExitGames.Client.Photon.LoadBalancing.Room
         Client.Instance.Player.reward.IsMatchWinner = isMissionCompleted;
         Client.Instance.Player.reward.isMissionComplete = isCompleted;
 
-        // Allies are players on team Blue, enemies are players on team Red. The local player is
-        // left out of both lists.
-        var allyPlayers = players.Where(o => o.team == BasePlayer.TeamEnum.Blue && o.player != Client.Instance.Player.Name);
-        var enemyPlayers = players.Where(o => o.team == BasePlayer.TeamEnum.Red && o.player != Client.Instance.Player.Name);
+        // Allies are players on the local player's team in team and zombie games (as CanHitBy has
+        // it), enemies all others. The local player is left out of both lists.
+        bool teams = Client.Instance.CurrentGameType != GameTypeEnum.Deathmatch;
+        var allyPlayers = players.Where(o => teams && o.team == Client.Instance.Player.PlayerTeam && o.player != Client.Instance.Player.Name);
+        var enemyPlayers = players.Where(o => !(teams && o.team == Client.Instance.Player.PlayerTeam) && o.player != Client.Instance.Player.Name);
         // Throws if the local player is not among the collected GamePlayers.
         var me2 = players.First(o => o.player == Client.Instance.Player.Name);
         me2.myTeam = WebClient.Instance.CharacterData.ProfileInfo.Team.Id;
         me2.enemyTeam = TeamInviteManager.Instance.EnemyTeamId;
         
-        WebClient.SendStatistics(GetHashedName(), Client.Instance.Player.reward.IsMatchWinner, Client.Instance.Player.IsMasterClient, isCompleted, MissionManager.Instance.ActiveMission.Mission.Id, me2, allyPlayers, enemyPlayers);
         Client.Instance.Player.reward.Calc(MissionManager.Instance.ActiveMission.Mission);
         Client.Instance.Player.UpdateUnlockedItems();
         Client.Instance.Player.Alive = false;
+        // EndGame stops the gun and armour timers that post_data reports, so it goes first.
         LocalAccount.Instance.EndGame(Client.Instance.Player.reward.IsMatchWinner, Client.Instance.Player.reward.IsNewLevel);
+        WebClient.SendStatistics(GetHashedName(), Client.Instance.Player.reward.IsMatchWinner, Client.Instance.Player.IsMasterClient, isCompleted, MissionManager.Instance.ActiveMission.Mission.Id, me2, enemyPlayers, allyPlayers);
 
         MapGui.Instance.OnEndGame(players, winnerName);
 

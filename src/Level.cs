@@ -106,7 +106,12 @@ public class Level : MonoBehaviour
 		{
 			if (MissionManager.Instance.ActiveMission.Mission.Type == MissionEnum.Zombie)
 			{
-				// Assumes that a Zombie mission's NpcMode is a ZombieMode.
+				// A Zombie mission's NpcMode is a ZombieMode once the master has joined (GetModeRoom); until
+				// then it is null, as GameRoom.Service allows.
+				if (NpcManager.Instance.NpcMode == null)
+				{
+					return;
+				}
 				BotZombie boss = (NpcManager.Instance.NpcMode as ZombieMode).Boss;
 				if (boss == null)
 				{

@@ -83,9 +83,9 @@ public class MapGui : MonoBehaviour
         {
             var teamData = new SendInfoData();
             teamData.player = L._("team_blue");
-            // In invite-team play, team kills are the sum of the listed players. Otherwise they
-            // come from the TDM mode's own frag counters, which can differ from the player sum.
-            if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None)
+            // In invite-team play and capture, team kills are the sum of the listed players. Otherwise
+            // they come from the TDM mode's own frag counters, which can differ from the player sum.
+            if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None || !(NpcManager.Instance.NpcMode is TdmMode))
                 teamData.kills = allyTeam.Sum(o => o.kills);
             else
                 teamData.kills = ((TdmMode)NpcManager.Instance.NpcMode).AllyTeamFrags;
@@ -99,7 +99,7 @@ public class MapGui : MonoBehaviour
 
             teamData = new SendInfoData();
             teamData.player = L._("team_red");
-            if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None)
+            if (TeamInviteManager.Instance.State != TeamInviteManager.ManagerStateEnum.None || !(NpcManager.Instance.NpcMode is TdmMode))
                 teamData.kills = foesTeam.Sum(o => o.kills);
             else
                 teamData.kills = ((TdmMode)NpcManager.Instance.NpcMode).EnemyTeamFrags;

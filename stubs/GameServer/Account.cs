@@ -1,4 +1,4 @@
-// Stands in for the game web server's player store: accounts (keyed by device UID) and teams, kept in memory.
+// Stands in for the game web server's player store: accounts (keyed by device UID), teams and abuse reports, kept in memory.
 using System;
 using System.Collections.Generic;
 
@@ -36,5 +36,12 @@ namespace GameServer
 		public List<Account> Members = new List<Account>();
 		/// <summary>Ranked squad matches already counted (one result per room, whoever posts it first).</summary>
 		public HashSet<string> Rooms = new HashSet<string>();
+	}
+
+	/// <summary>A player reported from the match results: who reported, whom, in which room.</summary>
+	public class Report
+	{
+		public string Reporter, Name, Room;
+		public DateTime Time;
 	}
 }

@@ -68,6 +68,8 @@ namespace GameServer
 		/// <summary>Accounts by device UID (WebClient.GetUID()). Requests are answered under lock(Accounts).</summary>
 		public Dictionary<string, Account> Accounts { get; } = new Dictionary<string, Account>();
 		public List<Team> Teams { get; } = new List<Team>();
+		/// <summary>Players reported from the match results (/api/abuse).</summary>
+		public List<Report> Reports { get; } = new List<Report>();
 		/// <summary>While set, login answers 4.</summary>
 		public bool Maintenance { get; set; }
 
@@ -75,6 +77,7 @@ namespace GameServer
 		{
 			public Dictionary<string, Account> Accounts { get; set; }
 			public List<Team> Teams { get; set; }
+			public List<Report> Reports { get; set; }
 		}
 
 		static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { IncludeFields = true, ReferenceHandler = ReferenceHandler.Preserve };
@@ -83,7 +86,7 @@ namespace GameServer
 		public void Save(string path)
 		{
 			lock (Accounts)
-				File.WriteAllText(path, JsonSerializer.Serialize(new Saved { Accounts = Accounts, Teams = Teams }, JsonOptions));
+				File.WriteAllText(path, JsonSerializer.Serialize(new Saved { Accounts = Accounts, Teams = Teams, Reports = Reports }, JsonOptions));
 		}
 
 		/// <summary>Reads what Save wrote, if the file exists.</summary>
@@ -97,6 +100,7 @@ namespace GameServer
 				foreach (var pair in saved.Accounts)
 					Accounts[pair.Key] = pair.Value;
 				Teams.AddRange(saved.Teams);
+				Reports.AddRange(saved.Reports ?? new List<Report>());
 				lastAccountId = Accounts.Values.Select(a => a.Id).DefaultIfEmpty().Max();
 				lastTeamId = Teams.Select(t => t.Id).DefaultIfEmpty().Max();
 			}
@@ -235,7 +239,9 @@ namespace GameServer
 				case "get_friends":
 					string[] ids = (f["id"] ?? string.Empty).Split(',');
 					return Result(0, Accounts.Values.Where(x => x.FacebookId.Length > 0 && ids.Contains(x.FacebookId)).Select(Player));
-				case "abuse": return Result(0);
+				case "abuse":
+					Reports.Add(new Report { Reporter = a.Nickname, Name = f["nickname"], Room = f["room"], Time = DateTime.UtcNow });
+					return Result(0);
 				case "wheel": return Wheel(a, Int(f["mode"]));
 				case "post_log": return Result(0);
 				case "attach_facebook":

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Matches of each mode as a user starts them (a mission chosen through the server's quests), then
+// the mode's own job: the player's kill, capture's results, a zombie wave.
+public class MatchModeTests
+{
+	static GameServer.Account StartMatch(string name, int quest, MissionEnum type)
+	{
+		TestWorld.Reset();
+		TestWorld.StartGame();
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
+		GUIScreen.Type(name);
+		TestWorld.Click("Register");
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == "Play"), 20f));
+		GameServer.Account account;
+		lock (TestWorld.Server.Accounts)
+		{
+			account = TestWorld.Server.Accounts[WebClient.GetUID()];
+			account.TutorStage = (int)TutorialMain.StateEnum.CompleteTutorial;
+			account.Quests[0] = quest;
+		}
+		TestWorld.Restart();
+		// A new process loads the catalogue anew (and with it the bots' waypoint maps).
+		typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
+		TestWorld.StartGame();
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Style == "burger_home"), 20f));
+		TestWorld.Click("burger_home");
+		TestWorld.Click("Play");
+		TestWorld.Click("icon_" + (int)type);
+		TestWorld.Click("Start");
+		TestWorld.Click("No");
+		Assert.True(TestWorld.RunUntil(() => Client.Instance.CurrentRoom != null && Client.Instance.CurrentRoom.GameStatus == GameRoom.GameStatusEnum.Started
+			&& Client.Instance.Player.AttachedAvatar != null, 20f));
+		return account;
+	}
+
+	static void EndRound(GameServer.Account account)
+	{
+		typeof(GameRoom).GetProperty("EndTime").SetValue(Client.Instance.CurrentRoom, DateTime.UtcNow);
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == "Leave") && account.Games == 1, 15f));
+	}
+
+	[Fact]
+	public void ThePlayersHitKillsABotAndTheResultCountsIt()
+	{
+		var account = StartMatch("Marksman", 1, MissionEnum.Solo);
+		Assert.True(TestWorld.RunUntil(() => Client.Instance.GamePlayers.Any(p => p.IsBot && p.Alive)));
+		// What a bullet of the player's does on hitting a bot.
+		Client.Instance.GamePlayers.First(p => p.IsBot && p.Alive).TakeDamage(Client.Instance.Player, 10000, BattleTextTypeEnum.Rifle, false, Vector3.right);
+		Assert.True(TestWorld.RunUntil(() => Client.Instance.Player.GetCustomProperty<int>("Frags") == 1));
+		EndRound(account);
+		Assert.Equal(1, account.Kills);
+	}
+
+	[Fact]
+	public void CaptureEndsWithItsTeamRows()
+	{
+		var errors = new StringWriter();
+		TextWriter stderr = Console.Error;
+		var account = StartMatch("Flagman", 3, MissionEnum.Capture);
+		Console.SetError(errors);
+		try { EndRound(account); }
+		finally { Console.SetError(stderr); }
+		Assert.Contains(GUIScreen.Controls, c => c.Text == L._("team_blue"));
+		Assert.DoesNotContain("Exception", errors.ToString());
+	}
+
+	[Fact]
+	public void AZombieWaveSpawnsAndHits()
+	{
+		var errors = new StringWriter();
+		TextWriter stderr = Console.Error;
+		Console.SetError(errors);
+		try
+		{
+			StartMatch("Survivor", 5, MissionEnum.Zombie);
+			Assert.True(TestWorld.RunUntil(() => Client.Instance.Players.OfType<ZombiePlayer>().Any(z => z.AttachedAvatar != null), 20f));
+			// A zombie reaches the player and hits: armour goes down.
+			Assert.True(TestWorld.RunUntil(() => Client.Instance.Player.CurrentArmor.Value < 100, 60f));
+		}
+		finally { Console.SetError(stderr); }
+		Assert.DoesNotContain("Exception", errors.ToString());
+	}
+}
