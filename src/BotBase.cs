@@ -432,8 +432,8 @@ internal abstract class BotBase : Npc
 			case (byte)EventKeys.DamageInflicted:
 				{
 					var data = (photonEvent.Parameters[245] as Hashtable);
-					// Field order in the payload (as Client.SendDamage writes it): 1 damager, 2 victim, 3 damage, 4 mode, 6
-					// headshot, 5 direction.
+					// Field order in the payload, as Client.SendDamage writes it: 1 damager, 2 victim,
+					// 3 damage, 4 mode, 6 headshot, 5 direction.
 					var packet = new DamagePacket((int)data[(byte)2], (int)data[(byte)1], (float)data[(byte)3], (int)data[(byte)4], (bool)data[(byte)6], (Vector3)data[(byte)5]);
 
 					if (packet.IdVictim == LocalPlayer.ID)
