@@ -24,8 +24,6 @@ public class MatchModeTests
 			account.Quests[0] = quest;
 		}
 		TestWorld.Restart();
-		// A new process loads the catalogue anew (and with it the bots' waypoint maps).
-		typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
 		TestWorld.StartGame();
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Style == "burger_home"), 20f));
 		TestWorld.Click("burger_home");

@@ -24,8 +24,7 @@ static class TestWorld
 		}
 		// Outputs built outside the tree (--artifacts-path) cannot find src/Resources upward: take it beside tests/.
 		if (PlayerLoop.ResourcesRoot == "") PlayerLoop.ResourcesRoot = Path.GetFullPath(Path.Combine(Here(), "..", "src", "Resources"));
-		PlayerLoop.Reset();
-		ExitGames.Client.Photon.LoopbackServer.Reset();
+		NewProcess();
 		PlayerLoop.PrefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
 		PlayerPrefs.SetString("WebServer", server.Url);
 		// The client refuses a match result within 30 s of the last one; a new process starts without it.
@@ -39,9 +38,17 @@ static class TestWorld
 	{
 		PlayerPrefs.Save();
 		string prefs = PlayerLoop.PrefsPath;
+		NewProcess();
+		PlayerLoop.PrefsPath = prefs;
+	}
+
+	// What a new process starts without: the engine's state, the loopback's rooms and the loaded catalogue
+	// (with it the bots' waypoint maps).
+	static void NewProcess()
+	{
 		PlayerLoop.Reset();
 		ExitGames.Client.Photon.LoopbackServer.Reset();
-		PlayerLoop.PrefsPath = prefs;
+		typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
 	}
 
 	// The program's start: the scenes, then the first one.
