@@ -28,7 +28,7 @@ public class SdkTests
 	}
 
 	[Fact]
-	public void TheLoginsWaitForGooglePlayEndsWithoutASignIn()
+	public void TheLoginsWaitForGooglePlayEndsSignedInWithAnEmptyCloud()
 	{
 		TestWorld.Reset();
 		PluginManager.Init();
@@ -36,10 +36,10 @@ public class SdkTests
 
 		Assert.True(PluginManager.Instance.IsNeedConnect());
 		PlayGameServices.authenticate(); // as LoginGui.Start does
-		TestWorld.Frames(2);
+		TestWorld.Frames(3);
 
 		Assert.True(PluginManager.Instance.GpgReady);
 		Assert.Empty(PluginManager.Instance.CloudData);
-		Assert.Equal(string.Empty, PluginManager.Instance.GetPlayerId());
+		Assert.NotEqual(string.Empty, PluginManager.Instance.GetPlayerId());
 	}
 }
