@@ -175,17 +175,17 @@ public class Armory
 		this.slots[2] = new Rect(rect.xMax + this.padd, rect.center.y + this.slotsSize * 0.5f + this.padd, this.slotsSize, this.slotsSize);
 		// Long press: holding one slot for more than one second scrolls the list to the item
 		// equipped there, then the press resets so it fires once per hold.
-		if (this.buttonIdPressed >= 0f)
+		if (this.buttonIdPressed >= 0f && GUIManager.Instance.window == GUIManager.WindowEnum.Armory)
 		{
 			this.buttonPressTime += Time.deltaTime;
 			if (this.buttonPressTime > 1f)
 			{
 				if (this.currentTab == Armory.GroupEnum.Weapon)
 				{
-					// Weapon slots can be empty, hence the null check; the type column also
-					// switches to the gun's mesh type so the right slider is shown.
+					// Weapon slots can be empty, and melee has no list, hence the checks; the type
+					// column also switches to the gun's mesh type so the right slider is shown.
 					Gun item = GUIManager.Instance.Inventory.Weapon[(Inventory.SlotEnum)(int)this.buttonIdPressed];
-					if (item != null)
+					if (item != null && this.weapons.ContainsKey(item.MeshType))
 					{
 						this.CurrentWeaponMeshType = item.MeshType;
 						this.weapons[item.MeshType].SlideTo(item);

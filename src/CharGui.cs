@@ -327,6 +327,7 @@ public class CharGui : MonoBehaviour
         scollPos = new Rect(pos.x, top, pos.width, pos.height - headerSize);
         lbScroll = GUI.BeginScrollView(scollPos, lbScroll, new Rect(0, 0, pos.width, WebClient.Instance.LadderTeam.Count * h), GUIStyle.none, GUIStyle.none);
         top = 0;
+        isPlayerVisibleInLadder = false;
         foreach (TeamInfo playerElo in WebClient.Instance.LadderTeam)
         {
             var rowRect = LeaderboardRow(top, pos.width, h, playerElo.Name, playerElo.Id == WebClient.Instance.CharacterData.ProfileInfo.Team.Id, playerElo.Rating.EloFormated, playerElo.Place.ToString(), 0);
@@ -343,8 +344,7 @@ public class CharGui : MonoBehaviour
             top += h;
         }
         GUI.EndScrollView();
-        // If the own team row is not visible, it is pinned over the bottom of the list. The flag
-        // keeps its last value when the team is missing from the ladder.
+        // If the own team row is not visible (or not in the ladder), it is pinned over the bottom of the list.
         if (!isPlayerVisibleInLadder)
             LeaderboardRow(pos.yMax - h, pos.width, h + 1, WebClient.Instance.CharacterData.ProfileInfo.Team.Name, true,
                 WebClient.Instance.CharacterData.ProfileInfo.Team.Rating.EloFormated, WebClient.Instance.CharacterData.ProfileInfo.Team.Place.ToString(), pos.x);

@@ -353,13 +353,14 @@ public class GUIManager : MonoBehaviour
 		if(Tutorial.State != TutorialMain.StateEnum.None)
 			return;
 
-		// The reward window returns at once. The league window does not, so the checks below still
-		// run in the same call.
+		// The reward and league windows each return at once; the rest waits for their closing.
 		if (MissionManager.Instance.rewardHardToShow > 0)
 		{
 			CurrencyItem item = new CurrencyItem();
 			item.Currency = CurrencyEnum.Hard;
 			item.Amount = MissionManager.Instance.rewardHardToShow;
+			// The server paid it with the match result; the window's Take credits it on screen.
+			WebClient.Instance.CharacterData.Currency[CurrencyEnum.Hard] -= item.Amount;
 			OpenRewardWindow(new[] { item }, L._("you_got_items"), null);
 			MissionManager.Instance.rewardHardToShow = 0;
 			return;
@@ -370,6 +371,7 @@ public class GUIManager : MonoBehaviour
 			win.Load(NewLeague);
 			win.OpenWindow();
 			NewLeague = null;
+			return;
 		}
 
         if (TrialWeapon != null)
@@ -428,10 +430,10 @@ public class GUIManager : MonoBehaviour
 				var presentBundle = (StuffManager.Instance.Iaps.FirstOrDefault(o => o.CanBuy && o.Offer && !PlayerPrefs.HasKey("present_" + o.Key))) as IapBundle;
                 if (presentBundle != null)
                 {
+                    presentBundle.TimePressing = DateTime.UtcNow.Add(presentBundle.PressingTime);
                     var bundleWindow = Shop.Instance.BuildBundleWindow(presentBundle);
                     bundleWindow.OpenWindow();
 
-                    presentBundle.TimePressing = DateTime.UtcNow.Add(presentBundle.PressingTime);
                     PlayerPrefs.SetString("present_" + presentBundle.Key, presentBundle.TimePressing.Value.ToBinary().ToString());
                     PlayerPrefs.Save();
                 }

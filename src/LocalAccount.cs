@@ -78,6 +78,7 @@ class LocalAccount : AccountInfo
     /// </summary>
     public void EndGame(bool isWinner, bool isNewLevel)
     {
+        this.isWinner = isWinner;
         CurrentGame.StopUseWeapon();
         CurrentGame.StopUseArmors();
 

@@ -71,7 +71,6 @@ public class MissionManager
 					// at the next expiry even if the trial is never played.
 					PlayerPrefs.SetString ("trials", String.Join (":", showedGuns.Select (o => o.ToString ()).ToArray ()));
 					PlayerPrefs.SetInt ("trial_gun", tg.Id);
-					AddTrialMission (tg);
 					AnalyticsManager.Instance.LogEvent ("trial", "show", tg.Key);
 				}
 			}

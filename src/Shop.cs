@@ -332,6 +332,13 @@ public class Shop : MonoBehaviour
         {
             slider.Value.SlideTo(slider.Value.Items.Select(o => (Gun)o).OrderByDescending(o => o.Level).FirstOrDefault(o => o.Level <= WebClient.Instance.CharacterData.Level));
         }
+
+        // The gear tab equips its active item, so each gear slider starts on the equipped one.
+        foreach (var slider in armory.gears)
+        {
+            slider.Value.ActiveItem = GUIManager.Instance.Inventory.Gears[slider.Key];
+            slider.Value.SlideTo(slider.Value.ActiveItem);
+        }
     }
 
     public void OpenCashTab(Cash.TabEnum tab)

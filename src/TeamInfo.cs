@@ -131,6 +131,7 @@ public class TeamInfo : IChatRecord
 
         this.JoinType = (JoinTypeEnum)Helper.GetChildInt(node, "join_type");
         this.Badge = Helper.GetChildInt(node, "badge");
+        this.Place = Helper.GetChildInt(node, "place");
 
         this.Rating.Elo = Helper.GetChildFloat(node, "elo");
         this.Rating.League = Helper.GetChildInt(node, "league");

@@ -370,6 +370,7 @@ namespace GameServer
 				new XElement("lifetime_games", t.Games), new XElement("lifetime_wins", t.Wins), new XElement("minimum_rank", t.MinimumRank),
 				new XElement("join_type", t.JoinType), new XElement("badge", t.Badge), new XElement("elo", t.Elo), new XElement("league", r.League),
 				new XElement("division", r.Division), new XElement("created", Date(t.Created)),
+				new XElement("place", 1 + Teams.Count(x => x.Elo > t.Elo || x.Elo == t.Elo && x.Id > t.Id)),
 				new XElement("members", t.Members.Select(m => new XElement("member", new XAttribute("id", m.Id), new XAttribute("level", m.Level),
 					new XAttribute("league", RankOf(m.Elo).League), new XAttribute("division", RankOf(m.Elo).Division), new XAttribute("elo", m.Elo), m.Nickname))) };
 		}

@@ -73,13 +73,14 @@ namespace UnityEngine
 		public static bool HasKey(string key) { return D.ContainsKey(key); }
 		public static void DeleteKey(string key) { D.Remove(key); }
 
-		// The device id is no preference of the game's: it stays.
+		// The device id is no preference of the game's, nor the start's WebServer setting: they stay.
 		public static void DeleteAll()
 		{
-			object id;
-			bool had = D.TryGetValue(DeviceKey, out id);
+			object id, server;
+			bool had = D.TryGetValue(DeviceKey, out id), hadServer = D.TryGetValue("WebServer", out server);
 			D.Clear();
 			if (had) D[DeviceKey] = id;
+			if (hadServer) D["WebServer"] = server;
 		}
 	}
 
