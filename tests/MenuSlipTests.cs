@@ -5,15 +5,8 @@ using UnityEngine;
 using Xunit;
 
 // Menu slips as a user meets them on an account past the tutorial: the team ladder, the popups after a match, the rate window.
-public class MenuSlipTests : IDisposable
+public class MenuSlipTests
 {
-	// As a new process: the catalogue loaded afresh, no won match (a test before or after may show the offer, win).
-	public void Dispose()
-	{
-		typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
-		LocalAccount.Instance.isWinner = false;
-	}
-
 	static GUIScreen.Control Find(string text)
 	{
 		return GUIScreen.Controls.FirstOrDefault(c => c.Text == text);
@@ -22,7 +15,6 @@ public class MenuSlipTests : IDisposable
 	GameServer.Account Start(Action<GameServer.Account> setup)
 	{
 		TestWorld.Reset();
-		Dispose();
 		var a = new GameServer.Account { Uid = WebClient.GetUID(), Nickname = Session.NewName(), Soft = 500, Hard = 50, Elo = 1000, MaxElo = 1000, TutorStage = 303,
 			PremiumUntil = DateTime.UtcNow, QuestsUpdate = DateTime.UtcNow.AddDays(1), WheelNext = DateTime.UtcNow.AddDays(1), Quests = new List<int> { 1, 4, 7 } };
 		a.Weapons.UnionWith(new[] { "rifle1", "melee1" });

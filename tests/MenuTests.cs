@@ -211,8 +211,9 @@ public class MenuTests
 		{
 			a.Games = 3;
 			a.Kills = 9;
+			a.Elo = 1234; // the league's rows are the nearest in Elo, past the other tests' accounts
 			lock (TestWorld.Server.Accounts)
-				TestWorld.Server.Accounts["rival"] = new GameServer.Account { Id = 900, Uid = "rival", Nickname = "Rival", Level = 5, Elo = 1010, Games = 7, Wins = 4, Kills = 33 };
+				TestWorld.Server.Accounts["rival"] = new GameServer.Account { Id = 900, Uid = "rival", Nickname = "Rival", Level = 5, Elo = 1234, Games = 7, Wins = 4, Kills = 33 };
 		});
 		TestWorld.Click("burger");
 		TestWorld.Click("Profile");

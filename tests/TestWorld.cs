@@ -42,13 +42,14 @@ static class TestWorld
 		PlayerLoop.PrefsPath = prefs;
 	}
 
-	// What a new process starts without: the engine's state, the loopback's rooms and the loaded catalogue
-	// (with it the bots' waypoint maps).
+	// What a new process starts without: the engine's state, the loopback's rooms, the loaded catalogue
+	// (with it the bots' waypoint maps) and the local account.
 	static void NewProcess()
 	{
 		PlayerLoop.Reset();
 		ExitGames.Client.Photon.LoopbackServer.Reset();
 		typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
+		typeof(LocalAccount).GetField("inst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 
 	// The program's start: the scenes, then the first one.
