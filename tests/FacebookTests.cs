@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 15: the Facebook jobs from the start, with the Facebook stand-in's settings (fb_user_id, fb_friends) set.
+// The Facebook jobs from the start, with the Facebook stand-in's settings (fb_user_id, fb_friends) set.
 public class FacebookTests
 {
 	static GUIScreen.Control Find(string text)
@@ -15,13 +15,7 @@ public class FacebookTests
 	static GameServer.Account Start(string friends)
 	{
 		TestWorld.Reset();
-		var a = new GameServer.Account { Uid = WebClient.GetUID(), Nickname = Session.NewName(), Hard = 50, Elo = 1000, TutorStage = 303,
-			PremiumUntil = DateTime.UtcNow, QuestsUpdate = DateTime.UtcNow.AddDays(1), WheelNext = DateTime.UtcNow.AddDays(1) };
-		lock (TestWorld.Server.Accounts)
-		{
-			a.Id = 1000 + TestWorld.Server.Accounts.Count;
-			TestWorld.Server.Accounts[a.Uid] = a;
-		}
+		var a = TestWorld.Veteran();
 		PlayerPrefs.SetString("fb_user_id", "fb" + a.Id);
 		PlayerPrefs.SetString("fb_friends", friends);
 		TestWorld.StartGame();

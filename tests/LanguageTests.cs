@@ -15,15 +15,7 @@ public class LanguageTests
 	public void ChoosingFrenchReloadsTheTextsAndARestartKeepsIt()
 	{
 		TestWorld.Reset();
-		var a = new GameServer.Account { Uid = WebClient.GetUID(), Nickname = Session.NewName(), Soft = 500, Hard = 50, Elo = 1000, TutorStage = 303,
-			PremiumUntil = DateTime.UtcNow, QuestsUpdate = DateTime.UtcNow.AddDays(1), WheelNext = DateTime.UtcNow.AddDays(1) };
-		a.Weapons.UnionWith(new[] { "rifle1", "melee1" });
-		a.Armors.UnionWith(new[] { "head1", "body1", "legs1" });
-		lock (TestWorld.Server.Accounts)
-		{
-			a.Id = 1000 + TestWorld.Server.Accounts.Count;
-			TestWorld.Server.Accounts[a.Uid] = a;
-		}
+		TestWorld.Veteran();
 		TestWorld.StartGame();
 		TestWorld.Click("burger");
 		TestWorld.Click("Options");

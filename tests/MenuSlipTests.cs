@@ -15,16 +15,7 @@ public class MenuSlipTests
 	GameServer.Account Start(Action<GameServer.Account> setup)
 	{
 		TestWorld.Reset();
-		var a = new GameServer.Account { Uid = WebClient.GetUID(), Nickname = Session.NewName(), Soft = 500, Hard = 50, Elo = 1000, MaxElo = 1000, TutorStage = 303,
-			PremiumUntil = DateTime.UtcNow, QuestsUpdate = DateTime.UtcNow.AddDays(1), WheelNext = DateTime.UtcNow.AddDays(1), Quests = new List<int> { 1, 4, 7 } };
-		a.Weapons.UnionWith(new[] { "rifle1", "melee1" });
-		a.Armors.UnionWith(new[] { "head1", "body1", "legs1" });
-		setup(a);
-		lock (TestWorld.Server.Accounts)
-		{
-			a.Id = 1000 + TestWorld.Server.Accounts.Count;
-			TestWorld.Server.Accounts[a.Uid] = a;
-		}
+		var a = TestWorld.Veteran(x => { x.MaxElo = 1000; x.Quests = new List<int> { 1, 4, 7 }; setup(x); });
 		TestWorld.StartGame();
 		// A start may open an offer over the main menu: Escape closes it.
 		Assert.True(TestWorld.RunUntil(() => Find("Play") != null && Find("Play").Enabled || Application.loadedLevelName == "char" && GUIManager.Instance.WindowMessage != null, 20f));

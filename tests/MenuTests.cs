@@ -28,16 +28,7 @@ public class MenuTests
 	static GameServer.Account Start(Action<GameServer.Account> setup = null)
 	{
 		TestWorld.Reset();
-		var a = new GameServer.Account { Uid = WebClient.GetUID(), Nickname = Session.NewName(), Soft = 500, Hard = 50, Elo = 1000, TutorStage = 303,
-			PremiumUntil = DateTime.UtcNow, QuestsUpdate = DateTime.UtcNow.AddDays(1), WheelNext = DateTime.UtcNow.AddDays(1) };
-		a.Weapons.UnionWith(new[] { "rifle1", "melee1" });
-		a.Armors.UnionWith(new[] { "head1", "body1", "legs1" });
-		if (setup != null) setup(a);
-		lock (TestWorld.Server.Accounts)
-		{
-			a.Id = 1000 + TestWorld.Server.Accounts.Count;
-			TestWorld.Server.Accounts[a.Uid] = a;
-		}
+		var a = TestWorld.Veteran(setup);
 		Login();
 		return a;
 	}

@@ -52,6 +52,22 @@ static class TestWorld
 		typeof(LocalAccount).GetField("inst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 
+	// An account past the tutorial on the server stand-in, for this device (a start then logs in to it).
+	public static GameServer.Account Veteran(Action<GameServer.Account> setup = null)
+	{
+		var a = new GameServer.Account { Uid = WebClient.GetUID(), Nickname = Session.NewName(), Soft = 500, Hard = 50, Elo = 1000, TutorStage = 303,
+			PremiumUntil = DateTime.UtcNow, QuestsUpdate = DateTime.UtcNow.AddDays(1), WheelNext = DateTime.UtcNow.AddDays(1) };
+		a.Weapons.UnionWith(new[] { "rifle1", "melee1" });
+		a.Armors.UnionWith(new[] { "head1", "body1", "legs1" });
+		if (setup != null) setup(a);
+		lock (server.Accounts)
+		{
+			a.Id = 1000 + server.Accounts.Count;
+			server.Accounts[a.Uid] = a;
+		}
+		return a;
+	}
+
 	// The program's start: the scenes, then the first one.
 	public static void StartGame()
 	{
