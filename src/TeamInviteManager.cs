@@ -417,6 +417,7 @@ public class TeamInviteManager : MonoBehaviour
                     Instance.State = ManagerStateEnum.Create;
                     startFindTime = 0;
                     MissionManager.Instance.SetupRankedMission();
+                    GUIManager.Instance.GameSettings.Mission = MissionManager.Instance.ActiveMission.Mission;
                     Application.LoadLevel("map");
                 }
                 break;
@@ -772,6 +773,7 @@ public class TeamInviteManager : MonoBehaviour
                     Team = BasePlayer.TeamEnum.Blue;
                     State = ManagerStateEnum.Create;
                     MissionManager.Instance.SetupRankedMission();
+                    GUIManager.Instance.GameSettings.Mission = MissionManager.Instance.ActiveMission.Mission;
                     Application.LoadLevel("map");
                 }
                 break;

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.Chat;
+using UnityEngine;
+using Xunit;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+
+// Issue 17: squads between players, here a second chat client in the same process.
+public class SquadTests
+{
+	// A teammate's chat client: keeps the private messages it gets.
+	class Mate : IChatClientListener
+	{
+		public readonly List<Hashtable> Received = new List<Hashtable>();
+		public void OnPrivateMessage(string sender, object message, string channelName) { Received.Add((Hashtable)message); }
+		public void OnDisconnected() { }
+		public void OnConnected() { }
+		public void OnChatStateChange(ChatState state) { }
+		public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+		public void OnSubscribed(string[] channels, bool[] results) { }
+		public void OnUnsubscribed(string[] channels) { }
+		public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
+	}
+
+	[Fact]
+	public void AnInviteFromATeammateReachesTheInboxAndAcceptAnswersIt()
+	{
+		TestWorld.Reset();
+		var team = new GameServer.Team { Name = Session.NewName() };
+		var me = new GameServer.Account { Uid = WebClient.GetUID(), Nickname = Session.NewName(), Elo = 1000, TutorStage = 303, Team = team,
+			PremiumUntil = DateTime.UtcNow, QuestsUpdate = DateTime.UtcNow.AddDays(1), WheelNext = DateTime.UtcNow.AddDays(1) };
+		var mate = new GameServer.Account { Uid = Guid.NewGuid().ToString("N"), Nickname = Session.NewName(), Elo = 1000, TutorStage = 303, Team = team };
+		foreach (var a in new[] { me, mate })
+		{
+			a.Weapons.UnionWith(new[] { "rifle1", "melee1" });
+			a.Armors.UnionWith(new[] { "head1", "body1", "legs1" });
+			team.Members.Add(a);
+		}
+		lock (TestWorld.Server.Accounts)
+		{
+			me.Id = 1000 + TestWorld.Server.Accounts.Count;
+			mate.Id = me.Id + 1;
+			team.Id = 1000 + TestWorld.Server.Teams.Count;
+			team.OwnerId = mate.Id;
+			TestWorld.Server.Accounts[me.Uid] = me;
+			TestWorld.Server.Accounts[mate.Uid] = mate;
+			TestWorld.Server.Teams.Add(team);
+		}
+		TestWorld.StartGame();
+		Assert.True(TestWorld.RunUntil(() => PhotonChat.Instance != null && PhotonChat.Instance.isConnect && GUIScreen.Controls.Any(c => c.Text == "Play"), 20f));
+
+		var listener = new Mate();
+		var chat = new ChatClient(listener);
+		chat.Connect("app", "1", mate.Nickname, null);
+		Assert.True(TestWorld.RunUntil(() => { chat.Service(); return chat.State == ChatState.ConnectedToFrontEnd; }));
+		chat.SendPrivateMessage(me.Nickname, new SquadInfo(4242, mate.Nickname, me.Nickname, DateTime.UtcNow).GetHastable());
+
+		TestWorld.Click("burger");
+		TestWorld.Click("Chat");
+		TestWorld.Click("Inbox");
+		GUIScreen.Control invite = null;
+		Assert.True(TestWorld.RunUntil(() => (invite = GUIScreen.Controls.FirstOrDefault(c => c.Text == "from " + mate.Nickname)) != null));
+		GUIScreen.Touch(invite.Rect.center);
+		TestWorld.Frames(3);
+		TestWorld.Click("Accept");
+
+		Assert.True(TestWorld.RunUntil(() => { chat.Service(); return listener.Received.Count > 0; }));
+		Hashtable answer = listener.Received[0];
+		Assert.Equal((int)TeamInviteManager.InviteCommandEnum.InviteAccept, answer[(byte)PhotonChat.FieldIdEnum.Command]);
+		Assert.Equal(4242, answer[(byte)PhotonChat.FieldIdEnum.Field1]);
+		Assert.Equal(TeamInviteManager.ManagerStateEnum.Wait, TeamInviteManager.Instance.State);
+	}
+}
