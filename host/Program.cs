@@ -15,10 +15,17 @@ static class Program
 	{
 		// The server stand-in keeps its accounts beside the preferences file between starts.
 		string serverData = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(PlayerLoop.PrefsPath)), "gameserver.json");
-		var server = new GameServer.Server();
+		// With SERVERS_PORT set, the first start serves the web server on that port and Photon on the next one;
+		// a later start, finding the port taken, uses both.
+		int port;
+		int.TryParse(Environment.GetEnvironmentVariable("SERVERS_PORT"), out port);
+		var server = new GameServer.Server(port);
 		server.Load(serverData);
-		server.Start();
-		PlayerPrefs.SetString("WebServer", server.Url);
+		try { server.Start(); }
+		catch (System.Net.HttpListenerException) { server = null; }
+		if (server != null && port != 0) ExitGames.Client.Photon.LoopbackServer.Serve(port + 1);
+		if (server == null) ExitGames.Client.Photon.LoopbackServer.RelayPort = port + 1;
+		PlayerPrefs.SetString("WebServer", server != null ? server.Url : "http://127.0.0.1:" + port);
 		Scenes.Register();
 		Application.LoadLevel("login");
 		Frames(1);
@@ -35,6 +42,7 @@ static class Program
 			else Frames(1);
 		}
 		PlayerLoop.RunFrame();
+		if (server == null) return;
 		server.Stop();
 		server.Save(serverData);
 	}

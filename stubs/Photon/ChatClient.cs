@@ -1,5 +1,5 @@
 // Stands in for the Photon Chat client: channels, publishing and private messages go through the
-// in-process LoopbackServer; callbacks reach the IChatClientListener from Service().
+// LoopbackServer (in-process, or another start's through Relay.cs); callbacks reach the IChatClientListener from Service().
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon.LoadBalancing;
@@ -30,6 +30,7 @@ namespace ExitGames.Client.Photon.Chat
 		internal readonly IChatClientListener Listener;
 		internal readonly List<string> Channels = new List<string>();
 		private List<Action> inbox = new List<Action>();
+		internal RelayLink Remote; // to the serving start, when this start relays (LoopbackServer.RelayPort)
 
 		public ChatClient(IChatClientListener listener)
 		{
@@ -38,14 +39,14 @@ namespace ExitGames.Client.Photon.Chat
 
 		public ChatState State { get; private set; }
 
-		public string UserId { get; private set; }
+		public string UserId { get; internal set; }
 
 		private bool Connected
 		{
 			get { return State == ChatState.ConnectedToFrontEnd; }
 		}
 
-		internal void Post(Action callback)
+		internal virtual void Post(Action callback)
 		{
 			lock (LoopbackServer.Sync)
 				inbox.Add(callback);
@@ -106,6 +107,8 @@ namespace ExitGames.Client.Photon.Chat
 					if (!Channels.Contains(ch))
 						Channels.Add(ch);
 			}
+			if (Remote != null)
+				Remote.Send("Sub", names);
 			bool[] results = new bool[names.Length];
 			for (int i = 0; i < results.Length; i++)
 				results[i] = true;
@@ -123,6 +126,8 @@ namespace ExitGames.Client.Photon.Chat
 				foreach (string ch in names)
 					Channels.Remove(ch);
 			}
+			if (Remote != null)
+				Remote.Send("Unsub", names);
 			Post(() => Listener.OnUnsubscribed(names));
 			return true;
 		}

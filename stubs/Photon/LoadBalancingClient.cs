@@ -1,7 +1,8 @@
-// Stands in for the customised Photon LoadBalancingClient and LoadBalancingPeer: no network, every
-// operation goes to the in-process LoopbackServer and every answer is dispatched from Service().
+// Stands in for the customised Photon LoadBalancingClient and LoadBalancingPeer: every operation goes
+// to the LoopbackServer (in-process, or another start's through Relay.cs) and every answer is dispatched from Service().
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ExitGames.Client.Photon.Lite;
 
 namespace ExitGames.Client.Photon.LoadBalancing
@@ -28,6 +29,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
 		internal LoopbackServer.ServerRoom JoiningRoom;    // room of the join/create answer not yet dispatched
 		internal List<FriendInfo> FoundFriends;          // FindFriends answer not yet dispatched
+		internal RelayLink Remote;                       // to the serving start, when this start relays
 		private List<object> inbox = new List<object>(); // OperationResponse or EventData, for Service()
 		private int session;
 
@@ -82,7 +84,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 			get { return State == ClientState.JoinedLobby || State == ClientState.ConnectedToMaster; }
 		}
 
-		internal void Post(object message)
+		internal virtual void Post(object message)
 		{
 			lock (LoopbackServer.Sync)
 				inbox.Add(message);
@@ -132,15 +134,21 @@ namespace ExitGames.Client.Photon.LoadBalancing
 				inbox = new List<object>();
 				s = session;
 			}
-			foreach (object message in batch)
+			for (int i = 0; i < batch.Count && s == session; i++)
 			{
-				if (s != session)
-					break;
-				OperationResponse response = message as OperationResponse;
+				OperationResponse response = batch[i] as OperationResponse;
+				GameRoom before = CurrentRoom;
 				if (response != null)
 					OnOperationResponse(response);
 				else
-					OnEvent((EventData)message);
+					OnEvent((EventData)batch[i]);
+				if (before == null && CurrentRoom != null)
+				{
+					// What came after the join waits for the own Join, as Photon sends that first.
+					lock (LoopbackServer.Sync)
+						inbox.InsertRange(1, batch.Skip(i + 1));
+					break;
+				}
 			}
 			if (CurrentRoom != null)
 				CurrentRoom.Service();
@@ -212,8 +220,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
 			room.AddPlayer(localPlayer);
 			CurrentRoom = room;
 			State = ClientState.Joined;
-			// The own Join comes on a later Service(), after the room was serviced once.
-			Post(LoopbackServer.JoinEvent(sr, this, actorNr));
+			// The own Join comes on a later Service(), after the room was serviced once, before anything else.
+			lock (LoopbackServer.Sync)
+				inbox.Insert(0, LoopbackServer.JoinEvent(sr, this, actorNr));
 		}
 
 		public virtual void OnEvent(EventData photonEvent)

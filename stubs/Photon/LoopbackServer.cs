@@ -1,9 +1,14 @@
 // Stands in for the Photon servers (master, game and chat): one in-process object that every
 // LoadBalancingClient and ChatClient of the process talks to. LoopbackServer.Reset() starts over.
+// Several starts share one: the first Serve()s it on a local port, the others set RelayPort to it
+// and their clients' operations travel there (Relay.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Text.RegularExpressions;
 using ExitGames.Client.Photon.Chat;
 using ExitGames.Client.Photon.Lite;
@@ -29,6 +34,36 @@ namespace ExitGames.Client.Photon
 		private static readonly List<ServerRoom> rooms = new List<ServerRoom>();
 		private static readonly List<LoadBalancingClient> online = new List<LoadBalancingClient>();
 		private static readonly List<ChatClient> chatOnline = new List<ChatClient>();
+
+		/// <summary>The port where another start serves the loopback server; 0 while this process serves its own.</summary>
+		public static int RelayPort;
+
+		/// <summary>Lets the clients of other starts in on this process's server, on a port of 127.0.0.1.</summary>
+		public static void Serve(int port)
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
+			new Thread(() =>
+			{
+				while (true)
+				{
+					RelayLink link = new RelayLink(listener.AcceptTcpClient());
+					RelayClient client = null;
+					RelayChat chat = null;
+					link.Listen(m =>
+					{
+						if (client != null) client.Receive(m);
+						else if (chat != null) chat.Receive(m);
+						else if ((string)m[0] == "chat") chat = new RelayChat(link);
+						else client = new RelayClient(link);
+					}, () =>
+					{
+						if (client != null) GoOffline(client);
+						if (chat != null) ChatOnline(chat, false);
+					});
+				}
+			}) { IsBackground = true }.Start();
+		}
 
 		/// <summary>Forgets every room, online player and chat user (for tests starting over in-process).</summary>
 		public static void Reset()
@@ -83,6 +118,14 @@ namespace ExitGames.Client.Photon
 
 		internal static void GoOnline(LoadBalancingClient client)
 		{
+			if (RelayPort != 0)
+			{
+				if (client.Remote != null)
+					client.Remote.Close();
+				client.Remote = RelayLink.Open("lb", m => RelayClient.Deliver(client, m));
+				client.Remote.Send("On", client.LocalPlayer.Name);
+				return;
+			}
 			lock (Sync)
 			{
 				if (!online.Contains(client))
@@ -92,6 +135,13 @@ namespace ExitGames.Client.Photon
 
 		internal static void GoOffline(LoadBalancingClient client)
 		{
+			if (client.Remote != null)
+			{
+				client.Remote.Close();
+				client.Remote = null;
+				client.JoiningRoom = null;
+				return;
+			}
 			lock (Sync)
 			{
 				online.Remove(client);
@@ -130,7 +180,7 @@ namespace ExitGames.Client.Photon
 		}
 
 		/// <summary>The actor properties a client shows the others, its name under key 255.</summary>
-		private static Hashtable ActorProperties(LoadBalancingClient client)
+		internal static Hashtable ActorProperties(LoadBalancingClient client)
 		{
 			Hashtable props = Copy(client.LocalPlayer.CustomProperties);
 			props[(byte)255] = client.LocalPlayer.Name ?? string.Empty;
@@ -192,6 +242,11 @@ namespace ExitGames.Client.Photon
 
 		internal static void Create(LoadBalancingClient client, string name, bool isVisible, bool isOpen, byte maxPlayers, Hashtable props, string[] lobbyProps, string lobbyName, LobbyType lobbyType)
 		{
+			if (client.Remote != null)
+			{
+				client.Remote.Send("Create", ActorProperties(client), name, isVisible, isOpen, maxPlayers, props, lobbyProps, lobbyName, (byte)lobbyType);
+				return;
+			}
 			lock (Sync)
 			{
 				if (rooms.Any(r => r.Name == name))
@@ -214,6 +269,11 @@ namespace ExitGames.Client.Photon
 
 		internal static void Join(LoadBalancingClient client, string name)
 		{
+			if (client.Remote != null)
+			{
+				client.Remote.Send("Join", ActorProperties(client), name);
+				return;
+			}
 			lock (Sync)
 			{
 				ServerRoom room = rooms.FirstOrDefault(r => r.Name == name);
@@ -230,6 +290,11 @@ namespace ExitGames.Client.Photon
 
 		internal static void JoinRandom(LoadBalancingClient client, Hashtable expectedProps, byte expectedMaxPlayers, string lobbyName, LobbyType lobbyType, string sqlFilter)
 		{
+			if (client.Remote != null)
+			{
+				client.Remote.Send("Random", ActorProperties(client), expectedProps, expectedMaxPlayers, lobbyName, (byte)lobbyType, sqlFilter);
+				return;
+			}
 			lock (Sync)
 			{
 				string lobbyKey = (lobbyName ?? string.Empty) + "/" + lobbyType;
@@ -276,6 +341,11 @@ namespace ExitGames.Client.Photon
 
 		internal static bool RaiseEvent(LoadBalancingClient client, byte eventCode, Hashtable data, ReceiverGroup receivers)
 		{
+			if (client.Remote != null)
+			{
+				client.Remote.Send("Raise", eventCode, data, (byte)receivers);
+				return client.CurrentRoom != null;
+			}
 			lock (Sync)
 			{
 				ServerRoom room = RoomOf(client);
@@ -300,6 +370,11 @@ namespace ExitGames.Client.Photon
 		/// <summary>Stores room properties (target 0) and sends the change to the other actors.</summary>
 		internal static void SetProperties(LoadBalancingClient client, int target, Hashtable props)
 		{
+			if (client.Remote != null)
+			{
+				client.Remote.Send("Props", target, props, target == client.LocalPlayer.ID);
+				return;
+			}
 			lock (Sync)
 			{
 				ServerRoom room = RoomOf(client);
@@ -320,8 +395,29 @@ namespace ExitGames.Client.Photon
 			}
 		}
 
+		/// <summary>Shows or hides the client's room in the lobby.</summary>
+		internal static void SetVisible(LoadBalancingClient client, bool visible)
+		{
+			if (client.Remote != null)
+			{
+				client.Remote.Send("Visible", visible);
+				return;
+			}
+			lock (Sync)
+			{
+				ServerRoom room = RoomOf(client);
+				if (room != null)
+					room.Visible = visible;
+			}
+		}
+
 		internal static void FindFriends(LoadBalancingClient client, string[] names)
 		{
+			if (client.Remote != null)
+			{
+				client.Remote.Send("Friends", names);
+				return;
+			}
 			lock (Sync)
 			{
 				List<FriendInfo> found = new List<FriendInfo>();
@@ -345,6 +441,15 @@ namespace ExitGames.Client.Photon
 
 		internal static void ChatOnline(ChatClient client, bool isOnline)
 		{
+			if (client.Remote != null || RelayPort != 0)
+			{
+				if (client.Remote != null)
+					client.Remote.Close();
+				client.Remote = isOnline ? RelayLink.Open("chat", m => RelayChat.Deliver(client, m)) : null;
+				if (isOnline)
+					client.Remote.Send("On", client.UserId);
+				return;
+			}
 			lock (Sync)
 			{
 				chatOnline.Remove(client);
@@ -355,6 +460,11 @@ namespace ExitGames.Client.Photon
 
 		internal static void Publish(ChatClient sender, string channel, object message)
 		{
+			if (sender.Remote != null)
+			{
+				sender.Remote.Send("Pub", channel, message);
+				return;
+			}
 			lock (Sync)
 			{
 				foreach (ChatClient c in chatOnline.Where(c => c.Channels.Contains(channel)))
@@ -368,6 +478,11 @@ namespace ExitGames.Client.Photon
 
 		internal static void SendPrivate(ChatClient sender, string target, object message)
 		{
+			if (sender.Remote != null)
+			{
+				sender.Remote.Send("Priv", target, message);
+				return;
+			}
 			lock (Sync)
 			{
 				foreach (ChatClient c in chatOnline.Where(c => c.UserId == target))

@@ -96,7 +96,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
 			set
 			{
 				isVisible = value;
-				if (LoopbackRoom != null)
+				if (Owner != null && Owner.Remote != null)
+					LoopbackServer.SetVisible(Owner, value);
+				else if (LoopbackRoom != null)
 					LoopbackRoom.Visible = value;
 			}
 		}
