@@ -225,8 +225,8 @@ class BotCombat : BotBase
         switch (photonEvent.Code)
         {
             case 255:
-                // On this event, only the bot whose player ID matches key 0xfe takes the team from
-                // the invite manager; team 0 maps to Rsk, any other to Sol.
+                // On this event, only the bot whose player ID matches key 0xfe takes the team
+                // opposite to the invite manager's squad.
                 if ((int)photonEvent[(byte)0xfe] == LocalPlayer.ID)
                 {
                     if (Client.Instance.CurrentGameType == GameTypeEnum.Team)
@@ -235,7 +235,7 @@ class BotCombat : BotBase
                         {
                             if (TeamInviteManager.Instance.NeedCreateBots)
                             {
-                                team = (int)TeamInviteManager.Instance.Team == 0 ? BasePlayer.TeamEnum.Blue : BasePlayer.TeamEnum.Red;
+                                team = (int)TeamInviteManager.Instance.Team == 0 ? BasePlayer.TeamEnum.Red : BasePlayer.TeamEnum.Blue;
                                 LocalPlayer.SetCustomProperty("Team", (int)team);
                                 LocalPlayer.PlayerTeam = team;
                             }

@@ -21,16 +21,15 @@ namespace ExitGames.Client.Photon
 	{
 		private static readonly Type[] types = { null, typeof(bool), typeof(byte), typeof(short), typeof(int), typeof(long), typeof(float),
 			typeof(double), typeof(string), typeof(Hashtable), typeof(Dictionary<byte, object>), typeof(object), typeof(Vector2),
-			typeof(Vector3), typeof(Quaternion), typeof(Array) };
+			typeof(Vector3), typeof(Quaternion), typeof(Array), typeof(Enum) };
 		private readonly TcpClient tcp;
-		private readonly BinaryWriter writer;
+		private BinaryWriter writer;
 		private readonly BinaryReader reader;
 
 		internal RelayLink(TcpClient tcp)
 		{
 			this.tcp = tcp;
 			tcp.NoDelay = true;
-			writer = new BinaryWriter(tcp.GetStream());
 			reader = new BinaryReader(tcp.GetStream());
 		}
 
@@ -43,19 +42,22 @@ namespace ExitGames.Client.Photon
 			return link;
 		}
 
+		/// <summary>A value that cannot travel throws before anything is sent.</summary>
 		internal void Send(params object[] message)
 		{
 			try
 			{
-				lock (writer)
+				lock (tcp)
 				{
+					MemoryStream buffer = new MemoryStream();
+					writer = new BinaryWriter(buffer);
 					Write(message);
-					writer.Flush();
+					tcp.GetStream().Write(buffer.GetBuffer(), 0, (int)buffer.Length);
 				}
 			}
 			catch (Exception e)
 			{
-				if (!(e is IOException || e is ObjectDisposedException))
+				if (!(e is IOException || e is ObjectDisposedException || e is InvalidOperationException))
 					throw;
 			}
 		}
@@ -73,11 +75,15 @@ namespace ExitGames.Client.Photon
 				try
 				{
 					while (true)
-						receive((object[])Read());
+					{
+						object[] message = (object[])Read();
+						try { receive(message); }
+						catch (Exception e) { Debug.LogException(e); }
+					}
 				}
 				catch (Exception e)
 				{
-					if (!(e is IOException || e is ObjectDisposedException || e is EndOfStreamException))
+					if (!(e is IOException || e is ObjectDisposedException))
 						Debug.LogException(e);
 				}
 				closed();
@@ -86,7 +92,7 @@ namespace ExitGames.Client.Photon
 
 		private void Write(object value)
 		{
-			Type type = value == null ? null : value is Array ? typeof(Array) : value.GetType();
+			Type type = value == null ? null : value is Array ? typeof(Array) : value is Enum ? typeof(Enum) : value.GetType();
 			int tag = Array.IndexOf(types, type);
 			if (tag < 0)
 				throw new NotSupportedException("Photon cannot send a " + type);
@@ -124,6 +130,7 @@ namespace ExitGames.Client.Photon
 					foreach (object item in array)
 						Write(item);
 					break;
+				case 16: writer.Write(value.GetType().AssemblyQualifiedName); writer.Write(Convert.ToInt64(value)); break;
 			}
 		}
 
@@ -159,6 +166,7 @@ namespace ExitGames.Client.Photon
 					for (int i = 0; i < array.Length; i++)
 						array.SetValue(Read(), i);
 					return array;
+				case 16: return Enum.ToObject(Type.GetType(reader.ReadString()), reader.ReadInt64());
 			}
 			throw new InvalidDataException("unknown value");
 		}
