@@ -103,12 +103,15 @@ namespace ExitGames.Client.Photon
 		{
 			if (source == null)
 				return;
-			foreach (KeyValuePair<object, object> kv in source.ToList())
+			lock (Sync) // another start's operations read the properties on their own threads
 			{
-				if (kv.Value == null)
-					target.Remove(kv.Key);
-				else
-					target[kv.Key] = kv.Value;
+				foreach (KeyValuePair<object, object> kv in source.ToList())
+				{
+					if (kv.Value == null)
+						target.Remove(kv.Key);
+					else
+						target[kv.Key] = kv.Value;
+				}
 			}
 		}
 
