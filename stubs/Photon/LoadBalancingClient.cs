@@ -146,7 +146,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 				{
 					// What came after the join waits for the own Join, as Photon sends that first.
 					lock (LoopbackServer.Sync)
-						inbox.InsertRange(1, batch.Skip(i + 1));
+						inbox.InsertRange(Math.Min(1, inbox.Count), batch.Skip(i + 1));
 					break;
 				}
 			}
