@@ -105,7 +105,10 @@ public class MenuTests
 		Press("Create team");
 		TestWorld.Click("burger");
 		TestWorld.Click("Team");
-		TestWorld.Click("Create team");
+		// The tab, not the form's button of the same text (enabled first while a request runs).
+		Assert.True(TestWorld.RunUntil(() => Find("Create team", "Toolbar") != null && Find("Create team", "Toolbar").Enabled));
+		GUIScreen.Touch(Find("Create team", "Toolbar").Rect.center);
+		TestWorld.Frames(3);
 		Assert.True(TestWorld.RunUntil(() => Find("This team name is already used") != null));
 		Assert.Null(account.Team);
 
