@@ -11,21 +11,8 @@ public class HazardTests
 	public void TheTrainPassesOnTheTrainMap()
 	{
 		TestWorld.Reset();
+		TestWorld.Veteran(a => a.Quests = new System.Collections.Generic.List<int> { 23 }); // solo on the train map
 		TestWorld.StartGame();
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
-		GUIScreen.Type("Trainspotter");
-		TestWorld.Click("Register");
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == "Play"), 20f));
-		lock (TestWorld.Server.Accounts)
-		{
-			var account = TestWorld.Server.Accounts[WebClient.GetUID()];
-			account.TutorStage = (int)TutorialMain.StateEnum.CompleteTutorial;
-			account.Quests = new System.Collections.Generic.List<int> { 23 }; // solo on the train map
-		}
-		TestWorld.Restart();
-		TestWorld.StartGame();
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Style == "burger_home"), 20f));
-		TestWorld.Click("burger_home");
 		TestWorld.Click("Play");
 		TestWorld.Click("icon_1");
 		TestWorld.Click("Start");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -8,25 +9,11 @@ using Xunit;
 // the mode's own job: the player's kill, capture's results, a zombie wave.
 public class MatchModeTests
 {
-	static GameServer.Account StartMatch(string name, int quest, MissionEnum type)
+	static GameServer.Account StartMatch(int quest, MissionEnum type)
 	{
 		TestWorld.Reset();
+		var account = TestWorld.Veteran(a => a.Quests = new List<int> { quest });
 		TestWorld.StartGame();
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
-		GUIScreen.Type(name);
-		TestWorld.Click("Register");
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == "Play"), 20f));
-		GameServer.Account account;
-		lock (TestWorld.Server.Accounts)
-		{
-			account = TestWorld.Server.Accounts[WebClient.GetUID()];
-			account.TutorStage = (int)TutorialMain.StateEnum.CompleteTutorial;
-			account.Quests[0] = quest;
-		}
-		TestWorld.Restart();
-		TestWorld.StartGame();
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Style == "burger_home"), 20f));
-		TestWorld.Click("burger_home");
 		TestWorld.Click("Play");
 		TestWorld.Click("icon_" + (int)type);
 		TestWorld.Click("Start");
@@ -45,7 +32,7 @@ public class MatchModeTests
 	[Fact]
 	public void ThePlayersHitKillsABotAndTheResultCountsIt()
 	{
-		var account = StartMatch("Marksman", 1, MissionEnum.Solo);
+		var account = StartMatch(1, MissionEnum.Solo);
 		Assert.True(TestWorld.RunUntil(() => Client.Instance.GamePlayers.Any(p => p.IsBot && p.Alive)));
 		// What a bullet of the player's does on hitting a bot.
 		Client.Instance.GamePlayers.First(p => p.IsBot && p.Alive).TakeDamage(Client.Instance.Player, 10000, BattleTextTypeEnum.Rifle, false, Vector3.right);
@@ -59,7 +46,7 @@ public class MatchModeTests
 	{
 		var errors = new StringWriter();
 		TextWriter stderr = Console.Error;
-		var account = StartMatch("Flagman", 3, MissionEnum.Capture);
+		var account = StartMatch(3, MissionEnum.Capture);
 		Console.SetError(errors);
 		try { EndRound(account); }
 		finally { Console.SetError(stderr); }
@@ -75,7 +62,7 @@ public class MatchModeTests
 		Console.SetError(errors);
 		try
 		{
-			StartMatch("Survivor", 5, MissionEnum.Zombie);
+			StartMatch(5, MissionEnum.Zombie);
 			Assert.True(TestWorld.RunUntil(() => Client.Instance.Players.OfType<ZombiePlayer>().Any(z => z.AttachedAvatar != null), 20f));
 			// A zombie reaches the player and hits: armour goes down.
 			Assert.True(TestWorld.RunUntil(() => Client.Instance.Player.CurrentArmor.Value < 100, 60f));
