@@ -289,6 +289,9 @@ public class GameRoom : ExitGames.Client.Photon.LoadBalancing.Room
         EffectPool.Instance.DisableAll();
 
         NpcManager.Instance.AllBotsResetInfo();
+        // The proxy stops first, as on the way back to char: the bots go without a leave to the other
+        // starts, whose rounds may not have ended and whose results still count them.
+        PhotonProxy.Instance.StopServer();
         NpcManager.Instance.StopBots();
         // Progress is saved before the active mission is marked complete.
         MissionManager.Instance.SaveCurrentProgress();
