@@ -10,13 +10,6 @@ public class LoginTests
 		return GUIScreen.Controls.FirstOrDefault(c => c.Kind == kind && c.Text == text);
 	}
 
-	static void TypeName(string name)
-	{
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
-		GUIScreen.Type(name);
-		TestWorld.Frames(2);
-	}
-
 	static bool RegisterEnabled()
 	{
 		GUIScreen.Control button = Find("Button", "Register");
@@ -31,16 +24,16 @@ public class LoginTests
 			TestWorld.Server.Accounts["other-device"] = new GameServer.Account { Id = 1000, Uid = "other-device", Nickname = "Taken" };
 		TestWorld.StartGame();
 
-		TypeName("ab");
+		TestWorld.Type("ab");
 		TestWorld.Frames(10);
 		Assert.NotNull(Find("Button", "Register"));
 		Assert.False(RegisterEnabled());
 
-		TypeName("Taken");
+		TestWorld.Type("Taken");
 		Assert.True(TestWorld.RunUntil(() => Find("Label", "This name is already used") != null));
 		Assert.False(RegisterEnabled());
 
-		TypeName("Fresh One");
+		TestWorld.Type("Fresh One");
 		Assert.True(TestWorld.RunUntil(RegisterEnabled));
 		Assert.Null(Find("Label", "This name is already used"));
 	}
@@ -50,7 +43,7 @@ public class LoginTests
 	{
 		TestWorld.Reset();
 		TestWorld.StartGame();
-		TypeName("Newcomer");
+		TestWorld.Type("Newcomer");
 		Assert.True(TestWorld.RunUntil(RegisterEnabled));
 		Assert.True(GUIScreen.Click("Register"));
 		Assert.True(TestWorld.RunUntil(() => Find("Button", "Play") != null, 20f));

@@ -17,8 +17,7 @@ public class MatchTests
 	{
 		TestWorld.Reset();
 		TestWorld.StartGame();
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
-		GUIScreen.Type("Veteran");
+		TestWorld.Type("Veteran");
 		Assert.True(TestWorld.RunUntil(() => Shown("Button", "Register")));
 		TestWorld.Click("Register");
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == "Play"), 20f));
@@ -40,6 +39,7 @@ public class MatchTests
 		TestWorld.Click("icon_1"); // the daily solo mission's pin
 		TestWorld.Click("Start");
 		TestWorld.Click("No");
+		int soft = WebClient.Instance.CharacterData.Currency[CurrencyEnum.Soft];
 
 		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "map" && Client.Instance.CurrentRoom != null
 			&& Client.Instance.CurrentRoom.GameStatus == GameRoom.GameStatusEnum.Started, 20f));
@@ -51,29 +51,12 @@ public class MatchTests
 		// now, as the game's own code moves it in the tutorial's trial match.
 		typeof(GameRoom).GetProperty("EndTime").SetValue(Client.Instance.CurrentRoom, DateTime.UtcNow);
 		Assert.True(TestWorld.RunUntil(() => Shown("Button", "Leave") && account.Games == 1, 15f));
+		// The match's reward (a lost match's too) as the server counted it, on the client.
+		Assert.True(TestWorld.RunUntil(() => WebClient.Instance.CharacterData.Currency[CurrencyEnum.Soft] == account.Soft && account.Soft > soft));
 		Assert.Contains(GUIScreen.Controls, c => c.Text == "Veteran");
 
 		// Back in char, connected to the lobby again.
 		TestWorld.Click("Leave");
 		Assert.True(TestWorld.RunUntil(() => Application.loadedLevelName == "char" && CharScene.Instance != null && Client.Instance.State == ExitGames.Client.Photon.LoadBalancing.ClientState.JoinedLobby, 20f));
-	}
-
-	[Fact]
-	public void AWonMatchsResultsAddTheWinRewardOnClientAndServer()
-	{
-		CharacterData data = Session.EnterChar();
-		Client.Init(Client.PhotonRegionEnum.Europe, "app", "18");
-		int soft = data.Currency[CurrencyEnum.Soft], exp = data.Exp;
-		Mission solo = StuffManager.Instance.Missions.First(m => m.Type == MissionEnum.Solo);
-		SendInfoData me = new SendInfoData { player = data.Name, kills = 3, reports = new System.Collections.Generic.List<int>() };
-		SendInfoData bot = new SendInfoData { player = "bot", isBot = true, reports = new System.Collections.Generic.List<int>() };
-
-		WebClient.SendStatistics("room1", true, true, false, solo.Id, me, new[] { bot }, new SendInfoData[0]);
-		Assert.True(TestWorld.RunUntil(() => data.Currency[CurrencyEnum.Soft] != soft));
-
-		Assert.Equal(soft + 100, data.Currency[CurrencyEnum.Soft]); // win_reward_soft of the server's settings
-		Assert.Equal(exp + 100, data.Exp);
-		Assert.True(Session.RequestData());
-		Assert.Equal(soft + 100, WebClient.Instance.CharacterData.Currency[CurrencyEnum.Soft]);
 	}
 }

@@ -54,8 +54,8 @@ public class MenuSlipTests
 
 	static void Escape()
 	{
-		GUIScreen.Key(KeyCode.Escape);
-		TestWorld.Frames(3);
+		Window open = GUIManager.Instance.WindowMessage;
+		TestWorld.Key(KeyCode.Escape, () => GUIManager.Instance.WindowMessage != open);
 	}
 
 	[Fact]

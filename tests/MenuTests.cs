@@ -14,8 +14,7 @@ public class MenuTests
 	// The control's own button under a text another control shares (tabs and buttons of the same name).
 	static void Press(string text)
 	{
-		GUIScreen.Touch(Find(text, "Button").Rect.center);
-		TestWorld.Frames(3);
+		TestWorld.Touch(c => c.Text == text && c.Kind == "Button");
 	}
 
 	// The top panel's balance: the number drawn over the currency's name (it counts up to a new value).
@@ -100,28 +99,25 @@ public class MenuTests
 		TestWorld.Click("Team");
 		TestWorld.Click("Create team");
 		TestWorld.Click("Team name");
-		GUIScreen.Type(taken);
-		TestWorld.Frames(2);
+		TestWorld.Type(taken);
 		Press("Create team");
 		TestWorld.Click("burger");
 		TestWorld.Click("Team");
-		// The tab, not the form's button of the same text (enabled first while a request runs).
-		Assert.True(TestWorld.RunUntil(() => Find("Create team", "Toolbar") != null && Find("Create team", "Toolbar").Enabled));
-		GUIScreen.Touch(Find("Create team", "Toolbar").Rect.center);
-		TestWorld.Frames(3);
+		TestWorld.Touch(c => c.Text == "Create team" && c.Kind == "Toolbar"); // the tab, not the form's button
 		Assert.True(TestWorld.RunUntil(() => Find("This team name is already used") != null));
 		Assert.Null(account.Team);
 
 		TestWorld.Click(taken);
-		GUIScreen.Type(free);
-		TestWorld.Frames(2);
+		TestWorld.Type(free);
 		Press("Create team");
 		Assert.True(TestWorld.RunUntil(() => account.Team != null));
 		Assert.Equal(free, account.Team.Name);
 
+		// Reopened before the team has loaded, the screen opens on the league tab, as for a user: open My team.
 		TestWorld.Click("burger");
 		TestWorld.Click("Team");
-		Assert.True(TestWorld.RunUntil(() => Find(free) != null && Find("My team") != null));
+		TestWorld.Touch(c => c.Text == "My team" && c.Kind == "Toolbar");
+		Assert.True(TestWorld.RunUntil(() => Find(free) != null));
 	}
 
 	[Fact]
@@ -146,8 +142,7 @@ public class MenuTests
 		Start();
 		TestWorld.Click("burger");
 		TestWorld.Click("Chat");
-		GUIScreen.Type("Hello there");
-		TestWorld.Frames(2);
+		TestWorld.Type("Hello there");
 		TestWorld.Click("Send");
 		Assert.True(TestWorld.RunUntil(() => Find("Hello there", "Label") != null));
 	}
@@ -216,8 +211,7 @@ public class MenuTests
 
 		TestWorld.Click("My league");
 		Assert.True(TestWorld.RunUntil(() => Find("[5] Rival") != null));
-		GUIScreen.Touch(Find("[5] Rival").Rect.center);
-		TestWorld.Frames(3);
+		TestWorld.Touch(c => c.Text == "[5] Rival");
 		TestWorld.Click("Profile");
 		Assert.True(TestWorld.RunUntil(() => Find("Level 5") != null && Find("57.1%") != null && Find("33") != null));
 	}
@@ -229,9 +223,8 @@ public class MenuTests
 		TestWorld.Click("burger");
 		TestWorld.Click("Privacy policy");
 		Assert.True(TestWorld.RunUntil(() => Find("Privacy policy", "Label") != null && Find("No other personal data is collected.") != null));
-		TestWorld.Frames(60); // the side menu slides shut first (Escape would close it)
-		GUIScreen.Key(KeyCode.Escape);
-		TestWorld.Frames(3);
+		Assert.True(TestWorld.RunUntil(() => !GUIManager.Instance.dropMenu.IsOpen)); // else Escape would close it
+		TestWorld.Key(KeyCode.Escape, () => Find("Privacy policy", "Label") == null);
 		TestWorld.Click("burger");
 		TestWorld.Click("Terms of use");
 		Assert.True(TestWorld.RunUntil(() => Find("Terms of use", "Label") != null && Find("Accounts that break these terms may be banned.") != null));
@@ -241,9 +234,7 @@ public class MenuTests
 	public void EscapeOnTheMainMenuAsksAndOkQuits()
 	{
 		Start();
-		GUIScreen.Key(KeyCode.Escape);
-		TestWorld.Frames(3);
-		Assert.NotNull(Find("Quit the game?"));
+		TestWorld.Key(KeyCode.Escape, () => Find("Quit the game?") != null);
 		TestWorld.Click("OK");
 		Assert.True(PlayerLoop.QuitRequested);
 	}

@@ -27,8 +27,7 @@ public class PlayServicesTests
 		string cloud = Path.Combine(Path.GetTempPath(), "cloud-" + Guid.NewGuid().ToString("N") + ".json"), name = Session.NewName();
 		NewDevice("restorer", cloud);
 		TestWorld.StartGame();
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
-		GUIScreen.Type(name);
+		TestWorld.Type(name);
 		TestWorld.Click("Register");
 		Assert.True(TestWorld.RunUntil(() => Shown("Play"), 20f));
 		string first = WebClient.GetUID();

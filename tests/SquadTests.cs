@@ -7,7 +7,8 @@ using UnityEngine;
 using Xunit;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-// Issue 17: squads between players, here a second chat client in the same process.
+// Squads between teammates: a teammate's invite (here from a second chat client in the same process) reaches
+// the Inbox, and Accept answers it.
 public class SquadTests
 {
 	// A teammate's chat client: keeps the private messages it gets.
@@ -60,10 +61,7 @@ public class SquadTests
 		TestWorld.Click("burger");
 		TestWorld.Click("Chat");
 		TestWorld.Click("Inbox");
-		GUIScreen.Control invite = null;
-		Assert.True(TestWorld.RunUntil(() => (invite = GUIScreen.Controls.FirstOrDefault(c => c.Text == "from " + mate.Nickname)) != null));
-		GUIScreen.Touch(invite.Rect.center);
-		TestWorld.Frames(3);
+		TestWorld.Touch(c => c.Text == "from " + mate.Nickname);
 		TestWorld.Click("Accept");
 
 		Assert.True(TestWorld.RunUntil(() => { chat.Service(); return listener.Received.Count > 0; }));

@@ -79,9 +79,50 @@ static class TestWorld
 	// Waits for an enabled control of that text, texture or style, clicks it, and runs the frames it reacts in.
 	public static void Click(string what)
 	{
-		Assert.True(RunUntil(() => GUIScreen.Controls.Any(c => c.Enabled && (c.Text == what || c.Texture == what || c.Style == what))), what);
-		Assert.True(GUIScreen.Click(what), what);
-		Frames(2);
+		Press(c => c.Text == what || c.Texture == what || c.Style == what, c => Assert.True(GUIScreen.Click(what), what), what);
+	}
+
+	// Touches the centre of the first enabled control that fits (a row, a tab, one of two controls of a text).
+	public static void Touch(Func<GUIScreen.Control, bool> fits)
+	{
+		Press(fits, c => GUIScreen.Touch(c.Rect.center), "control");
+	}
+
+	// A request that begins between two frames disables the menu for the frame that takes the press, which is then
+	// lost, as on the device: the press is made again, as a user would.
+	static void Press(Func<GUIScreen.Control, bool> fits, Action<GUIScreen.Control> press, string what)
+	{
+		do
+		{
+			GUIScreen.Control target = null;
+			Assert.True(RunUntil(() => (target = GUIScreen.Controls.FirstOrDefault(c => c.Enabled && fits(c))) != null), what);
+			press(target);
+			Frames(1);
+		}
+		while (GUIScreen.Controls.Any(fits) && !GUIScreen.Controls.Any(c => c.Enabled && fits(c)));
+		Frames(1);
+	}
+
+	// Presses the key until it has done what it should (a key pressed while a request runs is lost, too).
+	public static void Key(KeyCode key, Func<bool> done)
+	{
+		Assert.True(RunUntil(() =>
+		{
+			GUIScreen.Key(key);
+			Frames(3);
+			return done();
+		}), key.ToString());
+	}
+
+	// Types into the focused (or the only) text field, again until it shows the text (a disabled field drops it).
+	public static void Type(string text)
+	{
+		Assert.True(RunUntil(() =>
+		{
+			if (GUIScreen.Controls.Any(c => c.Kind.StartsWith("Text") && c.Text == text)) return true;
+			GUIScreen.Type(text);
+			return false;
+		}), text);
 	}
 
 	public static void Frames(int n)

@@ -23,8 +23,7 @@ public class TutorialTests
 	{
 		TestWorld.Reset();
 		TestWorld.StartGame();
-		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Kind == "TextField")));
-		GUIScreen.Type("Learner");
+		TestWorld.Type("Learner");
 		TestWorld.Click("Register");
 		TestWorld.Click("Play");
 		Touch(640, 360, 640, 360, 0, TutorialMain.StateEnum.Lesson2);

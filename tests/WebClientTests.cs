@@ -56,16 +56,6 @@ static class Session
 		return result.Value;
 	}
 
-	// The main menu's managers, as the char scene starts them (its own objects are not built here).
-	public static CharacterData EnterChar()
-	{
-		CharacterData data = NewPlayer();
-		GUIPlus.InitFonts();
-		GUIManager.Init();
-		MissionManager.Instance.Start();
-		return data;
-	}
-
 	// A new device registers under a fresh name and logs in with its data loaded.
 	public static CharacterData NewPlayer()
 	{

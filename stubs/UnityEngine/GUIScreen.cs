@@ -1,5 +1,5 @@
 // Stands in for the device screen and pointer: records what OnGUI drew in a frame (kind, screen rect, text,
-// texture name, style name, enabled) and feeds the input queued for the next frame (see CONTRACTS.md, GUIScreen).
+// texture name, style name, enabled) and feeds the input queued for the next frame.
 // Rects are in screen pixels, top-left origin. A queued click makes the matching control of the next frame react
 // (Button/RepeatButton true, Toggle flips, Toolbar selects, TextField takes the focus) and presses the pointer at
 // its centre for that frame (Input touch Began / mouse button down), lifted the frame after (touch Ended).
