@@ -873,6 +873,8 @@ public class GUIManager : MonoBehaviour
 			}
 			if (WindowMessage != null)
 			{
+				if (WindowMessage is VoteWindow)
+					PlayerPrefs.SetInt("rategame_later", System.DateTime.Now.Day);
 				WindowMessage.CloseWindow();
 				return;
 			}

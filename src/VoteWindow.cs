@@ -45,17 +45,17 @@ public class VoteWindow : Window
 
         if (GUI.Button(actualButtonPos, L._("rate_us"), "green_button"))
         {
-            CloseWindow();
             Application.OpenURL("market://details?id=" + Constants.PacketName);
             PlayerPrefs.SetInt("rategame", 1);
             PlayerPrefs.Save();
+            CloseWindow();
         }
         if (GUI.Button(new Rect(pos.x + padd, actualButtonPos.y, actualButtonPos.width, actualButtonPos.height), L._("remind_later")))
         {
-            CloseWindow();
             // Stores only the day of the month, from 1 to 31, not a full date.
             PlayerPrefs.SetInt("rategame_later", System.DateTime.Now.Day);
             PlayerPrefs.Save();
+            CloseWindow();
         }
     }
 }

@@ -101,6 +101,12 @@ public class MenuSlipTests
 			Client.Instance.Player.CalcKillStat(bot, BattleTextTypeEnum.Rifle, false);
 		});
 		DateTime? offerEnds;
-		Assert.Contains(Popups(out offerEnds), w => w is VoteWindow);
+		// Escape closes it for the day, as "later" does; Rate (a later day) closes it for good.
+		Assert.Single(Popups(out offerEnds), w => w is VoteWindow);
+		PlayerPrefs.DeleteKey("rategame_later");
+		GUIManager.Instance.CheckEventQueue();
+		TestWorld.Click("Rate");
+		Assert.Null(GUIManager.Instance.WindowMessage);
+		Assert.Equal(1, PlayerPrefs.GetInt("rategame"));
 	}
 }
