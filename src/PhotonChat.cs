@@ -192,7 +192,8 @@ public class PhotonChat : MonoBehaviour, IChatClientListener
 		foreach (var ch in channels)
 		{
 			Debug.Log("Subscribed "+ch);
-			subcsribedChannels.Add(ch);
+			if (!subcsribedChannels.Contains(ch))
+				subcsribedChannels.Add(ch);
 
 			// Queued messages go out in the order they were published. The list is then cleared so
 			// a later rejoin does not resend them.

@@ -18,7 +18,8 @@ public class SquadTests
 		public void OnDisconnected() { }
 		public void OnConnected() { }
 		public void OnChatStateChange(ChatState state) { }
-		public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+		public readonly List<Hashtable> Published = new List<Hashtable>();
+		public void OnGetMessages(string channelName, string[] senders, object[] messages) { foreach (object m in messages) Published.Add((Hashtable)m); }
 		public void OnSubscribed(string[] channels, bool[] results) { }
 		public void OnUnsubscribed(string[] channels) { }
 		public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
@@ -71,5 +72,21 @@ public class SquadTests
 		Assert.Equal((int)TeamInviteManager.InviteCommandEnum.InviteAccept, answer[(byte)PhotonChat.FieldIdEnum.Command]);
 		Assert.Equal(4242, answer[(byte)PhotonChat.FieldIdEnum.Field1]);
 		Assert.Equal(TeamInviteManager.ManagerStateEnum.Wait, TeamInviteManager.Instance.State);
+
+		// A teammate's change reloads my team (which subscribes its channel again); the owner kicks me and I join
+		// again: the team hears that I joined.
+		string channel = "team_" + team.Id;
+		Func<TeamChatListener.EventEnum, Hashtable> info = e => new Hashtable { { (byte)1, (int)PhotonChat.MessageTypeEnum.TeamInfo }, { (byte)2, (int)e } };
+		chat.Subscribe(new[] { channel });
+		lock (TestWorld.Server.Accounts) team.Name = Session.NewName();
+		chat.PublishMessage(channel, info(TeamChatListener.EventEnum.InfoChanged));
+		Assert.True(TestWorld.RunUntil(() => { chat.Service(); return WebClient.Instance.CharacterData.ProfileInfo.Team.Name == team.Name; }));
+		lock (TestWorld.Server.Accounts) { team.Members.Remove(me); me.Team = null; }
+		chat.SendPrivateMessage(me.Nickname, info(TeamChatListener.EventEnum.MemberLeave));
+		Assert.True(TestWorld.RunUntil(() => { chat.Service(); return !WebClient.Instance.CharacterData.ProfileInfo.Team.Exist; }));
+		WebClient.GetTeamInfo(team.Id, TeamProfile.Instance.OnTeamInfoRecived); // the team's "View team"
+		TestWorld.Click("Join");
+		TestWorld.Click("OK");
+		Assert.True(TestWorld.RunUntil(() => { chat.Service(); return listener.Published.Any(m => (int)m[(byte)2] == (int)TeamChatListener.EventEnum.MemberNew); }));
 	}
 }
