@@ -332,13 +332,6 @@ public class Shop : MonoBehaviour
         {
             slider.Value.SlideTo(slider.Value.Items.Select(o => (Gun)o).OrderByDescending(o => o.Level).FirstOrDefault(o => o.Level <= WebClient.Instance.CharacterData.Level));
         }
-
-        // The gear tab equips its active item, so each gear slider starts on the equipped one.
-        foreach (var slider in armory.gears)
-        {
-            slider.Value.ActiveItem = GUIManager.Instance.Inventory.Gears[slider.Key];
-            slider.Value.SlideTo(slider.Value.ActiveItem);
-        }
     }
 
     public void OpenCashTab(Cash.TabEnum tab)
@@ -349,6 +342,13 @@ public class Shop : MonoBehaviour
 
     public void SelectItemTab(ISliderItem item)
     {
+        // The gear tab equips its active item, so each gear slider starts on the equipped one.
+        foreach (var slider in armory.gears)
+        {
+            slider.Value.ActiveItem = GUIManager.Instance.Inventory.Gears[slider.Key];
+            slider.Value.SlideTo(slider.Value.ActiveItem);
+        }
+
         if (item is Gun)
         {
             GUIManager.Instance.window = GUIManager.WindowEnum.Armory;

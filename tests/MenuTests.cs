@@ -44,7 +44,21 @@ public class MenuTests
 	[Fact]
 	public void AWeaponEquippedInTheArmoryStaysEquippedAfterARestart()
 	{
-		Start(a => a.Weapons.Add("rifle_premium_1"));
+		// Level 3 for the sale banner's shotgun, its welcome offer shown on an earlier start.
+		Start(a =>
+		{
+			a.Level = 3;
+			a.Weapons.Add("rifle_premium_1");
+			a.Gears["premium_grenade"] = 3;
+			PlayerPrefs.SetString("equiped_gear_0", "premium_grenade");
+			PlayerPrefs.SetString("present_offer_1", "0");
+		});
+		// In by the sale banner, the Gear tab keeps the equipped gear.
+		TestWorld.Click("Shotgun sale");
+		TestWorld.Click("Gear");
+		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Texture == "active_slot")));
+		Assert.Equal("premium_grenade", GUIManager.Instance.Inventory.Gears[GearItem.SlotEnum.Grenades].Key);
+		GUIScreen.Key(KeyCode.Escape);
 		TestWorld.Click("Armory");
 		TestWorld.Click("rifle_premium_1");
 		TestWorld.Click("Equip");
