@@ -16,7 +16,7 @@ public abstract class BasePlayer : Player
 	public Dictionary<UsableItem.TypeEnum, float[]> statusesTime;
 
 	// This player's total durability
-	public int TotalDurability { get; set; }
+	public virtual int TotalDurability { get; set; }
 
 	public bool IsBot { get; set; }
 	

@@ -44,7 +44,7 @@ public class GamePlayer : BasePlayer
 	#endregion
 	
 	#region Property
-	public int TotalDurability
+	public override int TotalDurability
 	{
 		get
 		{

@@ -102,7 +102,7 @@ public class OrbitalLaserLevel : Level
             Vector3 zone = sphereOfDamage.position;
             // The damage centre is moved onto z = 0 before measuring distance.
             zone.z = 0;
-            foreach (var player in Client.Instance.CurrentRoom.Players.Values)
+            foreach (var player in Client.Instance.Players)
             {
                 if (player == null || hittedPlayers.Contains(player) || player.AttachedAvatar == null)
                 {
@@ -141,7 +141,7 @@ public class OrbitalLaserLevel : Level
         }
         else
         {
-            foreach (var p in Client.Instance.CurrentRoom.Players.Values)
+            foreach (var p in Client.Instance.Players)
             {
                 // Alive players near the console are tracked; anyone who leaves or dies drops out
                 // of activeUsers.
