@@ -57,7 +57,7 @@ public class MenuTests
 		TestWorld.Click("Gear");
 		Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Texture == "active_slot")));
 		Assert.Equal("premium_grenade", GUIManager.Instance.Inventory.Gears[GearItem.SlotEnum.Grenades].Key);
-		GUIScreen.Key(KeyCode.Escape);
+		TestWorld.Key(KeyCode.Escape, () => GUIManager.Instance.window == GUIManager.WindowEnum.MainMenu);
 		TestWorld.Click("Armory");
 		TestWorld.Click("rifle_premium_1");
 		TestWorld.Click("Equip");
