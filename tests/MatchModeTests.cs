@@ -62,12 +62,40 @@ public class MatchModeTests
 		Console.SetError(errors);
 		try
 		{
-			StartMatch(5, MissionEnum.Zombie);
+			var account = StartMatch(5, MissionEnum.Zombie);
 			Assert.True(TestWorld.RunUntil(() => Client.Instance.Players.OfType<ZombiePlayer>().Any(z => z.AttachedAvatar != null), 20f));
-			// A zombie reaches the player and hits: armour goes down.
+			var mode = (ZombieMode)NpcManager.Instance.NpcMode;
+			// A zombie reaches the player and hits: armour goes down. The player's shots fell it where it stands.
 			Assert.True(TestWorld.RunUntil(() => Client.Instance.Player.CurrentArmor.Value < 100, 60f));
+			Assert.True(ShootDown(Client.Instance.Players.OfType<ZombiePlayer>().Where(z => z.Alive).OrderBy(z => Vector2.Distance(z.Position, Client.Instance.Player.Position)).First()));
+
+			// The round's last minute, as if that time had passed: the zombies left come at once (each felled as a hit
+			// of the player's does it), then the boss, shot down: no zombie is left and the mission is complete.
+			typeof(GameRoom).GetProperty("EndTime").SetValue(Client.Instance.CurrentRoom, DateTime.UtcNow.AddSeconds(59));
+			Assert.True(TestWorld.RunUntil(() =>
+			{
+				if (mode.Boss == null)
+					foreach (var z in Client.Instance.Players.OfType<ZombiePlayer>().Where(z => z.Alive).ToList())
+						z.TakeDamage(Client.Instance.Player, 10000, BattleTextTypeEnum.Rifle, false, Vector3.right);
+				return mode.Boss != null && mode.Boss.LocalPlayer.Alive;
+			}, 30f));
+			Assert.True(ShootDown((ZombiePlayer)mode.Boss.LocalPlayer));
+			Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == L._("mission_complete")) && account.Games == 1, 15f));
+			Assert.Equal(0, mode.LeftZombies);
+			Assert.DoesNotContain(5, account.Quests);
 		}
 		finally { Console.SetError(stderr); }
 		Assert.DoesNotContain("Exception", errors.ToString());
+	}
+
+	// Holds the aim stick (it fires) toward the zombie's side until it falls.
+	static bool ShootDown(ZombiePlayer zombie)
+	{
+		return TestWorld.RunUntil(() =>
+		{
+			if (Input.touchCount == 0)
+				GUIScreen.Touch(new Vector2(960, 504), new Vector2(zombie.AttachedAvatar.transform.position.x < Soul.Instance.transform.position.x ? 888 : 1032, 504), 1f);
+			return !zombie.Alive;
+		}, 30f);
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for the engine's physics (Unity 4 API as the game calls it): colliders with world bounds
 // computed from their transforms, ray and sphere queries against them, and property-keeping
 // rigidbodies and joints. There is no simulation step; trigger messages are sent each frame from
-// overlapping boxes.
+// overlapping boxes, and bodies are pushed out of character controllers.
 using System;
 using System.Collections.Generic;
 
@@ -242,6 +242,25 @@ namespace UnityEngine
 			foreach (var p in now) if (!touching.Contains(p)) { Send(p.Key, "OnTriggerEnter", p.Value); Send(p.Value, "OnTriggerEnter", p.Key); }
 			foreach (var p in touching) if (!now.Contains(p)) { Send(p.Key, "OnTriggerExit", p.Value); Send(p.Value, "OnTriggerExit", p.Key); }
 			touching = now;
+		}
+
+		// Characters are kept apart: a body (the collider of a rigidbody neither kinematic nor frozen along x)
+		// that overlaps a character controller is moved sideways out of it, as the engine's contacts push it;
+		// the controller itself moves only by Move.
+		internal static void Separate()
+		{
+			var all = new List<Collider>(Active(-1));
+			foreach (Collider cc in all)
+				if (cc is CharacterController && !cc.isTrigger && cc.gameObject.activeInHierarchy)
+					foreach (Collider c in all)
+					{
+						Rigidbody r = c.attached;
+						if (c is CharacterController || c.isTrigger || !c.gameObject.activeInHierarchy || r == null || r.isKinematic || (r.constraints & RigidbodyConstraints.FreezePositionX) != 0) continue;
+						Bounds a = cc.bounds, b = c.bounds;
+						float dx = b.center.x - a.center.x, push = (a.size.x + b.size.x) * 0.5f - Math.Abs(dx);
+						if (push > 0f && Math.Abs(a.center.y - b.center.y) * 2f < a.size.y + b.size.y && Math.Abs(a.center.z - b.center.z) * 2f < a.size.z + b.size.z)
+							r.transform.position += new Vector3(dx < 0f ? -push : push, 0f, 0f);
+					}
 		}
 
 		static void Send(Collider to, string message, Collider other)

@@ -61,6 +61,7 @@ namespace UnityEngine
 				if (b.isOn && !b.started && !b.destroyed) { b.started = true; b.Send("Start"); }
 			Each("FixedUpdate", true);
 			Physics.Triggers();
+			Physics.Separate();
 			Coroutine.Run(1);
 			Each("Update", true);
 			Coroutine.Run(0);
