@@ -224,19 +224,23 @@ namespace UnityEngine
 
 		static HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
+		static bool Overlaps(Bounds a, Bounds b)
+		{
+			return Math.Abs(a.center.x - b.center.x) * 2f < a.size.x + b.size.x && Math.Abs(a.center.y - b.center.y) * 2f < a.size.y + b.size.y && Math.Abs(a.center.z - b.center.z) * 2f < a.size.z + b.size.z;
+		}
+
 		// OnTriggerEnter/OnTriggerExit to both objects when a trigger's box starts or stops overlapping the
-		// box of another collider, one of the two moving (a rigidbody or a character controller).
-		internal static void Triggers()
+		// box of another collider, one of the two moving (a rigidbody or a character controller). 'all' is the
+		// frame's active colliders, listed once for this and Separate.
+		internal static void Triggers(List<Collider> all)
 		{
 			var now = new HashSet<KeyValuePair<Collider, Collider>>();
-			var all = new List<Collider>(Active(-1));
 			foreach (Collider t in all)
 				if (t.isTrigger && t.gameObject.activeInHierarchy)
 					foreach (Collider c in all)
 					{
 						if (c.gameObject == t.gameObject || !c.gameObject.activeInHierarchy || (t.attached == null && c.attached == null && !(c is CharacterController))) continue;
-						Bounds a = t.bounds, b = c.bounds;
-						if (Math.Abs(a.center.x - b.center.x) * 2f < a.size.x + b.size.x && Math.Abs(a.center.y - b.center.y) * 2f < a.size.y + b.size.y && Math.Abs(a.center.z - b.center.z) * 2f < a.size.z + b.size.z)
+						if (Overlaps(t.bounds, c.bounds))
 							now.Add(new KeyValuePair<Collider, Collider>(t, c));
 					}
 			foreach (var p in now) if (!touching.Contains(p)) { Send(p.Key, "OnTriggerEnter", p.Value); Send(p.Value, "OnTriggerEnter", p.Key); }
@@ -247,19 +251,18 @@ namespace UnityEngine
 		// Characters are kept apart: a body (the collider of a rigidbody neither kinematic nor frozen along x)
 		// that overlaps a character controller is moved sideways out of it, as the engine's contacts push it;
 		// the controller itself moves only by Move.
-		internal static void Separate()
+		internal static void Separate(List<Collider> all)
 		{
-			var all = new List<Collider>(Active(-1));
 			foreach (Collider cc in all)
-				if (cc is CharacterController && !cc.isTrigger && cc.gameObject.activeInHierarchy)
+				if (cc is CharacterController && cc.enabled && !cc.isTrigger && cc.gameObject.activeInHierarchy)
 					foreach (Collider c in all)
 					{
 						Rigidbody r = c.attached;
-						if (c is CharacterController || c.isTrigger || !c.gameObject.activeInHierarchy || r == null || r.isKinematic || (r.constraints & RigidbodyConstraints.FreezePositionX) != 0) continue;
+						if (c is CharacterController || !c.enabled || c.isTrigger || !c.gameObject.activeInHierarchy || r == null || r.isKinematic || (r.constraints & RigidbodyConstraints.FreezePositionX) != 0) continue;
 						Bounds a = cc.bounds, b = c.bounds;
+						if (!Overlaps(a, b)) continue;
 						float dx = b.center.x - a.center.x, push = (a.size.x + b.size.x) * 0.5f - Math.Abs(dx);
-						if (push > 0f && Math.Abs(a.center.y - b.center.y) * 2f < a.size.y + b.size.y && Math.Abs(a.center.z - b.center.z) * 2f < a.size.z + b.size.z)
-							r.transform.position += new Vector3(dx < 0f ? -push : push, 0f, 0f);
+						r.transform.position += new Vector3(dx < 0f ? -push : push, 0f, 0f);
 					}
 		}
 

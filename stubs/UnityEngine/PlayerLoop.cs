@@ -60,8 +60,9 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in Live)
 				if (b.isOn && !b.started && !b.destroyed) { b.started = true; b.Send("Start"); }
 			Each("FixedUpdate", true);
-			Physics.Triggers();
-			Physics.Separate();
+			var colliders = new List<Collider>(Physics.Active(-1));
+			Physics.Triggers(colliders);
+			Physics.Separate(colliders);
 			Coroutine.Run(1);
 			Each("Update", true);
 			Coroutine.Run(0);
