@@ -647,6 +647,11 @@ public class GUIManager : MonoBehaviour
 				{
 					if (GUI.Button(burgerHomeRect, string.Empty, "burger_back"))
 					{
+						if (WindowMessage is VoteWindow)
+						{
+							PlayerPrefs.SetInt("rategame_later", System.DateTime.Now.Day);
+							PlayerPrefs.Save();
+						}
 						WindowMessage.CloseWindow();
 					}
 				}

@@ -101,8 +101,13 @@ public class MenuSlipTests
 			Client.Instance.Player.CalcKillStat(bot, BattleTextTypeEnum.Rifle, false);
 		});
 		DateTime? offerEnds;
-		// Escape closes it for the day, as "later" does; Rate (a later day) closes it for good.
+		// Escape and the back button close it for the day, as "later" does; Rate (a later day) closes it for good.
 		Assert.Single(Popups(out offerEnds), w => w is VoteWindow);
+		PlayerPrefs.DeleteKey("rategame_later");
+		GUIManager.Instance.CheckEventQueue();
+		TestWorld.Click("burger_back");
+		Assert.Null(GUIManager.Instance.WindowMessage);
+		Assert.Equal(DateTime.Now.Day, PlayerPrefs.GetInt("rategame_later"));
 		PlayerPrefs.DeleteKey("rategame_later");
 		GUIManager.Instance.CheckEventQueue();
 		TestWorld.Click("Rate");
