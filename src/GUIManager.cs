@@ -629,31 +629,9 @@ public class GUIManager : MonoBehaviour
 			}
 			else if (WindowMessage != null)
 			{
-				if (window == WindowEnum.MainMenu)
+				if (GUI.Button(burgerHomeRect, string.Empty, window == WindowEnum.MainMenu ? "burger_home" : "burger_back"))
 				{
-					if (GUI.Button(burgerHomeRect, string.Empty, "burger_home"))
-					{
-						if (WindowMessage is VoteWindow)
-						{
-							// Only the day of the month is stored, so "later" also blocks the
-							// request on the same day of a later month.
-							PlayerPrefs.SetInt("rategame_later", System.DateTime.Now.Day);
-							PlayerPrefs.Save();
-						}
-						WindowMessage.CloseWindow();
-					}
-				}
-				else
-				{
-					if (GUI.Button(burgerHomeRect, string.Empty, "burger_back"))
-					{
-						if (WindowMessage is VoteWindow)
-						{
-							PlayerPrefs.SetInt("rategame_later", System.DateTime.Now.Day);
-							PlayerPrefs.Save();
-						}
-						WindowMessage.CloseWindow();
-					}
+					CloseWindowMessage();
 				}
 			}
 			else if (window == WindowEnum.MainMenu)
@@ -858,6 +836,19 @@ public class GUIManager : MonoBehaviour
 		Instance.RotateRect = new Rect(windowPos.x + width, windowPos.y, windowPos.width - width, windowPos.height);
 	}
 	
+	// The home and back buttons and Escape put a rate window off for the day, as its "later" does.
+	void CloseWindowMessage()
+	{
+		if (WindowMessage is VoteWindow)
+		{
+			// Only the day of the month is stored, so "later" also blocks the
+			// request on the same day of a later month.
+			PlayerPrefs.SetInt("rategame_later", System.DateTime.Now.Day);
+			PlayerPrefs.Save();
+		}
+		WindowMessage.CloseWindow();
+	}
+
 	void Back()
 	{
 		GUISound.PlayClick();
@@ -878,9 +869,7 @@ public class GUIManager : MonoBehaviour
 			}
 			if (WindowMessage != null)
 			{
-				if (WindowMessage is VoteWindow)
-					PlayerPrefs.SetInt("rategame_later", System.DateTime.Now.Day);
-				WindowMessage.CloseWindow();
+				CloseWindowMessage();
 				return;
 			}
 			CharScene.Instance.UpdateSkinItems();
