@@ -323,6 +323,10 @@ public class Armory
 			Rect rect7 = new Rect(rect.x, rect2.yMax, width2, num3);
 			position = new Rect(rect7.xMax, rect2.yMax, rect.width - width2, num3);
 			this.scrollPos = position;
+			if (!this.weapons.ContainsKey(this.CurrentWeaponMeshType))
+			{
+				this.CurrentWeaponMeshType = this.weapons.Keys.First();
+			}
 			Rect rect8 = new Rect(rect7.x, rect7.y, rect7.width, num4);
 			foreach (Gun.MechEnum @enum in GUIPlus.GetEnumValues<Gun.MechEnum>())
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -68,6 +69,33 @@ public class MenuTests
 		TestWorld.Click("Armory");
 		Assert.NotNull(Find("Elite Rifle"));
 		Assert.NotNull(Find("Equipped"));
+	}
+
+	// A new level's armour piece: its window's shop button opens the Armory on the Armour tab, and the Weapons tab
+	// then shows its weapon types and lists without an error.
+	[Fact]
+	public void TheArmoryOpenedOnANewLevelsArmourShowsTheWeaponsTab()
+	{
+		TestWorld.Reset();
+		TestWorld.Veteran(a =>
+		{
+			a.Level = 3;
+			PlayerPrefs.SetString("unlocked_armors", "body2");
+			PlayerPrefs.SetString("present_offer_1", "0");
+		});
+		TestWorld.StartGame();
+		TestWorld.Click("Go to the shop");
+		Assert.True(TestWorld.RunUntil(() => Find("Vest") != null));
+		var errors = new StringWriter();
+		TextWriter stderr = Console.Error;
+		Console.SetError(errors);
+		try
+		{
+			TestWorld.Click("Weapons");
+			Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Texture == "launcher")));
+		}
+		finally { Console.SetError(stderr); }
+		Assert.DoesNotContain("Exception", errors.ToString());
 	}
 
 	[Fact]
