@@ -113,6 +113,7 @@ public class Avatar : MonoBehaviour
         {
             foreach (var rend in bodyRenderer)
             {
+                if (rend == null) continue;
                 rend.rend.sharedMaterials = new[] { Resources.Load("Effects/stelth/effect") as Material };
             }
             foreach (var r in weaponConfig.Renderers)
@@ -682,7 +683,7 @@ public class Avatar : MonoBehaviour
         animation.Stop();
         animation.enabled = !enable;
         capsule.enabled = !enable;
-        rigidbody.isKinematic = enable;
+        rigidbody.isKinematic = !enable;
         foreach (var bodyRagdoll in GetComponentsInChildren<BodyRagdoll>())
         {
             bodyRagdoll.StartRagdoll(enable, weakBones);
