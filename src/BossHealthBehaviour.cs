@@ -26,9 +26,9 @@ public class BossHealthBehaviour : MonoBehaviour {
     }
 
     void Update() {
-        // The trailing bar snaps down at once when progress rises, and only falls behind when
+        // The trailing bar snaps up at once when progress rises, and only falls behind when
         // progress drops, moving 0.2 per second toward it.
-        if (Progress < lerpPos) {
+        if (Progress > lerpPos) {
             lerpPos = Progress;
         }
         lerpPos = GUIPlus.Lerp(lerpPos, Progress, Time.deltaTime * 0.2f);
