@@ -83,7 +83,7 @@ public class Bullet : Charge
         bool hitted = false;
         Vector3 hittedPoint = Vector3.zero;
         
-        foreach(RaycastHit hitInfo in Physics.RaycastAll(cur, dir.normalized, dir.magnitude, Helper.GetLayerMask(LayerEnum.Level, LayerEnum.Player, LayerEnum.Ragdoll, LayerEnum.Trash)))
+        foreach(RaycastHit hitInfo in Physics.RaycastAll(cur, dir.normalized, dir.magnitude, Helper.GetLayerMask(LayerEnum.Level, LayerEnum.Player, LayerEnum.Ragdoll, LayerEnum.Trash)).OrderBy(h => h.distance))
         {
             if( Helper.IsOnLayer(hitInfo.transform.gameObject, LayerEnum.Level) )
             {
@@ -162,10 +162,12 @@ public class Bullet : Charge
                 SpawnHitEffect(hitInfo);
             }
             
+            if (hitted)
+                break;
         }
     
-        // Only the last recorded hit point is used, so with several hits in one step the stop
-        // point follows RaycastAll order.
+        // Hits are walked nearest first and the walk ends at the first one that stops the
+        // bullet, so the stop point is the nearest stopping hit.
         if (hitted)
         {
             this.Stop(hittedPoint);

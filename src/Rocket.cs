@@ -69,7 +69,7 @@ public class Rocket : Charge
 			LayerEnum.Level,
 			LayerEnum.Player
 		}));
-		foreach (RaycastHit raycastHit in array)
+		foreach (RaycastHit raycastHit in array.OrderBy(h => h.distance))
 		{
 			if (base.IsRicochet(raycastHit, a))
 			{
