@@ -231,6 +231,7 @@ public class ButtonPlane : MonoBehaviour
             {
                 if (currencyImage != null)
                 {
+                    SwitchRenderer(currencyRend, true);
                     if (currencyRend.sharedMaterial.mainTexture != currencyImage)
                     {
                         currencyRend.sharedMaterial.mainTexture = currencyImage;
