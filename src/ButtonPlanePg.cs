@@ -10,8 +10,8 @@ public class ButtonPlanePg : ButtonPlane
         var b = Instantiate(Resources.Load("PlaneButtons/default_prefab")) as GameObject;
         var h = b.AddComponent<ButtonPlanePg>();
         b.name = activeTexture.name;
-        h.normalTexture = activeTexture;
-        h.activeTexture = normalTexture;
+        h.normalTexture = normalTexture;
+        h.activeTexture = activeTexture;
         h.background = b.AddComponent<MeshRenderer>();
         // Each button gets its own copy of the material, so setting "_progress" does not affect
         // other buttons.
