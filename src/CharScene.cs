@@ -173,7 +173,7 @@ public class CharScene : MonoBehaviour {
 		// Works on a copy so the caller's list keeps its order. The local player is moved to the
 		// middle: with 5 members, 4 remain after removal and self goes back in at index 2.
 		List<SquadMember> team = new List<SquadMember>(infos);
-		SquadMember self = team.FirstOrDefault(o => o.Info.Id == WebClient.Instance.CharacterData.ProfileInfo.Id);
+		SquadMember self = team.FirstOrDefault(o => o != null && o.Info.Id == WebClient.Instance.CharacterData.ProfileInfo.Id);
 		if (self != null) {
 			team.Remove(self);
 			team.Insert(team.Count / 2, self);
