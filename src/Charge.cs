@@ -244,7 +244,8 @@ public abstract class Charge : MonoBehaviour
         
         exploded = true;
         
-        EffectPool.Instance.SpawnProjectorNoSpam(info.WallEffectPrefab, new Vector3(transform.position.x, transform.position.y, 1f));
+        if (info != null)
+            EffectPool.Instance.SpawnProjectorNoSpam(info.WallEffectPrefab, new Vector3(transform.position.x, transform.position.y, 1f));
         
         // Tutorial grenade: kills the doll and deals a fixed 75 to the local player in place of
         // normal splash.
