@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using ExitGames.Client.Photon;
 using UnityEngine;
@@ -79,7 +80,7 @@ public class ChatGUI : MonoBehaviour
                 chatRecord.Team.Id = (int)message[byteIndex++];
                 chatRecord.Team.Name = (string)message[byteIndex++];
                 chatRecord.Team.Badge = (int)message[byteIndex++];
-                chatRecord.Timestamp = System.DateTime.Parse((string)message[byteIndex++]).ToLocalTime();
+                chatRecord.Timestamp = System.DateTime.Parse((string)message[byteIndex++], CultureInfo.InvariantCulture).ToLocalTime();
                 chatRecord.Message = (string)message[byteIndex++];
                 publicChat.Add(chatRecord);
                 if (publicChat.Count > 100)
@@ -97,7 +98,7 @@ public class ChatGUI : MonoBehaviour
                 chatRecord.Id = (int)message[byteIndex++];
                 chatRecord.Rating.League = (int)message[byteIndex++];
                 chatRecord.Rating.Division = (int)message[byteIndex++];
-                chatRecord.Timestamp = System.DateTime.Parse((string)message[byteIndex++]).ToLocalTime();
+                chatRecord.Timestamp = System.DateTime.Parse((string)message[byteIndex++], CultureInfo.InvariantCulture).ToLocalTime();
                 chatRecord.Message = (string)message[byteIndex++];
                 teamChat.Add(chatRecord);
                 if (teamChat.Count > 100)
@@ -133,7 +134,7 @@ public class ChatGUI : MonoBehaviour
         hashtable[byteIndex++] = WebClient.Instance.CharacterData.ProfileInfo.Team.Id;
         hashtable[byteIndex++] = WebClient.Instance.CharacterData.ProfileInfo.Team.Name;
         hashtable[byteIndex++] = WebClient.Instance.CharacterData.ProfileInfo.Team.Badge;
-        hashtable[byteIndex++] = System.DateTime.UtcNow.ToString();
+        hashtable[byteIndex++] = System.DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
         hashtable[byteIndex++] = message;
         PhotonChat.Instance.PublishMessage("chat_public", hashtable);
     }
@@ -151,7 +152,7 @@ public class ChatGUI : MonoBehaviour
         hashtable[byteIndex++] = WebClient.Instance.CharacterData.ProfileInfo.Id;
         hashtable[byteIndex++] = WebClient.Instance.CharacterData.ProfileInfo.Rating.League;
         hashtable[byteIndex++] = WebClient.Instance.CharacterData.ProfileInfo.Rating.Division;
-        hashtable[byteIndex++] = System.DateTime.UtcNow.ToString();
+        hashtable[byteIndex++] = System.DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
         hashtable[byteIndex++] = message;
         PhotonChat.Instance.PublishMessage(TeamChatListener.Instance.TeamChannelName, hashtable);
     }
