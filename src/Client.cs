@@ -134,12 +134,13 @@ public class Client : LoadBalancingClient
             throw new InvalidOperationException("Previous thread not killed yet");
         }
 
-        this.serviceThread = new System.Threading.Thread(this.ServiceThreadTick);
-        this.serviceThread.Start();
         PlayerName = nickname;
         this.CustomAuthenticationValues = new AuthenticationValues();
         this.CustomAuthenticationValues.SetAuthParameters("user", WebClient.GetUID());
-        return base.Connect();
+        bool result = base.Connect();
+        this.serviceThread = new System.Threading.Thread(this.ServiceThreadTick);
+        this.serviceThread.Start();
+        return result;
     }
 
     private void SendRaiseEvent(byte eventCode, Hashtable evData, bool sendReliable, byte channelId, EventCaching cache, ReceiverGroup receivers)
@@ -232,7 +233,7 @@ public class Client : LoadBalancingClient
         ht[(byte)1] = damager;
         ht[(byte)2] = victim;
         ht[(byte)3] = damage;
-        ht[(byte)4] = mode;
+        ht[(byte)4] = (int)mode;
         ht[(byte)5] = vector;
         ht[(byte)6] = isHeadshot;
         SendRaiseEvent((byte)(6), ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.Others);

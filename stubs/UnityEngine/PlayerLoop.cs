@@ -85,6 +85,9 @@ namespace UnityEngine
 			{
 				quitSent = true;
 				Each("OnApplicationQuit", false);
+				// Then the player tears the scene down, as the engine does when it quits (OnDisable, OnDestroy).
+				foreach (GameObject go in GameObject.live.ToArray())
+					if (!go.destroyed && go.transform.parent == null) go.DestroyTree();
 				PlayerPrefs.Save();
 			}
 		}
