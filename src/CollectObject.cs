@@ -17,8 +17,8 @@ public class CollectObject : MonoBehaviour
     {
         scale = Cube.transform.localScale.x;
         collected = true;
-        SpawnEffect.SetActive(true);
-        TakeEffect.SetActive(false);
+        SpawnEffect.SetActive(false);
+        TakeEffect.SetActive(true);
         foreach(ParticleSystem system in Particles)
             system.enableEmission = false;
     }
