@@ -246,8 +246,7 @@ public class GUIPlus {
     }
 
     public static bool ActiveButton(Rect pos, bool isPressed, GUIContent content, GUIStyle style = null) {
-        if (style == null)
-            style = new GUIStyle((GUIStyle)"button");
+        style = style == null ? new GUIStyle((GUIStyle)"button") : new GUIStyle(style);
 
         if (isPressed)
             style.normal = style.active;
@@ -260,8 +259,7 @@ public class GUIPlus {
     }
 
     public static bool ToggleButton(Rect pos, bool isActive, GUIContent content, GUIStyle style = null) {
-        if (style == null)
-            style = new GUIStyle((GUIStyle)"button");
+        style = style == null ? new GUIStyle((GUIStyle)"button") : new GUIStyle(style);
 
         if (isActive) {
             // Active toggles draw with the on-state looks, but the click result is returned as is.
