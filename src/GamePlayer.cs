@@ -485,7 +485,7 @@ public class GamePlayer : BasePlayer
 	
 	public virtual void CalcAssistStat()
 	{
-		if (this.IsBot && !this.IsLocal)
+		if (this.IsBot && NpcManager.Instance.IsLocal)
 		{
 			this.SetCustomProperty("Assists", this.GetCustomProperty<int>("Assists") + 1);
 		}
@@ -503,9 +503,9 @@ public class GamePlayer : BasePlayer
 		
 		this.prevKillTime = Time.timeSinceLevelLoad;
 		
-		// Frag and assist counters are written only for bots this client doesn't own. Other
-		// players' counts arrive through their custom properties.
-		if (this.IsBot && !this.IsLocal)
+		// Frag and assist counters are written only for bots, and only by the client that runs
+		// the bots. Other players' counts arrive through their custom properties.
+		if (this.IsBot && NpcManager.Instance.IsLocal)
 		{
 			this.SetCustomProperty("Frags", this.GetCustomProperty<int>("Frags") + 1);
 		}
