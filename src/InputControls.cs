@@ -328,16 +328,17 @@ public class InputControls : MonoBehaviour
         if (GUIManager.Instance.window != GUIManager.WindowEnum.InGame) return;
 
         if (MapGui.Instance.currentWindow == MapGui.WindowInGame.Rewards) return;
-        if (MapGui.Instance.EndGame) return;
-
-        if (GUIManager.Instance.message.IsOpened) return;
+        var blocked = MapGui.Instance.EndGame || GUIManager.Instance.message.IsOpened;
 
         // Releases are sent to every button, and each one decides whether the finger belongs to
         // it.
-        WeaponManager.Pop();
-        foreach (var b in buttons)
+        if (!blocked)
         {
-            b.Release(finger);
+            WeaponManager.Pop();
+            foreach (var b in buttons)
+            {
+                b.Release(finger);
+            }
         }
 		
 		if (shootFinger == finger)
@@ -360,7 +361,7 @@ public class InputControls : MonoBehaviour
             // before touches are handled.
             var delta = Mathf.Clamp01(Vector2.Distance(pos, shootStartPoint) / slideLenShoot);
 
-            if (controller.isTargeting && delta > 0.5f)
+            if (controller.isTargeting && delta > 0.5f && !blocked)
                 controller.ShootAction();
 
             shootStickFinger = -1;
