@@ -32,9 +32,16 @@ public class Inventory
             var item = StuffManager.Instance.GetGun(key);
 
             // An empty or unknown key gives a null gun, which EquipWeapon ignores, so the default
-            // stays. A saved gun already held in another slot is skipped as well, so there are
-            // never duplicates.
-            EquipWeapon(item, slot);
+            // stays. A saved gun already held in another slot swaps places with this slot's gun,
+            // so there are never duplicates.
+            if (item != null && Weapon.Any(o => o.Value == item && o.Key != slot) && WebClient.Instance.CharacterData.CanEquipWeapon(item))
+            {
+                var heldSlot = Weapon.First(o => o.Value == item && o.Key != slot).Key;
+                Weapon[heldSlot] = Weapon[slot];
+                Weapon[slot] = item;
+            }
+            else
+                EquipWeapon(item, slot);
         }
 
         foreach (var type in GUIPlus.GetEnumValues<EquipItem.SlotEnum>())
