@@ -115,6 +115,10 @@ public class IronShellMode : IMode
         }
         else if (newHolder != null && newHolder.Alive && newHolder != this.actualShellHolder)
         {
+            if (this.actualShellHolder != null && this.actualShellHolder.IsLocal)
+            {
+                this.actualShellHolder.RemoveEffectProperty(9);
+            }
             this.actualShellHolder = newHolder;
             this.shell.DetachAvatar(shellPosition);
             this.shell.AttachAvatar(newHolder.AttachedAvatar);
