@@ -160,7 +160,7 @@ public class LastGameInfo
 
     public void StopUseWeapon()
     {
-        if (currentGun != null)
+        if (currentGun != null && timeUsingThisWeapon != 0f)
         {
             int time = (int)(Time.time - timeUsingThisWeapon);
             if (GunGroupTimeSession.ContainsKey(currentGun.MeshType))
