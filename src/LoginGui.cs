@@ -210,7 +210,7 @@ public class LoginGui : MonoBehaviour
 					LoadCharScene();
 				}
 			}
-			else if (loginStatus != LoginStatusEnum.Registering && loginStatus != LoginStatusEnum.SelectAccount && loginStatus != LoginStatusEnum.ServerStopped && loginStatus != LoginStatusEnum.WrongVersion && loginStatus != LoginStatusEnum.Done)
+			else if (loginStatus != LoginStatusEnum.Registering && loginStatus != LoginStatusEnum.SelectAccount && loginStatus != LoginStatusEnum.ServerStopped && loginStatus != LoginStatusEnum.WrongVersion)
 			{
 				// Any other state counting past 10 s shows the generic error. Registration,
 				// account choice and the two notice screens wait for the user, so they reset the
