@@ -423,18 +423,18 @@ public class MapGui : MonoBehaviour
         // 1800-wide row and height 600, descWidth is 240 and each quarter is 390.
         var smbWidth = (row0Rect.width - descWidth) / 4;
 
-        // inf is dereferenced from here on, unlike the title block above.
-        GUI.Label(new Rect(row0Rect.x + descWidth + smbWidth * 0.1f, row0Rect.y, smbWidth, row0Rect.height), L._(inf.IsMatchWinner ? "first_place" : "defeat"), "normalized");
+        // inf may still be null here, as in the title block above.
+        GUI.Label(new Rect(row0Rect.x + descWidth + smbWidth * 0.1f, row0Rect.y, smbWidth, row0Rect.height), L._(inf != null && inf.IsMatchWinner ? "first_place" : "defeat"), "normalized");
         GUI.Label(new Rect(row0Rect.x + descWidth + smbWidth * 1.4f, row0Rect.y, smbWidth, row0Rect.height), L._("reward_mission"), "normalized");
         GUI.Label(new Rect(row0Rect.x + descWidth + smbWidth * 2.7f, row0Rect.y, smbWidth, row0Rect.height), L._("reward_premium"), "normalized");
 
         var row1Rect = new Rect(bgRect.x + PaddingX, row0Rect.yMax, bgRect.width - PaddingX * 2, rowHeight).Round();
      
-        RewardRow(row1Rect, string.Format("{0} (<b>+ {1}</b>)",L._("soft_name"), inf.Money.TotalValue), inf.Money);
+        if (inf != null) RewardRow(row1Rect, string.Format("{0} (<b>+ {1}</b>)",L._("soft_name"), inf.Money.TotalValue), inf.Money);
 
         var row2Rect = new Rect(bgRect.x + PaddingX, row1Rect.yMax + PaddingY * 0.3f, bgRect.width - PaddingX * 2, rowHeight).Round();
 
-        RewardRow(row2Rect, string.Format("{0} (<b>+ {1}</b>)", L._("exp_name"), inf.Exp.TotalValue), inf.Exp);
+        if (inf != null) RewardRow(row2Rect, string.Format("{0} (<b>+ {1}</b>)", L._("exp_name"), inf.Exp.TotalValue), inf.Exp);
 
         var tableHeigth = Screen.height * 0.05f;
 
