@@ -297,10 +297,12 @@ public class MessageBox
                     s.padding.top = s.fontSize / 5;
                     if (GUISound.Button(button.Content, button.isGreen ? s : "button", buttonOptions))
                     {
-                        // The action runs before Hide, so it can replace the message; Hide still
-                        // starts a close afterward.
+                        // The action runs before Hide, so it can replace the message; Hide only
+                        // starts a close when the message was not replaced.
+                        Message current = mes;
                         button.Action();
-                        Hide();
+                        if (mes == current)
+                            Hide();
                     }
                     GUILayout.FlexibleSpace();
                     GUILayout.EndHorizontal();
