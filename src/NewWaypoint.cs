@@ -4,6 +4,7 @@ using System.Xml;
 using System;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 
 public class NewWaypoint : MonoBehaviour {
 
@@ -35,6 +36,7 @@ public class NewWaypoint : MonoBehaviour {
         {
             // Object names are overwritten with their index, so the scene names change on every
             // save.
+            if (go == null) continue;
             go.name = i.ToString();
             i++;
         }
@@ -59,7 +61,7 @@ public class NewWaypoint : MonoBehaviour {
         foreach (XmlNode xnode in xmlDoc["root"])
         {
             // Only x and y are stored, so every loaded point is placed at z = 0.
-            Vector3 vec = new Vector3(float.Parse(xnode.Attributes["x"].Value), float.Parse(xnode.Attributes["y"].Value), 0);
+            Vector3 vec = new Vector3(float.Parse(xnode.Attributes["x"].Value, CultureInfo.InvariantCulture), float.Parse(xnode.Attributes["y"].Value, CultureInfo.InvariantCulture), 0);
             GameObject waypoint = Instantiate(prefab, vec, prefab.transform.rotation) as GameObject;
             waypoint.AddComponent<Edges>();
             waypoint.GetComponent<SphereCollider>().radius = 2f;
@@ -111,10 +113,10 @@ public class NewWaypoint : MonoBehaviour {
 		// добавляем атрибут к узлу
 		node.Attributes.Append(xml_node_atribute_id);
 		XmlAttribute node_attribute = document.CreateAttribute("x");
-		node_attribute.Value = go.transform.position.x.ToString();
+		node_attribute.Value = go.transform.position.x.ToString(CultureInfo.InvariantCulture);
 		node.Attributes.Append(node_attribute);
 		XmlAttribute node_attribute1 = document.CreateAttribute("y");
-		node_attribute1.Value = go.transform.position.y.ToString();
+		node_attribute1.Value = go.transform.position.y.ToString(CultureInfo.InvariantCulture);
 		node.Attributes.Append(node_attribute1);
 		XmlAttribute node_attribute2 = document.CreateAttribute("respawn");
 		node_attribute2.Value = is_respw.ToString();
