@@ -362,7 +362,7 @@ internal class NpcManager : MonoBehaviour
 
                         // The local counters were updated above, so these branches see the state
                         // after any removal in this pass.
-                        if (blueCount>redCount)
+                        if (blueCount>redCount || (blueCount == redCount && curCount < 6))
                         {
                             if (curCount < 6)
                             {
@@ -382,7 +382,7 @@ internal class NpcManager : MonoBehaviour
                                 curCount--;
                                 isSync = true;
                             }
-                            else // Change team
+                            else if (Client.Instance.Players.Any(p => p.PlayerTeam == BasePlayer.TeamEnum.Blue && p.IsBot)) // Change team
                             {
                                 var changePlayer = Client.Instance.Players.First(p => p.PlayerTeam == BasePlayer.TeamEnum.Blue && p.IsBot);
                                 Debug.Log(changePlayer.Name + "need change team");
@@ -416,7 +416,7 @@ internal class NpcManager : MonoBehaviour
                                 curCount--;
                                 isSync = true;
                             }
-                            else // Change team
+                            else if (Client.Instance.Players.Any(p => p.PlayerTeam == BasePlayer.TeamEnum.Red && p.IsBot)) // Change team
                             {
                                 var changePlayer = Client.Instance.Players.First(p => p.PlayerTeam == BasePlayer.TeamEnum.Red && p.IsBot);
                                 Debug.Log(changePlayer.Name + "need change team");
