@@ -109,8 +109,8 @@ public class OptionsGUI : MonoBehaviour
 
     /// <summary>
     /// Cycles through enum values with wrap-around. With 3 values, pressing left from index 0 gives
-    /// -1, then +3 gives 2. If selected is not among the values, IndexOf gives -1, which becomes
-    /// the last value.
+    /// -1, then +3 gives 2. If selected is not among the values, IndexOf gives -1, and selected
+    /// is kept until an arrow is pressed.
     /// </summary>
     int DrawEnumSelector<T>(Rect position, int selected, string optName, string valueName = null)
     {
@@ -135,6 +135,8 @@ public class OptionsGUI : MonoBehaviour
         if (GUI.Button(r, Loader.GetTexture("arrow_right"), "square_button"))
             index++;
         GUI.Label(new Rect(position.x, position.y - position.height * 0.5f, position.width, position.height * 0.5f), optName.L(), "center");
+        if (index == enumInt.IndexOf(selected))
+            return selected;
         // One press per frame changes the index by at most 1, so a single correction keeps it in
         // range.
         if (index >= arrowLength)

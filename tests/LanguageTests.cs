@@ -27,4 +27,19 @@ public class LanguageTests
 		TestWorld.StartGame();
 		Assert.True(TestWorld.RunUntil(() => Shown("Jouer") && Shown("Armurerie"), 20f));
 	}
+
+	// A device language the game has no texts for (kept as its language setting) shows English, and opening the
+	// Options switches nothing.
+	[Fact]
+	public void OpeningTheOptionsOnALanguageWithoutTextsKeepsIt()
+	{
+		TestWorld.Reset();
+		const int japanese = 22; // the engine's SystemLanguage.Japanese
+		TestWorld.Veteran(a => PlayerPrefs.SetInt("language", japanese));
+		TestWorld.StartGame();
+		TestWorld.Click("burger");
+		TestWorld.Click("Options");
+		Assert.True(TestWorld.RunUntil(() => Shown("English") && Shown("Coins")));
+		Assert.Equal(japanese, PlayerPrefs.GetInt("language"));
+	}
 }
