@@ -145,7 +145,7 @@ public class OrbitalLaserLevel : Level
             {
                 // Alive players near the console are tracked; anyone who leaves or dies drops out
                 // of activeUsers.
-                if (p.Alive && Vector3.Distance(p.AttachedAvatar.transform.position, userConsole.transform.position) < useDistance)
+                if (p.Alive && p.AttachedAvatar != null && Vector3.Distance(p.AttachedAvatar.transform.position, userConsole.transform.position) < useDistance)
                 {
                     if (!activeUsers.Contains(p))
                     {
@@ -157,6 +157,7 @@ public class OrbitalLaserLevel : Level
                     activeUsers.Remove(p);
                 }
             }
+            activeUsers.RemoveAll(u => !Client.Instance.Players.Contains(u));
             if (activeUsers.Count > 0)
             {
                 if (!rayAnimation.IsPlaying(connectingAnima) && !connectingSound.isPlaying)
