@@ -65,7 +65,10 @@ namespace PelraRel
 			// Reward is packed as "amount#currency"; for example 50 gold becomes "50#gold".
 			// userRewarded splits on '#', so a currency name containing '#' is cut at that
 			// character.
-			AccrualQueue.Enqueue(amount + "#" + currency);
+			lock (AccrualQueue)
+			{
+				AccrualQueue.Enqueue(amount + "#" + currency);
+			}
 			Funzay.RunOnMainThread(userRewarded);
 		}
 		
@@ -84,7 +87,10 @@ namespace PelraRel
 		{
 			// Wraps the call as {"command":method,"params":arguments}, so arguments must already
 			// be a JSON array; executeCommand casts params to a list.
-			CommandsQueue.Enqueue("{\"command\":\"" +  method + "\",\"params\":" + arguments + "}");
+			lock (CommandsQueue)
+			{
+				CommandsQueue.Enqueue("{\"command\":\"" +  method + "\",\"params\":" + arguments + "}");
+			}
 			Funzay.RunOnMainThread(executeCommand);
 		}
 		
@@ -138,9 +144,14 @@ namespace PelraRel
 		{
 			// Drains every queued reward in one pass, so several rewards that arrive before the
 			// main thread runs are all delivered.
-			while (AccrualQueue.Count > 0)
+			while (true)
 			{
-				string accrual = AccrualQueue.Dequeue();
+				string accrual;
+				lock (AccrualQueue)
+				{
+					if (AccrualQueue.Count == 0) break;
+					accrual = AccrualQueue.Dequeue();
+				}
 				string[] rewards = accrual.Split('#');
 				// Entries without a '#' are dropped silently.
 				if (rewards.Length > 1) 
@@ -160,9 +171,14 @@ namespace PelraRel
 		{
 			// Drains all pending commands; a malformed entry throws on the cast or the key lookup
 			// and leaves the rest queued for the next run.
-			while (CommandsQueue.Count > 0)
+			while (true)
 			{
-				string json = CommandsQueue.Dequeue();
+				string json;
+				lock (CommandsQueue)
+				{
+					if (CommandsQueue.Count == 0) break;
+					json = CommandsQueue.Dequeue();
+				}
 				var data = (Dictionary<string, object>)Json.Deserialize(json);
 				foreach (IFzObserver observer in Funzay.ObserverList)
             	{
