@@ -167,6 +167,7 @@ public class PhotonChat : MonoBehaviour, IChatClientListener
 
 	public void OnDisconnected()
 	{
+		subcsribedChannels.Clear();
 		if (this.OnDisconnectEvent != null)
 			OnDisconnectEvent();
 	}
