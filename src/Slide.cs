@@ -396,7 +396,7 @@ public class VerticalSlider : Slider
         }
 
         // Closes the scroll view opened by GUI.BeginScrollView.
-        GUI.EndGroup();
+        GUI.EndScrollView();
 
         // Scrolling happens only on Repaint, after layout, so the position is not changed halfway
         // through an event.
