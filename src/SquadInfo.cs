@@ -1,5 +1,6 @@
 using System;
 using ExitGames.Client.Photon;
+using System.Globalization;
 
 public class InviteTeam
 {
@@ -41,7 +42,7 @@ public class InviteTeam
             {i++, 4},
             {i++, AvgLevel},
             {i++, Tier},
-            {i++, Time.ToString()},
+            {i++, Time.ToString(CultureInfo.InvariantCulture)},
             {i++, TeamId},
             {i++, Elo},
         };
@@ -58,7 +59,7 @@ public class InviteTeam
         {
             AvgLevel = (int)data[i++],
             Tier = (int)data[i++],
-            Time = DateTime.Parse((string)data[i++]),
+            Time = DateTime.Parse((string)data[i++], CultureInfo.InvariantCulture),
             TeamId = (int)data[i++],
             Elo = (float)data[i++]
         };
@@ -95,7 +96,7 @@ public class SquadInfo : IChatRecord
             {(byte)2, SessionId},
             {(byte)3, Master},
             {(byte)4, Target},
-            {(byte)5, Time.ToString()}
+            {(byte)5, Time.ToString(CultureInfo.InvariantCulture)}
         };
     }
 
@@ -106,9 +107,9 @@ public class SquadInfo : IChatRecord
 
     public static SquadInfo ParseHashtable(Hashtable data)
     {
-        // Time is written with ToString and read with DateTime.Parse, so both sides depend on the
-        // current culture agreeing.
-        return new SquadInfo((int)data[(byte)2], (string)data[(byte)3], (string)data[(byte)4], DateTime.Parse((string)data[(byte)5]));
+        // Time is written with ToString and read with DateTime.Parse, both using the invariant
+        // culture, so the sides agree whatever their regional settings.
+        return new SquadInfo((int)data[(byte)2], (string)data[(byte)3], (string)data[(byte)4], DateTime.Parse((string)data[(byte)5], CultureInfo.InvariantCulture));
     }
 }
 
