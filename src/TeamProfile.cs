@@ -388,6 +388,10 @@ public class TeamProfile : Window
         WebClient.GetSelfTeam();
         WebClient.RequestLadder();
 
+        if (!success)
+        {
+            return;
+        }
         WebClient.Instance.CharacterData.ProfileInfo.Team = info;
         this.selectedTab = 0;
         TeamChatListener.Instance.SendInfoMessage(TeamChatListener.EventEnum.MemberNew, WebClient.Instance.CharacterData.ProfileInfo.Name);
@@ -404,6 +408,10 @@ public class TeamProfile : Window
             GUIManager.Instance.WindowMessage.CloseWindow();
         }
         GUIManager.Instance.window = GUIManager.WindowEnum.MainMenu;
+        if (!success)
+        {
+            return;
+        }
         TeamChatListener.Instance.SendInfoMessage(TeamChatListener.EventEnum.MemberLeave,
             WebClient.Instance.CharacterData.ProfileInfo.Id, WebClient.Instance.CharacterData.ProfileInfo.Name);
         TeamChatListener.Instance.UnSubscribe();
