@@ -284,7 +284,7 @@ class CharacterData
 			RegistrationDate = Helper.ParseUTCDate(node["created"].InnerText);
 
         if (node["max_elo"] != null)
-            ProfileInfo.MaxElo = float.Parse(node["max_elo"].InnerText);
+            ProfileInfo.MaxElo = float.Parse(node["max_elo"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
         
         ProfileInfo.Wins        = int.Parse(node["lifetime_wins"].InnerText);
         ProfileInfo.Games       = int.Parse(node["lifetime_games"].InnerText);

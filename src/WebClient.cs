@@ -546,7 +546,7 @@ internal class WebClient : MonoBehaviour
 				// date gives whatever ParseUTCDate returns.
 				data.IsPremium = DateTime.UtcNow < Helper.ParseUTCDate(resultNode["premium_until"].InnerText);
 
-				data.Rating.Elo = float.Parse(resultNode["elo"].InnerText);
+				data.Rating.Elo = float.Parse(resultNode["elo"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 				data.Rating.League = int.Parse(resultNode["league"].InnerText);
 				data.Rating.Division = int.Parse(resultNode["division"].InnerText);
 
@@ -721,7 +721,7 @@ internal class WebClient : MonoBehaviour
 							// "zombie" is also stored as a float, and float.Parse throws on
 							// non-numeric text.
 							if(param.Contains("npc") || param.Contains("zombie"))
-								NpcManager.Instance.NpcSettings[param] = float.Parse(val);
+								NpcManager.Instance.NpcSettings[param] = float.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
 						}
 					}
 
@@ -1111,10 +1111,16 @@ internal class WebClient : MonoBehaviour
 		{
 			XmlDocument xml = new XmlDocument();
 			xml.XmlResolver = null;
-			// LoadXml throws on a non-XML body. The exception ends the coroutine before
-			// RequestInProgress is reset and before any callback runs.
-			xml.LoadXml(www.text);
-			resultNode = xml["result"];
+			// LoadXml throws on a non-XML body. Such a body is handled like a missing root.
+			try
+			{
+				xml.LoadXml(www.text);
+				resultNode = xml["result"];
+			}
+			catch (XmlException ex)
+			{
+				Debug.LogError(string.Format("{0} => {1}", www.url, ex.Message));
+			}
 			if (resultCallback != null)
 			{
 				resultCallback(resultNode);
