@@ -176,7 +176,7 @@ internal class ZombieMode : IMode
 
 			}
 			// Boss spawns once the pool is empty and the map is clear.
-			if (totalZombiePool == 0 && ZombieCountOnMap == 0)
+			if (totalZombiePool == 0 && ZombieCountOnMap == 0 && Boss == null)
 			{
 				Boss = NpcManager.Instance.CreateZombie(ZombieTypeEnum.Boss, HpZombie[ZombieTypeEnum.Boss]);
 			}
