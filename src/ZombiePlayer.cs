@@ -139,9 +139,8 @@ public class ZombiePlayer : BasePlayer
         EffectManager.PlayRandom( PlayerGo, soundKey );
 
         Alive = false;
-        // This indexer is read before the ContainsKey check below, so a killer id missing from the
-        // room is not guarded against here.
-        BasePlayer killer = Client.Instance.CurrentRoom.Players[killerId];
+        // A killer id missing from the room leaves the killer null.
+        BasePlayer killer = Client.Instance.CurrentRoom.Players.ContainsKey( killerId ) ? Client.Instance.CurrentRoom.Players[killerId] : null;
         AttachedAvatar.DieAnimationStart( mode, isHeadshot, vector, killer );
 
         // Self kills are skipped so a zombie never credits its own kill stat.
