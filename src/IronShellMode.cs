@@ -103,13 +103,13 @@ public class IronShellMode : IMode
         UnityEngine.Vector3 shellPosition = (UnityEngine.Vector3)props[i++];
 
         BasePlayer newHolder = Client.Instance.Players.FirstOrDefault(o => o.Name == holderName);
-        // Carrier lost: the shell drops at the synced position and the local effect 9 is removed.
+        // Carrier lost: the shell drops at the synced position and the local IronShell effect is removed.
         if (newHolder == null && (this.shell.IsAttached || this.actualShellHolder != null))
         {
             this.shell.DetachAvatar(shellPosition);
             if (this.actualShellHolder != null && this.actualShellHolder.IsLocal)
             {
-                this.actualShellHolder.RemoveEffectProperty(9);
+                this.actualShellHolder.RemoveEffectProperty((int)UsableItem.TypeEnum.IronShell);
             }
             this.actualShellHolder = null;
         }
@@ -117,14 +117,14 @@ public class IronShellMode : IMode
         {
             if (this.actualShellHolder != null && this.actualShellHolder.IsLocal)
             {
-                this.actualShellHolder.RemoveEffectProperty(9);
+                this.actualShellHolder.RemoveEffectProperty((int)UsableItem.TypeEnum.IronShell);
             }
             this.actualShellHolder = newHolder;
             this.shell.DetachAvatar(shellPosition);
             this.shell.AttachAvatar(newHolder.AttachedAvatar);
             if (newHolder.IsLocal)
             {
-                newHolder.AddEffectProperty(9);
+                newHolder.AddEffectProperty((int)UsableItem.TypeEnum.IronShell);
             }
         }
         else if (this.shell.transform.position != shellPosition)
