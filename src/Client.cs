@@ -174,7 +174,7 @@ public class Client : LoadBalancingClient
         ht[(byte)2] = inputVector;
         ht[(byte)3] = fireVector;
         ht[(byte)4] = isGrenadeInHand;
-        SendRaiseEvent((byte)(1), ht, false, 0, EventCaching.DoNotCache, ReceiverGroup.Others);
+        SendRaiseEvent(PhotonEventCode.Move, ht, false, 0, EventCaching.DoNotCache, ReceiverGroup.Others);
     }
 
     /// <summary>
@@ -187,7 +187,7 @@ public class Client : LoadBalancingClient
         Hashtable ht = new Hashtable();
         ht[(byte)1] = position;
         ht[(byte)2] = direction;
-        SendRaiseEvent((byte)(2), ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
+        SendRaiseEvent(PhotonEventCode.Shoot, ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
     }
 
     public void SendGrenade(Vector2 position, Vector2 direction, int actionType)
@@ -196,7 +196,7 @@ public class Client : LoadBalancingClient
         ht[(byte)1] = position;
         ht[(byte)2] = direction;
         ht[(byte)3] = actionType;
-        this.loadBalancingPeer.OpRaiseEvent((byte)(9), ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
+        this.loadBalancingPeer.OpRaiseEvent(PhotonEventCode.Grenade, ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
     }
 
     public void SendDieStat(int killerId, List<int> assist, BattleDamageTypeEnum mode, bool isHeadshot, Vector3 vector)
@@ -207,7 +207,7 @@ public class Client : LoadBalancingClient
         ht[(byte)3] = (int)mode;
         ht[(byte)4] = vector;
         ht[(byte)5] = isHeadshot;
-        this.loadBalancingPeer.OpRaiseEvent((byte)(3), ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
+        this.loadBalancingPeer.OpRaiseEvent(PhotonEventCode.DieStat, ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ public class Client : LoadBalancingClient
     {
         Hashtable ht = new Hashtable();
         ht[(byte)1] = pos;
-        SendRaiseEvent((byte)(5), ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
+        SendRaiseEvent(PhotonEventCode.Respawn, ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
     }
 
     /// <summary>
@@ -236,14 +236,14 @@ public class Client : LoadBalancingClient
         ht[(byte)4] = (int)mode;
         ht[(byte)5] = vector;
         ht[(byte)6] = isHeadshot;
-        SendRaiseEvent((byte)(6), ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.Others);
+        SendRaiseEvent(PhotonEventCode.DamageInflicted, ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.Others);
     }
 
     public void SendSpecialEvent(int id)
     {
         Hashtable ht = new Hashtable();
         ht[(byte)1] = id;
-        SendRaiseEvent((byte)(8), ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
+        SendRaiseEvent(PhotonEventCode.SpecialEvent, ht, true, 0, EventCaching.DoNotCache, ReceiverGroup.All);
     }
 
     public void SyncNPC(byte eventCode, Hashtable evData)
@@ -540,14 +540,14 @@ public class Client : LoadBalancingClient
         }
 
         //NPC Cmds
-        if (photonEvent.Code >= 100 && photonEvent.Code <= 104)
+        if (photonEvent.Code >= PhotonEventCode.BotSpawn && photonEvent.Code <= PhotonEventCode.BotGrenade)
         {
             if (botMasterId != player.ID) botMasterId = player.ID;
             NpcManager.Instance.CommandToBot(photonEvent.Code, photonEvent.Parameters[ParameterCode.Data]);
             return;
         }
 
-        if (photonEvent.Code == 200)
+        if (photonEvent.Code == PhotonEventCode.SyncNpcMode)
         {
             NpcManager.Instance.NpcMode.UpdateSettings(photonEvent.Parameters[ParameterCode.Data] as Hashtable);
             return;
