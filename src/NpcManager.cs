@@ -517,7 +517,7 @@ internal class NpcManager : MonoBehaviour
 
         switch (code)
         {
-            case 100:
+            case Constants.UltraKillEventCodes.BotSpawn:
                 int bot_id = (int)ht[(byte)1];
                 var botToSpawn = Bots.FirstOrDefault(o => o.Id == bot_id);
 
@@ -537,17 +537,17 @@ internal class NpcManager : MonoBehaviour
                 }
 
                 break;
-            case 102:
+            case Constants.UltraKillEventCodes.BotDie:
                 var bot_die = Bots.FirstOrDefault(o => o.Id == (int)ht[(byte)1]);
                 if (bot_die != null)
                 {
                     bot_die.NetworkDie((int)ht[(byte)2], (int)ht[(byte)3], (bool)ht[(byte)5], (Vector2)ht[(byte)4]);
                 }
                 break;
-            case 103:
+            case Constants.UltraKillEventCodes.BotLeave:
                 RemoveBot((int)ht[(byte)1]);
                 break;
-            case 101:
+            case Constants.UltraKillEventCodes.BotPosShoot:
                 string playersString = (string)ht[(byte)1];
                 string shootString = (string)ht[(byte)2];
                 if (playersString != string.Empty)
@@ -591,7 +591,7 @@ internal class NpcManager : MonoBehaviour
 
                 }
                 break;
-            case 104:
+            case Constants.UltraKillEventCodes.BotGrenade:
                 var bot = Bots.FirstOrDefault(o => o.Id == (int)ht[(byte)1]);
                 if (bot != null)
                 {

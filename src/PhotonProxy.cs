@@ -129,7 +129,7 @@ class PhotonProxy : MonoBehaviour
         {
             Clients.Remove( client.LocalPlayer.ID );
             // Departure goes out as sync code 103 to other players.
-            Sync( client, 103, client.LocalPlayer.ID );
+            Sync( client, Constants.UltraKillEventCodes.BotLeave, client.LocalPlayer.ID );
         }
 
         if ( Clients.Count == 0 )
@@ -180,29 +180,29 @@ class PhotonProxy : MonoBehaviour
     {
         switch ( eventCode )
         {
-        case 1:
+        case Constants.UltraKillEventCodes.Move:
             // Codes 1 and 2 only buffer the latest value per bot; SyncPosAndShoot sends and clears
             // them.
             BotPos[player.LocalPlayer.ID] = (int)param[0];
             break;
 
-        case 2:
+        case Constants.UltraKillEventCodes.Shoot:
             BotShoot[player.LocalPlayer.ID] = (Vector2)param[0];
             break;
 
-        case 5:
+        case Constants.UltraKillEventCodes.Respawn:
             SyncSpawnAndProps( player.LocalPlayer.ID, (int)param[0], (Hashtable)param[1], (bool)param[2] );
             break;
 
-        case 3:
+        case Constants.UltraKillEventCodes.DieStat:
             SyncDie( player.LocalPlayer.ID, (int)param[0], (int)param[1], (bool)param[2], (Vector2)param[3] );
             break;
 
-        case 103:
+        case Constants.UltraKillEventCodes.BotLeave:
             SyncLeave( (int)param[0] );
             break;
 
-        case 9:
+        case Constants.UltraKillEventCodes.Grenade:
             SyncGrenade( player.LocalPlayer.ID, (Vector2)param[0], (Vector2)param[1], (int)param[2] );
             break;
         }
@@ -216,7 +216,7 @@ class PhotonProxy : MonoBehaviour
         data[(byte)3] = direction;
         data[(byte)4] = actionType;
 
-        Client.Instance.SyncNPC( 104, data );
+        Client.Instance.SyncNPC( Constants.UltraKillEventCodes.BotGrenade, data );
     }
 
     public void SyncPosAndShoot()
@@ -229,7 +229,7 @@ class PhotonProxy : MonoBehaviour
             data[(byte)1] = DictionaryToString<int, int>( BotPos );
             data[(byte)2] = DictionaryToString<int, Vector2>( BotShoot );
 
-            Client.Instance.SyncNPC( 101, data );
+            Client.Instance.SyncNPC( Constants.UltraKillEventCodes.BotPosShoot, data );
             BotPos.Clear();
             BotShoot.Clear();
         }
@@ -244,7 +244,7 @@ class PhotonProxy : MonoBehaviour
         data[(byte)2] = waypoint;
         data[(byte)3] = props;
         data[(byte)4] = spawn;
-        Client.Instance.SyncNPC( 100, data );
+        Client.Instance.SyncNPC( Constants.UltraKillEventCodes.BotSpawn, data );
     }
 
     public void SyncDie( int id, int damager, int mode, bool isHeadshot, Vector2 direction )
@@ -255,7 +255,7 @@ class PhotonProxy : MonoBehaviour
         data[(byte)3] = mode;
         data[(byte)4] = direction;
         data[(byte)5] = isHeadshot;
-        Client.Instance.SyncNPC( 102, data );
+        Client.Instance.SyncNPC( Constants.UltraKillEventCodes.BotDie, data );
     }
 
     public void SyncLeave( int id )
@@ -263,12 +263,12 @@ class PhotonProxy : MonoBehaviour
         Hashtable data = new Hashtable();
         data[(byte)1] = id;
 
-        Client.Instance.SyncNPC( 103, data );
+        Client.Instance.SyncNPC( Constants.UltraKillEventCodes.BotLeave, data );
     }
 
     public void SyncNPC( Hashtable evData )
     {
-        Client.Instance.SyncNPC( 200, evData );
+        Client.Instance.SyncNPC( Constants.UltraKillEventCodes.SyncNpcMode, evData );
     }
 
     /// <summary>
