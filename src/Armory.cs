@@ -75,25 +75,25 @@ public class Armory
 		this.weapons = new Dictionary<Gun.MechEnum, VerticalSlider>();
 		// Melee is left out here and in the weapon type column, so weapons has no Melee key even
 		// though CurrentWeaponMeshType starts as Melee.
-		foreach (Gun.MechEnum @enum in GUIPlus.GetEnumValues<Gun.MechEnum>())
+		foreach (Gun.MechEnum meshType in GUIPlus.GetEnumValues<Gun.MechEnum>())
 		{
-			if (@enum != Gun.MechEnum.Melee)
+			if (meshType != Gun.MechEnum.Melee)
 			{
 				// A gun is listed only if it has a prefab and is either still for sale or already
 				// purchased, ordered by level.
-				this.weapons.Add(@enum, new VerticalSlider(
+				this.weapons.Add(meshType, new VerticalSlider(
 					from Gun o in StuffManager.Instance.Guns
-					where !(o.Prefab == null) && o.MeshType == @enum && (o.CanBuy || WebClient.Instance.CharacterData.PurchasedGuns.Contains(o.Key))
+					where !(o.Prefab == null) && o.MeshType == meshType && (o.CanBuy || WebClient.Instance.CharacterData.PurchasedGuns.Contains(o.Key))
 					orderby o.Level
 					select o));
 			}
 		}
 		this.armors = new Dictionary<EquipItem.SlotEnum, VerticalSlider>();
-		foreach (EquipItem.SlotEnum variable in GUIPlus.GetEnumValues<EquipItem.SlotEnum>())
+		foreach (EquipItem.SlotEnum armorSlot in GUIPlus.GetEnumValues<EquipItem.SlotEnum>())
 		{
-			this.armors.Add(variable, new VerticalSlider(
+			this.armors.Add(armorSlot, new VerticalSlider(
 				from ArmorItem o in StuffManager.Instance.Armors
-				where !(o.Prefab == null) && o.Slot == variable && (o.CanBuy || WebClient.Instance.CharacterData.PurchasedArmors.Contains(o.Key))
+				where !(o.Prefab == null) && o.Slot == armorSlot && (o.CanBuy || WebClient.Instance.CharacterData.PurchasedArmors.Contains(o.Key))
 				orderby o.Level
 				select o));
 		}
@@ -121,11 +121,11 @@ public class Armory
 	private void OnDown(Vector2 pos, int id)
 	{
 		this.buttonIdPressed = -1f;
-		foreach (KeyValuePair<int, Rect> pair in this.slots)
+		foreach (KeyValuePair<int, Rect> slot in this.slots)
 		{
-			if (pair.Value.Contains(Helper.InvertY(pos)))
+			if (slot.Value.Contains(Helper.InvertY(pos)))
 			{
-				this.buttonIdPressed = (float)pair.Key;
+				this.buttonIdPressed = slot.Key;
 				this.buttonPressTime = 0f;
 			}
 		}
@@ -162,17 +162,17 @@ public class Armory
 				this.gears[this.currentGearSlot].Slide += TouchHelper.Instance.scroll;
 			}
 		}
-		this.slotsSize = (float)Screen.height * 0.1f;
-		this.panelWidth = (float)Screen.width * 0.5f;
-		this.padd = (float)Screen.height * 0.02f;
-		this.infoHeight = (float)Screen.height * 0.2f;
-		Rect rect = new Rect(0f, GUIManager.Instance.TopPanelSize, this.panelWidth, (float)Screen.height - GUIManager.Instance.TopPanelSize - this.infoHeight);
+		this.slotsSize = Screen.height * 0.1f;
+		this.panelWidth = Screen.width * 0.5f;
+		this.padd = Screen.height * 0.02f;
+		this.infoHeight = Screen.height * 0.2f;
+		Rect panelRect = new Rect(0f, GUIManager.Instance.TopPanelSize, this.panelWidth, Screen.height - GUIManager.Instance.TopPanelSize - this.infoHeight);
 		// Three slot buttons stacked around the panel's vertical center: the middle one is
 		// centered, the outer two sit one slot plus padd above and below. Example at 1000 px
 		// height: slot 100, padd 20, so tops are center-170, center-50 and center+70.
-		this.slots[0] = new Rect(rect.xMax + this.padd, rect.center.y - this.slotsSize * 1.5f - this.padd, this.slotsSize, this.slotsSize);
-		this.slots[1] = new Rect(rect.xMax + this.padd, rect.center.y - this.slotsSize * 0.5f, this.slotsSize, this.slotsSize);
-		this.slots[2] = new Rect(rect.xMax + this.padd, rect.center.y + this.slotsSize * 0.5f + this.padd, this.slotsSize, this.slotsSize);
+		this.slots[0] = new Rect(panelRect.xMax + this.padd, panelRect.center.y - this.slotsSize * 1.5f - this.padd, this.slotsSize, this.slotsSize);
+		this.slots[1] = new Rect(panelRect.xMax + this.padd, panelRect.center.y - this.slotsSize * 0.5f, this.slotsSize, this.slotsSize);
+		this.slots[2] = new Rect(panelRect.xMax + this.padd, panelRect.center.y + this.slotsSize * 0.5f + this.padd, this.slotsSize, this.slotsSize);
 		// Long press: holding one slot for more than one second scrolls the list to the item
 		// equipped there, then the press resets so it fires once per hold.
 		if (this.buttonIdPressed >= 0f && GUIManager.Instance.window == GUIManager.WindowEnum.Armory)
@@ -205,27 +205,27 @@ public class Armory
 
 	public void Draw()
 	{
-		float num = (float)Screen.height * 0.1f;
+		float tabHeight = Screen.height * 0.1f;
 		// The action button column on the right of the info strip is 1.5 times the strip height
 		// wide; the description fills the rest.
-		float num2 = this.infoHeight * 1.5f;
-		Rect rect = new Rect(0f, GUIManager.Instance.TopPanelSize, this.panelWidth, (float)Screen.height - GUIManager.Instance.TopPanelSize - this.infoHeight);
-		Rect rect2 = new Rect(rect.x, rect.y, rect.width, num);
-		Rect rect3 = new Rect(0f, rect.yMax, (float)Screen.width, this.infoHeight);
-		Rect rect4 = new Rect(rect3.x, rect3.y, rect3.width - num2, rect3.height);
-		Rect rect5 = new Rect(rect3.xMax - num2, rect3.y, num2, rect3.height);
-		Rect position = new Rect(rect.x, rect2.yMax, rect.width, rect.height - num);
+		float buttonWidth = this.infoHeight * 1.5f;
+		Rect panelRect = new Rect(0f, GUIManager.Instance.TopPanelSize, this.panelWidth, Screen.height - GUIManager.Instance.TopPanelSize - this.infoHeight);
+		Rect tabRowRect = new Rect(panelRect.x, panelRect.y, panelRect.width, tabHeight);
+		Rect infoRect = new Rect(0f, panelRect.yMax, Screen.width, this.infoHeight);
+		Rect descRect = new Rect(infoRect.x, infoRect.y, infoRect.width - buttonWidth, infoRect.height);
+		Rect buttonRect = new Rect(infoRect.xMax - buttonWidth, infoRect.y, buttonWidth, infoRect.height);
+		Rect listRect = new Rect(panelRect.x, tabRowRect.yMax, panelRect.width, panelRect.height - tabHeight);
 		// Default list area for the armor and gear tabs; the weapon tab narrows it below to make
 		// room for the type column.
-		this.scrollPos = position;
-		GUIManager.Instance.RotateRect = new Rect(rect.xMax, rect.y, (float)Screen.width - rect.width, rect.height * 0.9f);
+		this.scrollPos = listRect;
+		GUIManager.Instance.RotateRect = new Rect(panelRect.xMax, panelRect.y, Screen.width - panelRect.width, panelRect.height * 0.9f);
 		if (Event.current.type == EventType.Repaint)
 		{
-			Graphics.DrawTexture(rect, Loader.GetTexture("0"), GUIManager.Instance.BackgroundMaterial);
-			Graphics.DrawTexture(rect3, Loader.GetTexture("0"), GUIManager.Instance.BackgroundMaterial);
+			Graphics.DrawTexture(panelRect, Loader.GetTexture("0"), GUIManager.Instance.BackgroundMaterial);
+			Graphics.DrawTexture(infoRect, Loader.GetTexture("0"), GUIManager.Instance.BackgroundMaterial);
 		}
-		GUI.Box(rect3, string.Empty, "dark");
-		GUI.DrawTexture(new Rect(rect3.x, rect3.y, rect3.width, (float)Screen.height * 0.005f), Loader.GetTexture("Shop/blue_line"), ScaleMode.StretchToFill);
+		GUI.Box(infoRect, string.Empty, "dark");
+		GUI.DrawTexture(new Rect(infoRect.x, infoRect.y, infoRect.width, Screen.height * 0.005f), Loader.GetTexture("Shop/blue_line"), ScaleMode.StretchToFill);
 		// During the SniperInfo and ArmorInfo tutorial steps a full-screen invisible button lets
 		// any tap advance the tutorial. GUI.enabled is forced on for the button and then restored.
 		if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.SniperInfo)
@@ -246,8 +246,8 @@ public class Armory
 			}
 			GUI.enabled = GUIManager.Instance.GuiEnabled;
 		}
-		float width = rect.width / 3f;
-		Rect position2 = new Rect(rect2.x, rect2.y, width, rect2.height);
+		float tabWidth = panelRect.width / 3f;
+		Rect tabRect = new Rect(tabRowRect.x, tabRowRect.y, tabWidth, tabRowRect.height);
 		foreach (Armory.GroupEnum row in GUIPlus.GetEnumValues<Armory.GroupEnum>())
 		{
 			// The tutorial step that asks the player to open a tab re-enables only that tab.
@@ -255,12 +255,12 @@ public class Armory
 			if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.SwitchToArmor && row == Armory.GroupEnum.Armor)
 			{
 				GUI.enabled = true;
-				if (GUI.Toggle(position2, row == this.currentTab, L._("tab_" + row.ToString().ToLower(), new object[0]), "tabs"))
+				if (GUI.Toggle(tabRect, row == this.currentTab, L._("tab_" + row.ToString().ToLower(), new object[0]), "tabs"))
 				{
 					if (this.currentTab != row)
 					{
 						GUIManager.Instance.Tutorial.SetStage(TutorialMain.StateEnum.BuyArmor);
-						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 220, (float)Screen.height * 0.2f);
+						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 220, Screen.height * 0.2f);
 						Shop.Instance.SelectItemTab(GUIManager.Instance.Tutorial.PantsToBuy);
 					}
 					this.currentTab = row;
@@ -270,7 +270,7 @@ public class Armory
 			else if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.SwitchToGears && row == Armory.GroupEnum.Gears)
 			{
 				GUI.enabled = true;
-				if (GUI.Toggle(position2, row == this.currentTab, L._("tab_" + row.ToString().ToLower(), new object[0]), "tabs"))
+				if (GUI.Toggle(tabRect, row == this.currentTab, L._("tab_" + row.ToString().ToLower(), new object[0]), "tabs"))
 				{
 					if (this.currentTab != row)
 					{
@@ -280,114 +280,114 @@ public class Armory
 				}
 				GUI.enabled = GUIManager.Instance.GuiEnabled;
 			}
-			else if (GUI.Toggle(position2, row == this.currentTab, L._("tab_" + row.ToString().ToLower(), new object[0]), "tabs"))
+			else if (GUI.Toggle(tabRect, row == this.currentTab, L._("tab_" + row.ToString().ToLower(), new object[0]), "tabs"))
 			{
 				this.currentTab = row;
 			}
 			// The tab glows while its category still has unseen blinking entries.
 			if (Event.current.type == EventType.Repaint && ((row == Armory.GroupEnum.Armor && this.BlinkArmor.Count > 0) || (row == Armory.GroupEnum.Gears && this.BlinkGears.Count > 0) || (row == Armory.GroupEnum.Weapon && this.BlinkWeapon.Count > 0)))
 			{
-				Graphics.DrawTexture(position2, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
+				Graphics.DrawTexture(tabRect, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
 			}
-			position2.x += width;
+			tabRect.x += tabWidth;
 		}
 		ISliderItem activeItem = null;
 		if (this.currentTab == Armory.GroupEnum.Weapon)
 		{
-			foreach (KeyValuePair<int, Rect> pair in this.slots)
+			foreach (KeyValuePair<int, Rect> slot in this.slots)
 			{
-				Gun gun = GUIManager.Instance.Inventory.Weapon[(Inventory.SlotEnum)pair.Key];
+				Gun gun = GUIManager.Instance.Inventory.Weapon[(Inventory.SlotEnum)slot.Key];
 				if (gun != null)
 				{
 					// Viewing the selected weapon slot clears the blink for that gun's type.
-					if (this.currentWeaponSlot == (Inventory.SlotEnum)pair.Key)
+					if (this.currentWeaponSlot == (Inventory.SlotEnum)slot.Key)
 					{
 						this.BlinkWeapon.Remove(gun.MeshType);
 					}
-					if (this.ArmoryButton(pair.Value, this.currentWeaponSlot == (Inventory.SlotEnum)pair.Key, gun.Icon))
+					if (this.ArmoryButton(slot.Value, this.currentWeaponSlot == (Inventory.SlotEnum)slot.Key, gun.Icon))
 					{
-						this.currentWeaponSlot = (Inventory.SlotEnum)pair.Key;
+						this.currentWeaponSlot = (Inventory.SlotEnum)slot.Key;
 					}
 				}
-				else if (this.ArmoryButton(pair.Value, this.currentWeaponSlot == (Inventory.SlotEnum)pair.Key, null))
+				else if (this.ArmoryButton(slot.Value, this.currentWeaponSlot == (Inventory.SlotEnum)slot.Key, null))
 				{
-					this.currentWeaponSlot = (Inventory.SlotEnum)pair.Key;
+					this.currentWeaponSlot = (Inventory.SlotEnum)slot.Key;
 				}
 			}
-			float num3 = rect.height - rect2.height;
+			float listHeight = panelRect.height - tabRowRect.height;
 			// The type column is one square cell wide: the list height divided by the number of
 			// weapon types. Each type button is a fifth of that height, so more than five types
 			// would overflow it.
-			float width2 = num3 / (float)this.weapons.Count;
-			float num4 = num3 / 5f;
-			Rect rect7 = new Rect(rect.x, rect2.yMax, width2, num3);
-			position = new Rect(rect7.xMax, rect2.yMax, rect.width - width2, num3);
-			this.scrollPos = position;
+			float columnWidth = listHeight / this.weapons.Count;
+			float typeHeight = listHeight / 5f;
+			Rect columnRect = new Rect(panelRect.x, tabRowRect.yMax, columnWidth, listHeight);
+			listRect = new Rect(columnRect.xMax, tabRowRect.yMax, panelRect.width - columnWidth, listHeight);
+			this.scrollPos = listRect;
 			if (!this.weapons.ContainsKey(this.CurrentWeaponMeshType))
 			{
 				this.CurrentWeaponMeshType = this.weapons.Keys.First();
 			}
-			Rect rect8 = new Rect(rect7.x, rect7.y, rect7.width, num4);
-			foreach (Gun.MechEnum @enum in GUIPlus.GetEnumValues<Gun.MechEnum>())
+			Rect typeRect = new Rect(columnRect.x, columnRect.y, columnRect.width, typeHeight);
+			foreach (Gun.MechEnum meshType in GUIPlus.GetEnumValues<Gun.MechEnum>())
 			{
-				if (@enum != Gun.MechEnum.Melee)
+				if (meshType != Gun.MechEnum.Melee)
 				{
-					if (GUI.Toggle(rect8, this.CurrentWeaponMeshType == @enum, string.Empty, "tabs"))
+					if (GUI.Toggle(typeRect, this.CurrentWeaponMeshType == meshType, string.Empty, "tabs"))
 					{
 						// During BuySniper the type can't be changed, and the slider's selection
 						// is locked below, so the player stays on the tutorial gun.
 						if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.BuySniper)
 						{
-							this.CurrentWeaponMeshType = @enum;
+							this.CurrentWeaponMeshType = meshType;
 						}
-						this.BlinkWeapon.Remove(@enum);
+						this.BlinkWeapon.Remove(meshType);
 					}
-					GUI.DrawTexture(rect8, Loader.GetTexture("GunMesh/" + @enum.ToString().ToLower()), ScaleMode.StretchToFill);
-					if (Event.current.type == EventType.Repaint && this.BlinkWeapon.Contains(@enum))
+					GUI.DrawTexture(typeRect, Loader.GetTexture("GunMesh/" + meshType.ToString().ToLower()), ScaleMode.StretchToFill);
+					if (Event.current.type == EventType.Repaint && this.BlinkWeapon.Contains(meshType))
 					{
-						Graphics.DrawTexture(rect8, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
+						Graphics.DrawTexture(typeRect, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
 					}
-					rect8.y += num4;
+					typeRect.y += typeHeight;
 				}
 			}
 			this.weapons[this.CurrentWeaponMeshType].LockSelectedItem = (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.BuySniper);
-			this.weapons[this.CurrentWeaponMeshType].Draw(position, new Action<ISliderItem>(this.PeviewItem), null);
+			this.weapons[this.CurrentWeaponMeshType].Draw(listRect, new Action<ISliderItem>(this.PeviewItem), null);
 			activeItem = this.weapons[this.CurrentWeaponMeshType].ActiveItem;
 		}
 		if (this.currentTab == Armory.GroupEnum.Armor)
 		{
-			foreach (KeyValuePair<int, Rect> pair2 in this.slots)
+			foreach (KeyValuePair<int, Rect> slot in this.slots)
 			{
 				// Armor slots are read without a null check, so every slot from key+1 is expected
 				// to hold an item.
-				ArmorItem armorItem = GUIManager.Instance.Inventory.Armor[(EquipItem.SlotEnum)(pair2.Key + 1)];
-				if (this.ArmoryButton(pair2.Value, this.currentArmorTab == armorItem.Slot, armorItem.Icon))
+				ArmorItem armorItem = GUIManager.Instance.Inventory.Armor[(EquipItem.SlotEnum)(slot.Key + 1)];
+				if (this.ArmoryButton(slot.Value, this.currentArmorTab == armorItem.Slot, armorItem.Icon))
 				{
 					if (GUIManager.Instance.Tutorial.State != TutorialMain.StateEnum.BuyArmor)
 					{
 						this.currentArmorTab = armorItem.Slot;
 					}
 					// Clicking clears the blink even when the tutorial blocks the tab change.
-					this.BlinkArmor.Remove((EquipItem.SlotEnum)(pair2.Key + 1));
+					this.BlinkArmor.Remove((EquipItem.SlotEnum)(slot.Key + 1));
 				}
 				if (this.currentArmorTab == armorItem.Slot)
 				{
-					this.BlinkArmor.Remove((EquipItem.SlotEnum)(pair2.Key + 1));
+					this.BlinkArmor.Remove((EquipItem.SlotEnum)(slot.Key + 1));
 				}
-				if (Event.current.type == EventType.Repaint && this.BlinkArmor.Contains((EquipItem.SlotEnum)(pair2.Key + 1)))
+				if (Event.current.type == EventType.Repaint && this.BlinkArmor.Contains((EquipItem.SlotEnum)(slot.Key + 1)))
 				{
-					Graphics.DrawTexture(pair2.Value, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
+					Graphics.DrawTexture(slot.Value, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
 				}
 			}
 			this.armors[this.currentArmorTab].LockSelectedItem = (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.BuyArmor);
-			this.armors[this.currentArmorTab].Draw(position, new Action<ISliderItem>(this.PeviewItem), null);
+			this.armors[this.currentArmorTab].Draw(listRect, new Action<ISliderItem>(this.PeviewItem), null);
 			activeItem = this.armors[this.currentArmorTab].ActiveItem;
 		}
 		if (this.currentTab == Armory.GroupEnum.Gears)
 		{
-			foreach (KeyValuePair<int, Rect> pair3 in this.slots)
+			foreach (KeyValuePair<int, Rect> slot in this.slots)
 			{
-				GearItem.SlotEnum slotEnum = (GearItem.SlotEnum)pair3.Key;
+				GearItem.SlotEnum slotEnum = (GearItem.SlotEnum)slot.Key;
 				GearItem gearItem = GUIManager.Instance.Inventory.Gears[slotEnum];
 				// Gear slot equality is checked against the key-cast slot; when they match, the
 				// blink for that slot is cleared.
@@ -395,16 +395,16 @@ public class Armory
 				{
 					this.BlinkGears.Remove(slotEnum);
 				}
-				if (this.ArmoryButton(pair3.Value, this.currentGearSlot == slotEnum, gearItem.Icon))
+				if (this.ArmoryButton(slot.Value, this.currentGearSlot == slotEnum, gearItem.Icon))
 				{
 					this.currentGearSlot = slotEnum;
 				}
-				if (Event.current.type == EventType.Repaint && this.BlinkGears.Contains((GearItem.SlotEnum)pair3.Key))
+				if (Event.current.type == EventType.Repaint && this.BlinkGears.Contains((GearItem.SlotEnum)slot.Key))
 				{
-					Graphics.DrawTexture(pair3.Value, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
+					Graphics.DrawTexture(slot.Value, Loader.GetTexture("highlightbox"), GUIManager.Instance.LightMaterial);
 				}
 			}
-			this.gears[this.currentGearSlot].Draw(position, new Action<ISliderItem>(this.PeviewItem), null);
+			this.gears[this.currentGearSlot].Draw(listRect, new Action<ISliderItem>(this.PeviewItem), null);
 			activeItem = this.gears[this.currentGearSlot].ActiveItem;
 			// On the gear tab, whatever is scrolled to in the slider gets equipped right away,
 			// with no button press.
@@ -415,11 +415,11 @@ public class Armory
 		}
 		if (activeItem != null)
 		{
-			Armory.DrawItemContent(rect4, activeItem, false);
-			float num5 = rect5.height * 0.5f;
-			float x = rect5.x + this.padd;
-			Vector2 center = rect5.center;
-			Rect position3 = new Rect(x, center.y - num5 * 0.5f, rect5.width - this.padd * 2f, rect5.height * 0.5f);
+			Armory.DrawItemContent(descRect, activeItem, false);
+			float actionHeight = buttonRect.height * 0.5f;
+			float x = buttonRect.x + this.padd;
+			Vector2 center = buttonRect.center;
+			Rect actionRect = new Rect(x, center.y - actionHeight * 0.5f, buttonRect.width - this.padd * 2f, buttonRect.height * 0.5f);
 			if (activeItem is EquipItem)
 			{
 				EquipItem ei = activeItem as EquipItem;
@@ -429,11 +429,11 @@ public class Armory
 				if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.BuySniper)
 				{
 					GUI.enabled = true;
-					if (GUI.Button(position3, L._("button_purhcase", new object[0]), "green_button"))
+					if (GUI.Button(actionRect, L._("button_purhcase", new object[0]), "green_button"))
 					{
 						AnalyticsManager.Instance.LogEvent("tutorial", "completion", "weapon");
 						GUIManager.Instance.Tutorial.SetStage(TutorialMain.StateEnum.SniperInfo);
-						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 200, rect3.height);
+						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 200, infoRect.height);
 						WebClient.Instance.CharacterData.AddBundleContentItem(GUIManager.Instance.Tutorial.WeaponToBuy, true);
 						this.EquipInventoryItem(GUIManager.Instance.Tutorial.WeaponToBuy);
 						Worker.Instance.AddWork(5f, delegate()
@@ -444,17 +444,17 @@ public class Armory
 							}
 						});
 					}
-					this.HighLight(position3);
+					this.HighLight(actionRect);
 					GUI.enabled = GUIManager.Instance.GuiEnabled;
 				}
 				else if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.BuyArmor)
 				{
 					GUI.enabled = true;
-					if (GUI.Button(position3, L._("button_purhcase", new object[0]), "green_button"))
+					if (GUI.Button(actionRect, L._("button_purhcase", new object[0]), "green_button"))
 					{
 						AnalyticsManager.Instance.LogEvent("tutorial", "completion", "armor");
 						GUIManager.Instance.Tutorial.SetStage(TutorialMain.StateEnum.ArmorInfo);
-						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 230, rect3.height);
+						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 230, infoRect.height);
 						WebClient.Instance.CharacterData.AddBundleContentItem(GUIManager.Instance.Tutorial.PantsToBuy, true);
 						this.EquipInventoryItem(GUIManager.Instance.Tutorial.PantsToBuy);
 						Worker.Instance.AddWork(5f, delegate()
@@ -465,32 +465,32 @@ public class Armory
 							}
 						});
 					}
-					this.HighLight(position3);
+					this.HighLight(actionRect);
 					GUI.enabled = GUIManager.Instance.GuiEnabled;
 				}
 				else if (WebClient.Instance.CharacterData.Level < ei.Level)
 				{
-					GUIStyle guistyle = new GUIStyle("button");
-					guistyle.padding.left = (int)((float)Screen.height * 0.01f);
-					guistyle.padding.right = (int)((float)Screen.height * 0.01f);
-					guistyle.fontStyle = FontStyle.Bold;
-					GUI.Label(position3, L._("unlock_at", new object[]
+					GUIStyle unlockStyle = new GUIStyle("button");
+					unlockStyle.padding.left = (int)(Screen.height * 0.01f);
+					unlockStyle.padding.right = (int)(Screen.height * 0.01f);
+					unlockStyle.fontStyle = FontStyle.Bold;
+					GUI.Label(actionRect, L._("unlock_at", new object[]
 					{
 						ei.Level
-					}), guistyle);
+					}), unlockStyle);
 				}
 				else if (WebClient.Instance.CharacterData.PurchasedArmors.Contains(ei.Key) || WebClient.Instance.CharacterData.PurchasedGuns.Contains(ei.Key))
 				{
 					if (GUIManager.Instance.Inventory.IsItemInEquip(ei))
 					{
-						GUI.Label(position3, L._("equiped", new object[0]), "disabled");
+						GUI.Label(actionRect, L._("equiped", new object[0]), "disabled");
 					}
-					else if (GUI.Button(position3, L._("button_equip", new object[0]), "green_button"))
+					else if (GUI.Button(actionRect, L._("button_equip", new object[0]), "green_button"))
 					{
 						this.EquipInventoryItem(ei);
 					}
 				}
-				else if (GUI.Button(position3, L._("button_purhcase", new object[0]), "green_button"))
+				else if (GUI.Button(actionRect, L._("button_purhcase", new object[0]), "green_button"))
 				{
 					// Equip only after the shop reports success; ei is captured, so the equip
 					// applies to the item shown when the button was pressed.
@@ -511,33 +511,33 @@ public class Armory
 					// Gear tutorial buttons are disabled while a web request is in flight, so
 					// repeated taps can't advance several steps at once.
 					GUI.enabled = !WebClient.Instance.RequestInProgress;
-					if (GUI.Button(position3, L._("button_purhcase", new object[0]), "green_button"))
+					if (GUI.Button(actionRect, L._("button_purhcase", new object[0]), "green_button"))
 					{
 						GUIManager.Instance.Tutorial.SetStage(TutorialMain.StateEnum.BuyAmmoBox);
 						Shop.Instance.SelectItemTab(GUIManager.Instance.Tutorial.PremAmmo);
-						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 260, rect3.height);
+						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 260, infoRect.height);
 						WebClient.Instance.CharacterData.AddBundleContentItem(GUIManager.Instance.Tutorial.PremGranade, true);
 					}
-					this.HighLight(position3);
+					this.HighLight(actionRect);
 					GUI.enabled = GUIManager.Instance.GuiEnabled;
 				}
 				else if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.BuyAmmoBox)
 				{
 					GUI.enabled = !WebClient.Instance.RequestInProgress;
-					if (GUI.Button(position3, L._("button_purhcase", new object[0]), "green_button"))
+					if (GUI.Button(actionRect, L._("button_purhcase", new object[0]), "green_button"))
 					{
 						GUIManager.Instance.Tutorial.SetStage(TutorialMain.StateEnum.BuyHealBox);
 						Shop.Instance.SelectItemTab(GUIManager.Instance.Tutorial.PremHeal);
-						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 270, rect3.height);
+						TutorialAssistant.instance.Draw(TutorialAssistant.PositionEnum.Right, 270, infoRect.height);
 						WebClient.Instance.CharacterData.AddBundleContentItem(GUIManager.Instance.Tutorial.PremAmmo, true);
 					}
-					this.HighLight(position3);
+					this.HighLight(actionRect);
 					GUI.enabled = GUIManager.Instance.GuiEnabled;
 				}
 				else if (GUIManager.Instance.Tutorial.State == TutorialMain.StateEnum.BuyHealBox)
 				{
 					GUI.enabled = !WebClient.Instance.RequestInProgress;
-					if (GUI.Button(position3, L._("button_purhcase", new object[0]), "green_button"))
+					if (GUI.Button(actionRect, L._("button_purhcase", new object[0]), "green_button"))
 					{
 						AnalyticsManager.Instance.LogEvent("tutorial", "completion", "gear");
 						GUIManager.Instance.Tutorial.SetStage(TutorialMain.StateEnum.CloseArmory);
@@ -565,10 +565,10 @@ public class Armory
 							}
 						});
 					}
-					this.HighLight(position3);
+					this.HighLight(actionRect);
 					GUI.enabled = GUIManager.Instance.GuiEnabled;
 				}
-				else if (GUI.Button(position3, L._("button_purhcase", new object[0]), "green_button"))
+				else if (GUI.Button(actionRect, L._("button_purhcase", new object[0]), "green_button"))
 				{
 					Shop.Instance.BuyInventoryItem(gi, delegate(bool result)
 					{
@@ -630,8 +630,8 @@ public class Armory
 		GUI.enabled = true;
 		if (!isBanner)
 		{
-			float num = (float)Screen.height * 0.02f;
-			contentPos = Helper.Padd(contentPos, num, num, num, 0f);
+			float pad = Screen.height * 0.02f;
+			contentPos = Helper.Padd(contentPos, pad, pad, pad, 0f);
 		}
 		GUILayout.BeginArea(contentPos);
 		if (item is ArmorItem)
@@ -655,10 +655,10 @@ public class Armory
 		}
 		else
 		{
-			GUIStyle guistyle = new GUIStyle("label");
-			guistyle.alignment = TextAnchor.MiddleLeft;
-			guistyle.fontStyle = FontStyle.Bold;
-			guistyle.wordWrap = false;
+			GUIStyle nameStyle = new GUIStyle("label");
+			nameStyle.alignment = TextAnchor.MiddleLeft;
+			nameStyle.fontStyle = FontStyle.Bold;
+			nameStyle.wordWrap = false;
 			string text = item.Description;
 			if (item is GearItem)
 			{
@@ -676,12 +676,12 @@ public class Armory
 			if (!isBanner)
 			{
 				GUILayout.FlexibleSpace();
-				GUILayout.Label(item.Name, guistyle, new GUILayoutOption[0]);
+				GUILayout.Label(item.Name, nameStyle, new GUILayoutOption[0]);
 			}
 			GUILayout.FlexibleSpace();
-			GUIStyle guistyle2 = new GUIStyle((!isBanner) ? "left" : "center");
-			guistyle2.wordWrap = true;
-			GUILayout.Label(text, guistyle2, new GUILayoutOption[0]);
+			GUIStyle textStyle = new GUIStyle((!isBanner) ? "left" : "center");
+			textStyle.wordWrap = true;
+			GUILayout.Label(text, textStyle, new GUILayoutOption[0]);
 			GUILayout.FlexibleSpace();
 		}
 		GUILayout.EndArea();
@@ -694,44 +694,44 @@ public class Armory
 	/// </summary>
 	private static void DrawValues(string itemName, bool isBanner, params KeyValuePair<string, string>[] parametres)
 	{
-		GUIStyle guistyle = new GUIStyle("label");
-		guistyle.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
-		guistyle.fontStyle = FontStyle.Bold;
-		guistyle.wordWrap = false;
-		GUIStyle guistyle2 = new GUIStyle("label")
+		GUIStyle nameStyle = new GUIStyle("label");
+		nameStyle.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
+		nameStyle.fontStyle = FontStyle.Bold;
+		nameStyle.wordWrap = false;
+		GUIStyle wrapStyle = new GUIStyle("label")
 		{
 			wordWrap = true
 		};
-		guistyle2.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
-		GUIStyle guistyle3 = new GUIStyle("label");
-		guistyle3.wordWrap = false;
-		guistyle3.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
-		GUIStyle guistyle4 = new GUIStyle("label");
-		guistyle4.wordWrap = false;
-		guistyle4.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleLeft);
+		wrapStyle.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
+		GUIStyle labelStyle = new GUIStyle("label");
+		labelStyle.wordWrap = false;
+		labelStyle.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight);
+		GUIStyle valueStyle = new GUIStyle("label");
+		valueStyle.wordWrap = false;
+		valueStyle.alignment = ((!isBanner) ? TextAnchor.MiddleLeft : TextAnchor.MiddleLeft);
 		if (!isBanner)
 		{
 			GUILayout.FlexibleSpace();
-			GUILayout.Label(itemName, guistyle, new GUILayoutOption[0]);
+			GUILayout.Label(itemName, nameStyle, new GUILayoutOption[0]);
 		}
 		GUILayout.FlexibleSpace();
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 		GUILayout.BeginVertical(new GUILayoutOption[0]);
-		foreach (KeyValuePair<string, string> keyValuePair in parametres)
+		foreach (KeyValuePair<string, string> param in parametres)
 		{
-			if (keyValuePair.Value != string.Empty)
+			if (param.Value != string.Empty)
 			{
-				GUILayout.Label(keyValuePair.Key, guistyle3, new GUILayoutOption[0]);
+				GUILayout.Label(param.Key, labelStyle, new GUILayoutOption[0]);
 			}
 		}
 		GUILayout.EndVertical();
-		GUILayout.Space((float)Screen.height * 0.03f);
+		GUILayout.Space(Screen.height * 0.03f);
 		GUILayout.BeginVertical(new GUILayoutOption[0]);
-		foreach (KeyValuePair<string, string> keyValuePair2 in parametres)
+		foreach (KeyValuePair<string, string> param in parametres)
 		{
-			if (keyValuePair2.Value != string.Empty)
+			if (param.Value != string.Empty)
 			{
-				GUILayout.Label(keyValuePair2.Value, guistyle4, new GUILayoutOption[0]);
+				GUILayout.Label(param.Value, valueStyle, new GUILayoutOption[0]);
 			}
 		}
 		GUILayout.EndVertical();
@@ -755,52 +755,52 @@ public class Armory
 			WheelItem wheelItem = item as WheelItem;
 			item = wheelItem.Item;
 		}
-		float num = Mathf.Ceil((float)Screen.height * 0.02f);
-		contentPos = Helper.Round(new Rect(contentPos.x + num, contentPos.y, contentPos.width - num * 2f, contentPos.height));
-		float num2 = Mathf.Ceil(contentPos.height * 0.18f);
-		float num3 = contentPos.height * 3f;
-		float num4 = Mathf.Ceil(contentPos.height * 0.2f);
-		GUIStyle guistyle = new GUIStyle("label");
-		guistyle.alignment = TextAnchor.LowerLeft;
-		guistyle.fontStyle = FontStyle.Bold;
-		guistyle.wordWrap = false;
-		GUIStyle guistyle2 = new GUIStyle("label");
-		guistyle2.wordWrap = true;
-		guistyle2.alignment = TextAnchor.UpperLeft;
+		float pad = Mathf.Ceil(Screen.height * 0.02f);
+		contentPos = Helper.Round(new Rect(contentPos.x + pad, contentPos.y, contentPos.width - pad * 2f, contentPos.height));
+		float labelHeight = Mathf.Ceil(contentPos.height * 0.18f);
+		float rowWidth = contentPos.height * 3f;
+		float rowHeight = Mathf.Ceil(contentPos.height * 0.2f);
+		GUIStyle nameStyle = new GUIStyle("label");
+		nameStyle.alignment = TextAnchor.LowerLeft;
+		nameStyle.fontStyle = FontStyle.Bold;
+		nameStyle.wordWrap = false;
+		GUIStyle textStyle = new GUIStyle("label");
+		textStyle.wordWrap = true;
+		textStyle.alignment = TextAnchor.UpperLeft;
 		GUI.enabled = true;
 		if (item is ArmorItem)
 		{
-			GUI.Label(new Rect(contentPos.x, contentPos.y, contentPos.width, num4 * 1.5f), item.Name, guistyle);
+			GUI.Label(new Rect(contentPos.x, contentPos.y, contentPos.width, rowHeight * 1.5f), item.Name, nameStyle);
 			ArmorItem armorItem = (ArmorItem)item;
-			Rect pos = new Rect(contentPos.x, contentPos.y + num4 * 1.7f, num3, num4);
-			Rect pos2 = new Rect(contentPos.x, contentPos.y + num4 * 2.7f, num3, num4);
+			Rect armorRect = new Rect(contentPos.x, contentPos.y + rowHeight * 1.7f, rowWidth, rowHeight);
+			Rect healthRect = new Rect(contentPos.x, contentPos.y + rowHeight * 2.7f, rowWidth, rowHeight);
 			if (armorItem.Armor > 0)
 			{
-				Armory.DrawItemStat(pos, num2, L._("display_armor", new object[0]), armorItem.DisplayArmor);
+				Armory.DrawItemStat(armorRect, labelHeight, L._("display_armor", new object[0]), armorItem.DisplayArmor);
 			}
 			if (armorItem.Health > 0)
 			{
-				Armory.DrawItemStat(pos2, num2, L._("display_health", new object[0]), armorItem.DisplayHealth);
+				Armory.DrawItemStat(healthRect, labelHeight, L._("display_health", new object[0]), armorItem.DisplayHealth);
 			}
 		}
 		else if (item is Gun)
 		{
-			GUI.Label(new Rect(contentPos.x, contentPos.y, contentPos.width, num4 * 1.5f), item.Name, guistyle);
+			GUI.Label(new Rect(contentPos.x, contentPos.y, contentPos.width, rowHeight * 1.5f), item.Name, nameStyle);
 			Gun gun = (Gun)item;
-			Rect pos3 = new Rect(contentPos.x, contentPos.y + num4 * 1.7f, num3, num4);
-			Rect pos4 = new Rect(contentPos.x, contentPos.y + num4 * 2.7f, num3, num4);
-			Rect pos5 = new Rect(contentPos.x, contentPos.y + num4 * 3.7f, num3, num4);
+			Rect damageRect = new Rect(contentPos.x, contentPos.y + rowHeight * 1.7f, rowWidth, rowHeight);
+			Rect fireRateRect = new Rect(contentPos.x, contentPos.y + rowHeight * 2.7f, rowWidth, rowHeight);
+			Rect accuracyRect = new Rect(contentPos.x, contentPos.y + rowHeight * 3.7f, rowWidth, rowHeight);
 			if (gun.Damage > 0)
 			{
-				Armory.DrawItemStat(pos3, num2, L._("display_damage", new object[0]), gun.DisplayDamage);
+				Armory.DrawItemStat(damageRect, labelHeight, L._("display_damage", new object[0]), gun.DisplayDamage);
 			}
 			if (gun.Cooldown > 0)
 			{
-				Armory.DrawItemStat(pos4, num2, L._("display_fire_rate", new object[0]), gun.DisplayFireRate);
+				Armory.DrawItemStat(fireRateRect, labelHeight, L._("display_fire_rate", new object[0]), gun.DisplayFireRate);
 			}
 			if (gun.Accuracy > 0)
 			{
-				Armory.DrawItemStat(pos5, num2, L._("display_accuracy", new object[0]), gun.DisplayAccuracy);
+				Armory.DrawItemStat(accuracyRect, labelHeight, L._("display_accuracy", new object[0]), gun.DisplayAccuracy);
 			}
 		}
 		else
@@ -817,33 +817,33 @@ public class Armory
 					});
 				}
 			}
-			float num5 = guistyle2.CalcHeight(new GUIContent(text), num3);
-			float num6 = guistyle.CalcHeight(new GUIContent(item.Name), contentPos.width);
-			float num7 = contentPos.height * 0.1f;
+			float textHeight = textStyle.CalcHeight(new GUIContent(text), rowWidth);
+			float nameHeight = nameStyle.CalcHeight(new GUIContent(item.Name), contentPos.width);
+			float gap = contentPos.height * 0.1f;
 			// Space left after the name, the description and a 10% gap, split evenly above and
 			// below so the block sits vertically centered.
-			float num8 = contentPos.height - num5 - num6 - num7;
-			GUI.Label(new Rect(contentPos.x, contentPos.y + num8 / 2f + num7 * 0.5f, contentPos.width, num6), item.Name, guistyle);
-			GUI.Label(new Rect(contentPos.x, contentPos.yMax - num8 / 2f - num5, num3, num5), text, guistyle2);
+			float freeSpace = contentPos.height - textHeight - nameHeight - gap;
+			GUI.Label(new Rect(contentPos.x, contentPos.y + freeSpace / 2f + gap * 0.5f, contentPos.width, nameHeight), item.Name, nameStyle);
+			GUI.Label(new Rect(contentPos.x, contentPos.yMax - freeSpace / 2f - textHeight, rowWidth, textHeight), text, textStyle);
 		}
 		GUI.enabled = GUIManager.Instance.GuiEnabled;
 	}
 
 	private bool ArmoryButton(Rect pos, bool isActive, Texture2D icon = null)
 	{
-		GUIStyle guistyle = new GUIStyle();
-		guistyle.border = GUIPlus.GetOffset(3f);
-		guistyle.normal.background = Loader.GetTexture("Shop/box_blue");
+		GUIStyle style = new GUIStyle();
+		style.border = GUIPlus.GetOffset(3f);
+		style.normal.background = Loader.GetTexture("Shop/box_blue");
 		if (isActive)
 		{
-			guistyle.normal.background = Loader.GetTexture("Shop/box_white");
+			style.normal.background = Loader.GetTexture("Shop/box_white");
 		}
 		// RepeatButton reports true on every frame the button is held, not only once per click.
-		bool result = GUI.RepeatButton(pos, string.Empty, guistyle);
-		float num = pos.height * 0.9f;
+		bool result = GUI.RepeatButton(pos, string.Empty, style);
+		float iconSize = pos.height * 0.9f;
 		if (icon != null)
 		{
-			GUI.DrawTexture(new Rect(pos.center.x - num * 0.5f, pos.center.y - num * 0.5f, num, num), icon, ScaleMode.StretchToFill);
+			GUI.DrawTexture(new Rect(pos.center.x - iconSize * 0.5f, pos.center.y - iconSize * 0.5f, iconSize, iconSize), icon, ScaleMode.StretchToFill);
 		}
 		return result;
 	}
@@ -868,8 +868,8 @@ public class Armory
 		}
 		if (item is GearItem)
 		{
-			GearItem item2 = item as GearItem;
-			GUIManager.Instance.Inventory.EquipGear(item2);
+			GearItem gear = item as GearItem;
+			GUIManager.Instance.Inventory.EquipGear(gear);
 		}
 	}
 
