@@ -70,8 +70,8 @@ public class AvatarBase : MonoBehaviour
 			}
 			this.capsule.enabled = value;
 			if (this.weaponConfig != null) {
-				foreach (Renderer renderer2 in this.weaponConfig.transform.parent.GetComponentsInChildren<Renderer>()) {
-					Helper.UpdateEnabled(renderer2, value);
+				foreach (Renderer weaponRenderer in this.weaponConfig.transform.parent.GetComponentsInChildren<Renderer>()) {
+					Helper.UpdateEnabled(weaponRenderer, value);
 				}
 			}
 			if (value) {
@@ -129,17 +129,17 @@ public class AvatarBase : MonoBehaviour
 	{
 		// melee_shoot_1 is in both lists, so the second loop leaves its speed at 1. It then moves
 		// to layer 2 together with "recharge", so attacks and reloads play over the aim layer.
-		string[] array = new string[]{ "melee_shoot_1",  "shoot_front",  "shoot_up",  "shoot_down", "grenade_up", "grenade_front", "grenade_down"};
-		foreach (string name in array) {
+		string[] clipNames = new string[]{ "melee_shoot_1",  "shoot_front",  "shoot_up",  "shoot_down", "grenade_up", "grenade_front", "grenade_down"};
+		foreach (string name in clipNames) {
 			this.Animator[name].blendMode = AnimationBlendMode.Blend;
 			this.Animator[name].layer = 1;
 			this.Animator[name].speed = 3f;
 		}
-		array = new string[]{ "melee_shoot_1",  "melee_idle",  "melee_run"};
-		foreach (string name2 in array) {
-			this.Animator[name2].blendMode = AnimationBlendMode.Blend;
-			this.Animator[name2].layer = 1;
-			this.Animator[name2].speed = 1f;
+		clipNames = new string[]{ "melee_shoot_1",  "melee_idle",  "melee_run"};
+		foreach (string name in clipNames) {
+			this.Animator[name].blendMode = AnimationBlendMode.Blend;
+			this.Animator[name].layer = 1;
+			this.Animator[name].speed = 1f;
 		}
 		this.Animator["melee_shoot_1"].layer = 2;
 		this.Animator["recharge"].layer = 2;
@@ -203,8 +203,8 @@ public class AvatarBase : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Mirrors the model by aim side, then sets the weights of three aim poses. num2 is how far the
-	/// aim angle sits into its 90° quadrant. For example, aiming right and up at 30° gives num2 =
+	/// Mirrors the model by aim side, then sets the weights of three aim poses. fraction is how far the
+	/// aim angle sits into its 90° quadrant. For example, aiming right and up at 30° gives fraction =
 	/// 0.333, so "up" gets 0.3 and "front" gets 0.667. Aiming left and up at 120° gives "up" 0.667
 	/// and "front" 0.333.
 	/// </summary>
@@ -226,24 +226,24 @@ public class AvatarBase : MonoBehaviour
 		if (this.isMeleeGun) {
 			return;
 		}
-		float num = Vector2.Angle(Vector2.right, this.ShootingVector);
-		float num2 = num % 90f / 90f;
+		float angle = Vector2.Angle(Vector2.right, this.ShootingVector);
+		float fraction = angle % 90f / 90f;
 		if (this.ShootingVector.x > 0f) {
 			if (this.ShootingVector.y > 0f) {
 				// In this quadrant the up pose is capped at 0.9 of its share.
-				this.Animator.Blend(up, num2 * 0.9f, 0f);
-				this.Animator.Blend(front, 1f - num2, 0f);
+				this.Animator.Blend(up, fraction * 0.9f, 0f);
+				this.Animator.Blend(front, 1f - fraction, 0f);
 				this.Animator[down].weight = 0f;
 			}
 			else if (this.ShootingVector.y == 0f) {
 				this.Animator[up].weight = 0f;
-				this.Animator.Blend(front, 1f - num2, 0f);
+				this.Animator.Blend(front, 1f - fraction, 0f);
 				this.Animator[down].weight = 0f;
 			}
 			else {
 				this.Animator[up].weight = 0f;
-				this.Animator.Blend(front, 1f - num2, 0f);
-				this.Animator.Blend(down, num2, 0f);
+				this.Animator.Blend(front, 1f - fraction, 0f);
+				this.Animator.Blend(down, fraction, 0f);
 			}
 		}
 		else if (this.ShootingVector.x == 0f) {
@@ -264,8 +264,8 @@ public class AvatarBase : MonoBehaviour
 			}
 		}
 		else if (this.ShootingVector.y > 0f) {
-			this.Animator.Blend(up, 1f - num2, 0f);
-			this.Animator.Blend(front, num2, 0f);
+			this.Animator.Blend(up, 1f - fraction, 0f);
+			this.Animator.Blend(front, fraction, 0f);
 			this.Animator[down].weight = 0f;
 		}
 		else if (this.ShootingVector.y == 0f) {
@@ -275,8 +275,8 @@ public class AvatarBase : MonoBehaviour
 		}
 		else {
 			this.Animator[up].weight = 0f;
-			this.Animator.Blend(front, num2, 0f);
-			this.Animator.Blend(down, 1f - num2, 0f);
+			this.Animator.Blend(front, fraction, 0f);
+			this.Animator.Blend(down, 1f - fraction, 0f);
 		}
 	}
 
@@ -398,7 +398,7 @@ public class AvatarBase : MonoBehaviour
 	private float respTimeElapsed;
 
 	/// <summary>
-	/// num2 is the speed since the last recorded move, measured against MaxPlayerSpeed. With 4.8:
+	/// moveSpeed is the speed since the last recorded move, measured against MaxPlayerSpeed. With 4.8:
 	/// below 0.48 gives idle or sit, below 3.36 gives walk or creep, and above that gives run. For
 	/// example, 0.2 units in 0.05 s is 4 units/s, which gives run at speed 1.0.
 	/// </summary>
@@ -407,11 +407,11 @@ public class AvatarBase : MonoBehaviour
 		// The ray starts 0.5 above the pivot and reaches 1, so ground up to 0.5 below the feet
 		// counts as grounded. Only the Level layer is tested.
 		this.grounded = Physics.Raycast(new Ray(base.transform.position + Vector3.up * 0.5f, Vector3.down), 1f, Helper.GetLayerMask(new LayerEnum[]{ LayerEnum.Level}));
-		Vector3 vector = new Vector3(this.Position.x, this.Position.y, 0f);
+		Vector3 position = new Vector3(this.Position.x, this.Position.y, 0f);
 		// Moves under 0.05 count as standing. The early return keeps lastPosition and
 		// lastTimePositionChange unchanged, so the elapsed time grows until the 0.1 s idle
 		// threshold passes. Jetpacks are not updated on this path.
-		if (Vector3.Distance(vector, this.lastPosition) < 0.05f) {
+		if (Vector3.Distance(position, this.lastPosition) < 0.05f) {
 			if (Time.time - this.lastTimePositionChange > 0.1f) {
 				if (this.InputVector.y < -0.7f) {
 					this.ResizeCollider(true);
@@ -431,22 +431,22 @@ public class AvatarBase : MonoBehaviour
 			return;
 		}
 		else {
-			Vector3 vector2 = vector - this.lastPosition;
-			// num is at least one frame here because the stationary branch returns early. This
+			Vector3 delta = position - this.lastPosition;
+			// elapsed is at least one frame here because the stationary branch returns early. This
 			// keeps the speed finite after a pause.
-			float num = Time.time - this.lastTimePositionChange;
-			float num2 = Mathf.Abs(vector2.magnitude / num);
-			bool flag = true;
-			// flag is false when moving opposite to the aim side, which selects the "_back" clips.
-			if ((this.ShootingVector.x < 0f && vector2.x > 0f) || (this.ShootingVector.x > 0f && vector2.x < 0f))
+			float elapsed = Time.time - this.lastTimePositionChange;
+			float moveSpeed = Mathf.Abs(delta.magnitude / elapsed);
+			bool isForward = true;
+			// isForward is false when moving opposite to the aim side, which selects the "_back" clips.
+			if ((this.ShootingVector.x < 0f && delta.x > 0f) || (this.ShootingVector.x > 0f && delta.x < 0f))
 			{
-				flag = false;
+				isForward = false;
 			}
 			// Crouching shrinks the collider only below 70% of max speed. The animation test uses
 			// a stricter -0.7 threshold than this -0.5.
-			this.ResizeCollider(this.InputVector.y < -0.5f && num2 < this.MaxPlayerSpeed * 0.7f);
+			this.ResizeCollider(this.InputVector.y < -0.5f && moveSpeed < this.MaxPlayerSpeed * 0.7f);
 			if (this.grounded) {
-				if (num2 < this.MaxPlayerSpeed * 0.1f) {
+				if (moveSpeed < this.MaxPlayerSpeed * 0.1f) {
 					if (this.InputVector.y < -0.7f) {
 						this.Animator.CrossFade("sit", 0.15f);
 					}
@@ -457,39 +457,39 @@ public class AvatarBase : MonoBehaviour
 						}
 					}
 				}
-				else if (num2 < this.MaxPlayerSpeed * 0.7f) {
+				else if (moveSpeed < this.MaxPlayerSpeed * 0.7f) {
 					if (this.InputVector.y < -0.7f) {
-						if (flag) {
+						if (isForward) {
 							this.Animator.CrossFade("sit_creep", 0.15f);
-							this.Animator["sit_creep"].speed = num2 * 0.75f;
+							this.Animator["sit_creep"].speed = moveSpeed * 0.75f;
 						}
 						else {
 							this.Animator.CrossFade("sit_creep_back", 0.15f);
-							this.Animator["sit_creep_back"].speed = num2 * 0.75f;
+							this.Animator["sit_creep_back"].speed = moveSpeed * 0.75f;
 						}
 					}
-					else if (flag) {
+					else if (isForward) {
 						this.Animator.CrossFade("walk", 0.15f);
 
-						this.Animator["walk"].speed = num2 * 0.75f;
+						this.Animator["walk"].speed = moveSpeed * 0.75f;
 					}
 					else {
 						this.Animator.CrossFade("walk_back", 0.15f);
-						this.Animator["walk_back"].speed = num2 * 0.75f;
+						this.Animator["walk_back"].speed = moveSpeed * 0.75f;
 					}
 				}
-				else if (flag) {
+				else if (isForward) {
 					this.Animator.CrossFade("run", 0.15f);
-					this.Animator["run"].speed = num2 * 0.25f;
+					this.Animator["run"].speed = moveSpeed * 0.25f;
 
 					if (this.isMeleeGun) {
 						this.Animator.Play("melee_run");
-						this.Animator["melee_run"].speed = num2 * 0.25f;
+						this.Animator["melee_run"].speed = moveSpeed * 0.25f;
 					}
 				}
 				else {
 					this.Animator.CrossFade("run_back", 0.15f);
-					this.Animator["run_back"].speed = num2 * 0.25f;
+					this.Animator["run_back"].speed = moveSpeed * 0.25f;
 				}
 			}
 			else {
@@ -507,17 +507,17 @@ public class AvatarBase : MonoBehaviour
 		}
 
 		this.lastTimePositionChange = Time.time;
-		this.lastPosition = vector;
+		this.lastPosition = position;
 	}
 
 	public virtual void JeppackEnable(float power) {
-		foreach (Jetpack item in this.PrefabInfo.Jetpacks) {
+		foreach (Jetpack jetpack in this.PrefabInfo.Jetpacks) {
 			// Invisibility always overrides thrust to 0 so the flame does not reveal the player.
 			if (this.Player.IsHaveGearsEffect(UsableItem.TypeEnum.Invisibility)) {
-				item.JetpackEnable(0f);
+				jetpack.JetpackEnable(0f);
 			}
 			else {
-				item.JetpackEnable(power);
+				jetpack.JetpackEnable(power);
 			}
 		}
 	}
@@ -532,10 +532,10 @@ public class AvatarBase : MonoBehaviour
 	/// </summary>
 	private void ResizeCollider(bool isSit)
 	{
-		float num = 0.75f;
+		float scale = 0.75f;
 		if (isSit) {
-			this.capsule.center = this.startColliderCenter * num;
-			this.capsule.height = this.startColliderHeight * num;
+			this.capsule.center = this.startColliderCenter * scale;
+			this.capsule.height = this.startColliderHeight * scale;
 		}
 		else {
 			this.capsule.center = this.startColliderCenter;
@@ -548,17 +548,17 @@ public class AvatarBase : MonoBehaviour
 		// Melee kills ragdoll with weak bones. Melee, Launcher and Other deaths push every bone
 		// outward from vector with radius 3. Other modes push along vector.
 		this.RagdollEnable(true, mode == BattleDamageTypeEnum.Melee);
-		foreach (Jetpack item in this.PrefabInfo.Jetpacks) {
-			item.RagdollForce(true);
+		foreach (Jetpack jetpack in this.PrefabInfo.Jetpacks) {
+			jetpack.RagdollForce(true);
 		}
 		if (headshot) {
 			if (this.head != null && this.head.rigidbody != null) {
 				this.head.rigidbody.AddForce(vector * 10f, ForceMode.Impulse);
 			}
 		}
-		BodyRagdoll[] componentsInChildren = base.GetComponentsInChildren<BodyRagdoll>();
-		for (int i = 0; i < componentsInChildren.Length; i++) {
-			BodyRagdoll bodyRagdoll = componentsInChildren[i];
+		BodyRagdoll[] bodyRagdolls = base.GetComponentsInChildren<BodyRagdoll>();
+		for (int i = 0; i < bodyRagdolls.Length; i++) {
+			BodyRagdoll bodyRagdoll = bodyRagdolls[i];
 			bodyRagdoll.Killer = killer;
 			if ( (mode == BattleDamageTypeEnum.Other) || (mode == BattleDamageTypeEnum.Launcher) || (mode == BattleDamageTypeEnum.Melee) )
 			{
@@ -593,17 +593,17 @@ public class AvatarBase : MonoBehaviour
 		this.capsule.enabled = !enable;
 		this.rigidbody.isKinematic = enable;
 		if (enable) {
-			foreach (BodyRagdoll item in this.PrefabInfo.Ragdolls) {
-				item.RigidbodySwitch(true);
+			foreach (BodyRagdoll bodyRagdoll in this.PrefabInfo.Ragdolls) {
+				bodyRagdoll.RigidbodySwitch(true);
 			}
 		}
 
-		foreach (BodyRagdoll item in this.PrefabInfo.Ragdolls) {
-			item.StartRagdoll(enable, weakBones);
+		foreach (BodyRagdoll bodyRagdoll in this.PrefabInfo.Ragdolls) {
+			bodyRagdoll.StartRagdoll(enable, weakBones);
 		}
 		if (!enable) {
-			foreach (BodyRagdoll item in this.PrefabInfo.Ragdolls) {
-				item.RigidbodySwitch(false);
+			foreach (BodyRagdoll bodyRagdoll in this.PrefabInfo.Ragdolls) {
+				bodyRagdoll.RigidbodySwitch(false);
 			}
 		}
 	}
@@ -659,47 +659,47 @@ public class AvatarBase : MonoBehaviour
 				}
 			}
 		}
-		using (List<RendererInfo>.Enumerator enumerator2 = this.PrefabInfo.BodyRenderers.GetEnumerator()) {
-			while (enumerator2.MoveNext()) {
-				RendererInfo renderer2 = enumerator2.Current;
-				if (renderer2 == null) {
+		using (List<RendererInfo>.Enumerator enumerator = this.PrefabInfo.BodyRenderers.GetEnumerator()) {
+			while (enumerator.MoveNext()) {
+				RendererInfo renderer = enumerator.Current;
+				if (renderer == null) {
 					continue;
 				}
 				// Team tint appears only on the "map" scene in team games: blue for the local
 				// player's team, red otherwise. Alpha 0.5 is passed to the shader.
 				if ((Application.loadedLevelName == "map") && (Client.Instance.CurrentGameType == GameTypeEnum.Team))
 				{
-					renderer2.Renderer.materials[0].SetFloat("_command_enabled", 1);
+					renderer.Renderer.materials[0].SetFloat("_command_enabled", 1);
 					if (Player.PlayerTeam == Client.Instance.LocalPlayer.PlayerTeam) {
-						renderer2.Renderer.materials[0].SetColor("_command_color", new Color(0,0.5f,1f,0.5f));
+						renderer.Renderer.materials[0].SetColor("_command_color", new Color(0,0.5f,1f,0.5f));
 					}
 					else {
-						renderer2.Renderer.materials[0].SetColor("_command_color", new Color(1,0,0,0.5f));
+						renderer.Renderer.materials[0].SetColor("_command_color", new Color(1,0,0,0.5f));
 					}
 				}
 				else {
-					renderer2.Renderer.materials[0].SetFloat("_command_enabled", 0);
-					renderer2.Renderer.materials[0].SetColor("_command_color", new Color(0,0,0,0));
+					renderer.Renderer.materials[0].SetFloat("_command_enabled", 0);
+					renderer.Renderer.materials[0].SetColor("_command_color", new Color(0,0,0,0));
 				}
 				if (newActiveEffect == EffectHolder.EffectEnum.None) {
 					if (currentEffects.Contains(UsableItem.TypeEnum.MedKit)) {
-						renderer2.Renderer.materials = new Material[]{ renderer2.Renderer.materials[0],  EffectManager.GetInvulnerableMaterial() };
+						renderer.Renderer.materials = new Material[]{ renderer.Renderer.materials[0],  EffectManager.GetInvulnerableMaterial() };
 					}
 					else {
-						renderer2.Renderer.materials = new Material[]{ renderer2.Renderer.materials[0] };
+						renderer.Renderer.materials = new Material[]{ renderer.Renderer.materials[0] };
 					}
 				}
 				else if (currentEffects.Contains(UsableItem.TypeEnum.MedKit)) {
-					renderer2.Renderer.materials = new Material[]{
-						renderer2.Renderer.materials[0],  
-						renderer2.Renderer.materials[1],  
+					renderer.Renderer.materials = new Material[]{
+						renderer.Renderer.materials[0],  
+						renderer.Renderer.materials[1],  
 						EffectManager.GetInvulnerableMaterial() 
 					};
 				}
 				else {
-					renderer2.Renderer.materials = new Material[]{
-						renderer2.Renderer.materials[0],  
-						renderer2.Renderer.materials[1]
+					renderer.Renderer.materials = new Material[]{
+						renderer.Renderer.materials[0],  
+						renderer.Renderer.materials[1]
 					};
 				}
 			}
@@ -721,29 +721,29 @@ public class AvatarBase : MonoBehaviour
 		if (this.PrefabInfo.GearsEffectInfo.Legs.childCount > 0) {
 			UnityEngine.Object.Destroy(this.PrefabInfo.GearsEffectInfo.Legs.GetChild(0).gameObject);
 		}
-		EffectHolder.Effect? effect2 = this.PrefabInfo.GearsEffectInfo.effects.FirstOrDefault((EffectHolder.Effect o) => o.effect == effect);
-		if (effect2.HasValue) {
-			GameObject gameObject = null;
-			if (effect2.Value.Head != null) {
-				gameObject = (UnityEngine.Object.Instantiate(effect2.Value.Head) as GameObject);
-				gameObject.transform.parent = this.PrefabInfo.GearsEffectInfo.Head;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.localRotation = Quaternion.Euler(Vector3.zero);
+		EffectHolder.Effect? effectInfo = this.PrefabInfo.GearsEffectInfo.effects.FirstOrDefault((EffectHolder.Effect o) => o.effect == effect);
+		if (effectInfo.HasValue) {
+			GameObject instance = null;
+			if (effectInfo.Value.Head != null) {
+				instance = (UnityEngine.Object.Instantiate(effectInfo.Value.Head) as GameObject);
+				instance.transform.parent = this.PrefabInfo.GearsEffectInfo.Head;
+				instance.transform.localPosition = Vector3.zero;
+				instance.transform.localScale = Vector3.one;
+				instance.transform.localRotation = Quaternion.Euler(Vector3.zero);
 			}
-			if (effect2.Value.Body != null) {
-				gameObject = (UnityEngine.Object.Instantiate(effect2.Value.Body) as GameObject);
-				gameObject.transform.parent = this.PrefabInfo.GearsEffectInfo.Body;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.localRotation = Quaternion.Euler(Vector3.zero);
+			if (effectInfo.Value.Body != null) {
+				instance = (UnityEngine.Object.Instantiate(effectInfo.Value.Body) as GameObject);
+				instance.transform.parent = this.PrefabInfo.GearsEffectInfo.Body;
+				instance.transform.localPosition = Vector3.zero;
+				instance.transform.localScale = Vector3.one;
+				instance.transform.localRotation = Quaternion.Euler(Vector3.zero);
 			}
-			if (effect2.Value.Legs != null) {
-				gameObject = (UnityEngine.Object.Instantiate(effect2.Value.Legs) as GameObject);
-				gameObject.transform.parent = this.PrefabInfo.GearsEffectInfo.Legs;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.transform.localRotation = Quaternion.Euler(Vector3.zero);
+			if (effectInfo.Value.Legs != null) {
+				instance = (UnityEngine.Object.Instantiate(effectInfo.Value.Legs) as GameObject);
+				instance.transform.parent = this.PrefabInfo.GearsEffectInfo.Legs;
+				instance.transform.localPosition = Vector3.zero;
+				instance.transform.localScale = Vector3.one;
+				instance.transform.localRotation = Quaternion.Euler(Vector3.zero);
 			}
 		}
 		else {
