@@ -60,10 +60,10 @@ public class AcidCave : Level
 		Color color = this.greenBG.sharedMaterial.GetColor("_color");
 		color.a = 0f;
 		this.greenBG.sharedMaterial.SetColor("_color", color);
-		ParticleSystem[] array = this.rain;
-		for (int i = 0; i < array.Length; i++)
+		ParticleSystem[] rainSystems = this.rain;
+		for (int i = 0; i < rainSystems.Length; i++)
 		{
-			ParticleSystem particleSystem = array[i];
+			ParticleSystem particleSystem = rainSystems[i];
 			particleSystem.enableEmission = false;
 		}
 		this.pushSound = Loader.GetSound("pushbutton");
@@ -129,17 +129,17 @@ public class AcidCave : Level
 			{
 				this.activeRain = true;
 				EffectManager.PlaySoundNormal(Camera.main.gameObject, this.buzzer, 0.5f);
-				Animation[] array = this.alarms;
-				for (int i = 0; i < array.Length; i++)
+				Animation[] alarmAnimations = this.alarms;
+				for (int i = 0; i < alarmAnimations.Length; i++)
 				{
-					Animation animation = array[i];
+					Animation animation = alarmAnimations[i];
 					animation.Play("push");
 				}
 			}
-			ParticleSystem[] array2 = this.rain;
-			for (int j = 0; j < array2.Length; j++)
+			ParticleSystem[] rainSystems = this.rain;
+			for (int j = 0; j < rainSystems.Length; j++)
 			{
-				ParticleSystem particleSystem = array2[j];
+				ParticleSystem particleSystem = rainSystems[j];
 				particleSystem.enableEmission = true;
 			}
 			if (!this.rainSound.isPlaying && Options.Sound)
@@ -152,17 +152,17 @@ public class AcidCave : Level
 		if (this.buttonDuration == 0f && this.activeRain)
 		{
 			this.activeRain = false;
-			ParticleSystem[] array3 = this.rain;
-			for (int k = 0; k < array3.Length; k++)
+			ParticleSystem[] rainSystems = this.rain;
+			for (int k = 0; k < rainSystems.Length; k++)
 			{
-				ParticleSystem particleSystem2 = array3[k];
-				particleSystem2.enableEmission = false;
+				ParticleSystem particleSystem = rainSystems[k];
+				particleSystem.enableEmission = false;
 			}
-			Animation[] array4 = this.alarms;
-			for (int l = 0; l < array4.Length; l++)
+			Animation[] alarmAnimations = this.alarms;
+			for (int l = 0; l < alarmAnimations.Length; l++)
 			{
-				Animation animation2 = array4[l];
-				animation2.Play("pull");
+				Animation animation = alarmAnimations[l];
+				animation.Play("pull");
 			}
 			if (this.rainSound.isPlaying)
 			{
@@ -177,12 +177,12 @@ public class AcidCave : Level
 			if (this.damageTime > 0f)
 			{
 				this.damageTime -= 1f;
-				foreach (BasePlayer current in Client.Instance.Players)
+				foreach (BasePlayer player in Client.Instance.Players)
 				{
-					if (this.IsInVoidzone(current.Position))
+					if (this.IsInVoidzone(player.Position))
 					{
 						// Each player in the zone takes 10 damage per tick, typed as HandGrenade.
-						current.TakeDamage(current, 10f, BattleDamageTypeEnum.HandGrenade, false, Vector3.zero);
+						player.TakeDamage(player, 10f, BattleDamageTypeEnum.HandGrenade, false, Vector3.zero);
 					}
 				}
 			}
@@ -194,26 +194,26 @@ public class AcidCave : Level
 
 	public bool IsInVoidzone(Vector3 position)
 	{
-		Vector3 vector = position - this.damageZone.center;
+		Vector3 offset = position - this.damageZone.center;
 		// Only x and y are tested, so depth is ignored. The check uses the zone center without the
 		// level's transform position, unlike the gizmo.
-		return Mathf.Abs(vector.x) <= this.damageZone.size.x * 0.5f && Mathf.Abs(vector.y) <= this.damageZone.size.y * 0.5f;
+		return Mathf.Abs(offset.x) <= this.damageZone.size.x * 0.5f && Mathf.Abs(offset.y) <= this.damageZone.size.y * 0.5f;
 	}
 
 	private void OnButtonPushed(bool status, GameObject obj)
 	{
 		if (Helper.IsOnLayer(obj, LayerEnum.Player))
 		{
-			AvatarBase component = obj.GetComponent<AvatarBase>();
+			AvatarBase avatar = obj.GetComponent<AvatarBase>();
 			if (status)
 			{
 				// AddNewOnly keeps the list free of duplicates, so repeated enter events from one
 				// avatar count once.
-				this.playersOnButton.AddNewOnly(component);
+				this.playersOnButton.AddNewOnly(avatar);
 			}
 			else
 			{
-				this.playersOnButton.Remove(component);
+				this.playersOnButton.Remove(avatar);
 			}
 		}
 	}
