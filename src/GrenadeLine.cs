@@ -14,25 +14,25 @@ internal class GrenadeLine : MonoBehaviour
 	{
 		this.grenadeLine.transform.position = position;
 		this.grenadeLine.renderer.material.SetVector("_vector2kick", direction);
-		float num = 0f;
+		float length = 0f;
 		for (int i = 0; i < this.accuracy; i++)
 		{
-			float num2 = (float)i * 0.2f;
-			float num3 = (float)(i + 1) * 0.2f;
-			Vector2 vector = (i != 0) ? new Vector2(position.x + this.speed * num2 * direction.x, position.y + this.speed * num2 * direction.y - 9.81f * num2 * num2 / 2f) : position;
-			Vector2 b = new Vector2(position.x + this.speed * num3 * direction.x, position.y + this.speed * num3 * direction.y - 9.81f * num3 * num3 / 2f);
+			float time = i * 0.2f;
+			float nextTime = (i + 1) * 0.2f;
+			Vector2 start = (i != 0) ? new Vector2(position.x + this.speed * time * direction.x, position.y + this.speed * time * direction.y - 9.81f * time * time / 2f) : position;
+			Vector2 end = new Vector2(position.x + this.speed * nextTime * direction.x, position.y + this.speed * nextTime * direction.y - 9.81f * nextTime * nextTime / 2f);
 			RaycastHit raycastHit;
-			if (Physics.Raycast(vector, (b - vector).normalized, out raycastHit, Vector2.Distance(vector, b), Helper.GetLayerMask(new LayerEnum[]
+			if (Physics.Raycast(start, (end - start).normalized, out raycastHit, Vector2.Distance(start, end), Helper.GetLayerMask(new LayerEnum[]
 			{
 				LayerEnum.Level,
 				LayerEnum.Player
 			})))
 			{
-				this.grenadeLine.renderer.material.SetFloat("_lenght", (num + Vector2.Distance(vector, raycastHit.point)) * 0.12f);
+				this.grenadeLine.renderer.material.SetFloat("_lenght", (length + Vector2.Distance(start, raycastHit.point)) * 0.12f);
 				Helper.UpdateEnabled(this.grenadeLine.renderer, true);
 				return;
 			}
-			num += Vector2.Distance(vector, b);
+			length += Vector2.Distance(start, end);
 		}
 		this.grenadeLine.renderer.material.SetFloat("_lenght", 2f);
 	}
