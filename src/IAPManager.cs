@@ -37,19 +37,19 @@ public class IAPManager
 		TextAsset textAsset = Resources.Load("Text/Currency") as TextAsset;
 		using (StreamReader streamReader = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(textAsset.text ?? string.Empty))))
 		{
-			string text;
-			while ((text = streamReader.ReadLine()) != null)
+			string line;
+			while ((line = streamReader.ReadLine()) != null)
 			{
-				string[] array = text.Split(new char[]
+				string[] parts = line.Split(new char[]
 				{
 					'\t'
 				}, StringSplitOptions.RemoveEmptyEntries);
 				try
 				{
-					CultureInfo cultureInfo = new CultureInfo(array[1]);
-					if (!this.cultures.ContainsKey(array[0]))
+					CultureInfo cultureInfo = new CultureInfo(parts[1]);
+					if (!this.cultures.ContainsKey(parts[0]))
 					{
-						this.cultures.Add(array[0], cultureInfo);
+						this.cultures.Add(parts[0], cultureInfo);
 					}
 				}
 				catch (Exception)
@@ -58,28 +58,28 @@ public class IAPManager
 			}
 		}
 		List<IapInfo> iaps = StuffManager.Instance.Iaps;
-		string[] array2 = new string[iaps.Count];
-		string[] array3 = new string[iaps.Count];
+		string[] androidIds = new string[iaps.Count];
+		string[] iosIds = new string[iaps.Count];
 		for (int i = 0; i < iaps.Count; i++)
 		{
-			array2[i] = IAPManager.packetNameAndroid + "." + iaps[i].Key;
-			array3[i] = IAPManager.packetNameIos + "." + iaps[i].Key;
+			androidIds[i] = IAPManager.packetNameAndroid + "." + iaps[i].Key;
+			iosIds[i] = IAPManager.packetNameIos + "." + iaps[i].Key;
 		}
-		IAP.requestProductData(array3, array2, delegate(List<IAPProduct> obj)
+		IAP.requestProductData(iosIds, androidIds, delegate(List<IAPProduct> products)
 		{
-			if (obj != null)
+			if (products != null)
 			{
-				foreach (IAPProduct iapproduct in obj)
+				foreach (IAPProduct product in products)
 				{
 					foreach (IapInfo iapInfo in iaps)
 					{
-						if (iapproduct.productId.Contains(iapInfo.Key))
+						if (product.productId.Contains(iapInfo.Key))
 						{
-							iapInfo.LocalCurrencyPrice = Math.Round(double.Parse(iapproduct.priceAmountMicros) / 1000000.0, 2);
-							iapInfo.DisplayPrice = this.FormatCurrency(iapproduct.currencyCode, iapInfo.LocalCurrencyPrice);
-							iapInfo.Product = iapproduct;
-							double num = iapInfo.LocalCurrencyPrice / ((100.0 - (double)iapInfo.Discount) / 100.0);
-							iapInfo.OldPrice = this.FormatCurrency(iapproduct.currencyCode, num);
+							iapInfo.LocalCurrencyPrice = Math.Round(double.Parse(product.priceAmountMicros) / 1000000.0, 2);
+							iapInfo.DisplayPrice = this.FormatCurrency(product.currencyCode, iapInfo.LocalCurrencyPrice);
+							iapInfo.Product = product;
+							double oldPrice = iapInfo.LocalCurrencyPrice / ((100.0 - iapInfo.Discount) / 100.0);
+							iapInfo.OldPrice = this.FormatCurrency(product.currencyCode, oldPrice);
 						}
 					}
 				}
