@@ -245,11 +245,11 @@ public class MissionManager
 	public void Draw ()
 	{
 		GUIManager.Instance.LockRotate = true;
-		float bottomPanelSize = (float)Screen.height * 0.15f;
-		float rightPanelSize = (float)Screen.width * 0.4f;
-		float btnPanelSize = (float)Screen.width * 0.23f;
-		float padding = (float)Screen.height * 0.02f;
-		float missionBtnSize = (float)Mathf.Ceil ((float)Screen.height * 0.1f);
+		float bottomPanelSize = Screen.height * 0.15f;
+		float rightPanelSize = Screen.width * 0.4f;
+		float btnPanelSize = Screen.width * 0.23f;
+		float padding = Screen.height * 0.02f;
+		float missionBtnSize = Mathf.Ceil (Screen.height * 0.1f);
 		
 		Rect leftPanel = new Rect (0, GUIManager.Instance.TopPanelSize, rightPanelSize, Screen.height - GUIManager.Instance.TopPanelSize);
 		Rect worldPanel = new Rect (rightPanelSize, GUIManager.Instance.TopPanelSize, Screen.width - rightPanelSize, Screen.height - GUIManager.Instance.TopPanelSize - bottomPanelSize);
@@ -276,8 +276,8 @@ public class MissionManager
 		foreach (var missionButton in missions) {
 			// The pin is centred on X and lifted by its full height, so its bottom tip sits on the
 			// mission's normalised map position.
-			float posx = (float)Mathf.Ceil (worldPanel.x + (worldPanel.width * missionButton.Mission.Position.x) - (missionBtnSize / 2f));
-			float posy = (float)Mathf.Ceil (worldPanel.y + (worldPanel.height * missionButton.Mission.Position.y) - missionBtnSize);
+			float posx = Mathf.Ceil (worldPanel.x + (worldPanel.width * missionButton.Mission.Position.x) - (missionBtnSize / 2f));
+			float posy = Mathf.Ceil (worldPanel.y + (worldPanel.height * missionButton.Mission.Position.y) - missionBtnSize);
 
 			if (GUI.Button (new Rect (posx, posy, missionBtnSize, missionBtnSize), string.Empty, GUIStyle.none)) {
 				currentMission = missionButton;
@@ -322,20 +322,20 @@ public class MissionManager
 			}
 		} else {
 			if (GUI.Button (buyPanel, L._ ("update_mission", StuffManager.Instance.UpdateMissionsItem.DisplayPrice), sBuy)) {
-				InventoryItem current = StuffManager.Instance.UpdateMissionsItem;
+				InventoryItem rerollItem = StuffManager.Instance.UpdateMissionsItem;
 
-				if (current.ActualPrice > WebClient.Instance.CharacterData.Currency [current.CurrencyType]) {
+				if (rerollItem.ActualPrice > WebClient.Instance.CharacterData.Currency [rerollItem.CurrencyType]) {
 					// Only the missing amount is passed, so the shop suggests the pack that covers
 					// the shortfall.
-					var itemToSelect = Shop.GetOptimalCurrencyItem (current.CurrencyType, current.ActualPrice - WebClient.Instance.CharacterData.Currency [current.CurrencyType]);
-					GUIManager.Instance.message.AddShopMessage (L._ ("not_enought_" + current.CurrencyType.ToString ().ToLower ()), itemToSelect.Icon, L._ ("enter_shop"), () => {
+					var itemToSelect = Shop.GetOptimalCurrencyItem (rerollItem.CurrencyType, rerollItem.ActualPrice - WebClient.Instance.CharacterData.Currency [rerollItem.CurrencyType]);
+					GUIManager.Instance.message.AddShopMessage (L._ ("not_enought_" + rerollItem.CurrencyType.ToString ().ToLower ()), itemToSelect.Icon, L._ ("enter_shop"), () => {
 						Shop.Instance.SelectItemTab (itemToSelect);
 						// After the purchase the player is sent back to this window to finish the
 						// reroll.
 						Shop.Instance.ActionAfterPurchase = () => GUIManager.Instance.window = GUIManager.WindowEnum.Missions;
 					});
 				} else {
-					WebClient.Instance.CharacterData.Currency [current.CurrencyType] -= current.Price;
+					WebClient.Instance.CharacterData.Currency [rerollItem.CurrencyType] -= rerollItem.Price;
 					WebClient.RefreshMissions (IsMissionsCanReroll, OnMissionRefresh);
 					AnalyticsManager.Instance.LogEvent ("mission", "monetization", "buy");
 				}
@@ -617,22 +617,22 @@ public class MissionManager
 		for (int i = 0; i < 3; i++) {
 			// All offsets are computed before any position changes, so the result does not depend
 			// on list order within a pass.
-			foreach (var item1 in missions) {
+			foreach (var mis in missions) {
 				Vector2 mass;
 				 mass = new Vector2();
-				foreach (var item2 in missions) {
-					if (item1 == item2)
+				foreach (var other in missions) {
+					if (mis == other)
 						continue;
-					Vector2 diff = item1.Mission.Position - item2.Mission.Position;
+					Vector2 diff = mis.Mission.Position - other.Mission.Position;
 					float M = 0.14f;
 					float m = M - Mathf.Clamp (diff.magnitude, 0, M);
 					mass += diff.normalized * m * 0.5f;
 				}
-				item1.Mission.Mass = mass;
+				mis.Mission.Mass = mass;
 			}
 
-			foreach (var item1 in missions) {
-				item1.Mission.Position = item1.Mission.Mass + item1.Mission.Position;
+			foreach (var mis in missions) {
+				mis.Mission.Position = mis.Mission.Mass + mis.Mission.Position;
 			}
 
 		}
@@ -641,8 +641,8 @@ public class MissionManager
 	public void AddRepeatableMission ()
 	{
 		var rm = StuffManager.Instance.Missions.Where (o => o as RepeatableMission != null).Select (o => o as RepeatableMission);
-		foreach (var item in rm) {
-			missions.Add (new MissionProgress () { Mission = item });
+		foreach (var mission in rm) {
+			missions.Add (new MissionProgress () { Mission = mission });
 		}
 	}
 
