@@ -34,10 +34,10 @@ public class Inventory
             // An empty or unknown key gives a null gun, which EquipWeapon ignores, so the default
             // stays. A saved gun already held in another slot swaps places with this slot's gun,
             // so there are never duplicates.
-            if (item != null && Weapon.Any(o => o.Value == item && o.Key != slot) && WebClient.Instance.CharacterData.CanEquipWeapon(item))
+            var held = Weapon.FirstOrDefault(o => o.Value == item && o.Key != slot);
+            if (item != null && held.Value != null && WebClient.Instance.CharacterData.CanEquipWeapon(item))
             {
-                var heldSlot = Weapon.First(o => o.Value == item && o.Key != slot).Key;
-                Weapon[heldSlot] = Weapon[slot];
+                Weapon[held.Key] = Weapon[slot];
                 Weapon[slot] = item;
             }
             else
