@@ -14,6 +14,6 @@ public class GrenadeGun : Gun
         var gunInfo = info as GunPrefabInfo;
 
         var bullet = BulletPool.Instance.GetFreeBullet<GrenadeChage>(gunInfo.BulletId);
-        bullet.Set(position, direction, this, owner, gunInfo);
+        bullet.Set(position, direction, this, owner);
     }
 }

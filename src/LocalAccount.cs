@@ -94,7 +94,7 @@ class LocalAccount : AccountInfo
         }
 
         if (isWinner)
-            WebClient.Instance.CharacterData.ProfileInfo.Games++;
+            WebClient.Instance.CharacterData.ProfileInfo.Wins++;
 
         WebClient.Instance.CharacterData.ProfileInfo.Games++;
 

@@ -4,12 +4,9 @@ public class ProtectionVariables
 {
 	private int value;
 	
-	/// <summary>
-	/// The constructor stores its argument unmasked, so Value reads it back XORed with the key.
-	/// </summary>
 	public ProtectionVariables(int value = 0)
 	{
-		this.value = value;
+		this.Value = value;
 	}
 	
 	public int Value

@@ -37,6 +37,12 @@ public class MatchModeTests
 		// What a bullet of the player's does on hitting a bot.
 		Client.Instance.GamePlayers.First(p => p.IsBot && p.Alive).TakeDamage(Client.Instance.Player, 10000, BattleTextTypeEnum.Rifle, false, Vector3.right);
 		Assert.True(TestWorld.RunUntil(() => Client.Instance.Player.GetCustomProperty<int>("Frags") == 1));
+		// A hand-grenade gun's shot flies on its fuse instead of going off at the muzzle.
+		var info = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Weapons/launcher1/prefab"))).GetComponent<GunPrefabInfo>();
+		info.BulletId = 100;
+		StuffManager.Instance.Grenade.Shoot(Client.Instance.Player.Position + Vector2.up * 20, Vector2.up, Client.Instance.Player, info);
+		TestWorld.Frames(5);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<GrenadeChage>(), g => g.Visible && g.timeElapsed > 2);
 		EndRound(account);
 		Assert.Equal(1, account.Kills);
 	}
@@ -82,6 +88,9 @@ public class MatchModeTests
 			Assert.True(ShootDown((ZombiePlayer)mode.Boss.LocalPlayer));
 			Assert.True(TestWorld.RunUntil(() => GUIScreen.Controls.Any(c => c.Text == L._("mission_complete")) && account.Games == 1, 15f));
 			Assert.Equal(0, mode.LeftZombies);
+			// The won match counts once in the profile's games and once in its wins.
+			Assert.Equal(1, WebClient.Instance.CharacterData.ProfileInfo.Games);
+			Assert.Equal(1, WebClient.Instance.CharacterData.ProfileInfo.Wins);
 			Assert.DoesNotContain(5, account.Quests);
 		}
 		finally { Console.SetError(stderr); }
